@@ -1,0 +1,42 @@
+using TELTARO.BIHub.API.Model;
+using static System.Net.Mime.MediaTypeNames;
+using System.Net;
+
+namespace TELTARO.BIHub.API.Common
+{
+    public static class JsonResponseHandler
+    {
+        public static ErrorResponse JsonError(HttpRequestException ex)
+        {
+            var error = new ErrorResponse
+            {
+
+                ErrorMessage = ex.Message,
+                StatusCode = Convert.ToInt32(ex.StatusCode)
+            };
+            return error;
+        }
+
+        public static ErrorResponse JsonError(Exception ex)
+        {
+            var error = new ErrorResponse
+            {
+
+                ErrorMessage = ex.Message,
+                StatusCode = Convert.ToInt32(System.Net.HttpStatusCode.InternalServerError)
+            };
+            return error;
+        }
+
+        public static ResponseModel OkResponse(string message)
+        {
+            var error = new ResponseModel
+            {
+
+                Message = message,
+                StatusCode = 200
+            };
+            return error;
+        }
+    }
+}

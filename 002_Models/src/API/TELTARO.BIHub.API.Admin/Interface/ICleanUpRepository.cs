@@ -1,0 +1,7 @@
+namespace TELTARO.BIHub.API.Admin.Interface
+{
+    public interface ICleanUpRepository
+    {
+        Task CleanUpDatabase();
+    }
+}

@@ -1,0 +1,7 @@
+namespace TELTARO.BIHub.API.Admin.Interface
+{
+    public interface ICleanUpService
+    {
+        Task CleanUpDatabase();
+    }
+}

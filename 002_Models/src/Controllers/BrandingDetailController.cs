@@ -1,0 +1,166 @@
+using Asp.Versioning;
+using TELTARO.BIHub.API.Admin.Common;
+using TELTARO.BIHub.API.Admin.Interface;
+using TELTARO.BIHub.API.Admin.Models;
+using Microsoft.ApplicationInsights.DataContracts;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Http.Features;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.Extensions.Logging;
+using Newtonsoft.Json;
+using System.ComponentModel.Design;
+
+namespace TELTARO.BIHub.API.Admin.Controllers
+{
+    /// <summary>
+    /// Class for branding detail controller
+    /// </summary>
+    [ApiController]
+    [ApiVersion("1.0")]
+    [Route("/branding")]
+    public class BrandingDetailController : Controller
+    {
+        /// <summary>
+        /// Variable for ILogger
+        /// </summary>
+        private readonly ILogger _logger;
+        /// <summary>
+        /// Variable BrandingDetailService
+        /// </summary>
+        private readonly IBrandingDetailService _brandingService;
+        /// <summary>
+        /// Variable for CustomTelemetry
+        /// </summary>
+        private readonly ICustomTelemetry _telemetry;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="BrandingDetailController"/> class.
+        /// </summary>
+        /// <param name="logger"></param>
+        /// <param name="ibrandingService"></param>
+        /// <param name="itelemetry"></param>
+        public BrandingDetailController(ILogger<BrandingDetailController> logger, IBrandingDetailService ibrandingService, ICustomTelemetry itelemetry)
+        {
+            _logger = logger;
+            _brandingService = ibrandingService;
+            _telemetry = itelemetry;
+        }
+
+        /// <summary>
+        /// Get branding detail
+        /// </summary>
+        /// <returns></returns>
+        [MapToApiVersion(1)]
+        [HttpGet]
+        [ProducesResponseType(200, Type = typeof(BrandingModel))]
+        [ProducesResponseType(204)]
+        [ProducesResponseType(500, Type = typeof(InternalServerErrorResponse))]
+        public async Task<ActionResult<BrandingModel>> GetBrandingDetail()
+        {
+            try
+            {
+                BrandingModel brandingResult = await _brandingService.GetBrandingModel();
+                _telemetry.TrackTrace(MessageConstants.GET_BRANDING, MessageConstants.GET_BRANDING_MESSAGE, null, HttpContext.Features.Get<RequestTelemetry>().Id, JsonConvert.SerializeObject(brandingResult), User.FindFirst(MessageConstants.OBJECT_ID_TOKEN_KEY).Value);
+                return Ok(brandingResult);
+            }
+            catch (HttpRequestException ex)
+            {
+                _logger.LogError(ex.Message);
+                return StatusCode(Convert.ToInt32(ex.StatusCode), JsonResponseHandler.JsonError(ex));
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError(ex.Message);
+                return StatusCode(500, JsonResponseHandler.JsonError(ex));
+            }
+        }
+
+        /// <summary>
+        /// Add branding detail
+        /// </summary>
+        /// <param name="brandingModel"></param>
+        /// <returns></returns>
+        [MapToApiVersion(1)]
+        [HttpPost]
+        [ProducesResponseType(201, Type = typeof(BrandingModel))]
+        [ProducesResponseType(400, Type = typeof(BadRequestErrorResponse))]
+        [ProducesResponseType(500, Type = typeof(InternalServerErrorResponse))]
+        public async Task<ActionResult<BrandingModel>> AddBrandingDetail(PostBrandingModel brandingModel)
+        {
+            try
+            {
+                BrandingModel brandingResult = await _brandingService.AddBrandingDetail(brandingModel);
+                _telemetry.TrackTrace(MessageConstants.POST_BRANDING, MessageConstants.POST_BRANDING_MESSAGE, null, HttpContext.Features.Get<RequestTelemetry>().Id, JsonConvert.SerializeObject(brandingModel), User.FindFirst(MessageConstants.OBJECT_ID_TOKEN_KEY).Value);
+                return CreatedAtAction(null, brandingResult);
+            }
+            catch (HttpRequestException ex)
+            {
+                _logger.LogError(ex.Message);
+                return StatusCode(Convert.ToInt32(ex.StatusCode), JsonResponseHandler.JsonError(ex));
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError(ex.Message);
+                return StatusCode(500, JsonResponseHandler.JsonError(ex));
+            }
+        }
+
+        /// <summary>
+        /// Update branding detail
+        /// </summary>
+        /// <param name="brandingModel"></param>
+        /// <returns></returns>
+        [MapToApiVersion(1)]
+        [HttpPut]
+        [ProducesResponseType(200, Type = typeof(BrandingModel))]
+        [ProducesResponseType(400, Type = typeof(BadRequestErrorResponse))]
+        [ProducesResponseType(500, Type = typeof(InternalServerErrorResponse))]
+        public async Task<ActionResult<BrandingModel>> UpdateBrandingDetail(PostBrandingModel brandingModel)
+        {
+            try
+            {
+                BrandingModel brandingResult = await _brandingService.UpdateBrandingDetail(brandingModel);
+                _telemetry.TrackTrace(MessageConstants.PUT_BRANDING, MessageConstants.PUT_BRANDING_MESSAGE, null, HttpContext.Features.Get<RequestTelemetry>().Id, JsonConvert.SerializeObject(brandingModel), User.FindFirst(MessageConstants.OBJECT_ID_TOKEN_KEY).Value);
+                return Ok(brandingResult);
+            }
+            catch (HttpRequestException ex)
+            {
+                _logger.LogError(ex.Message);
+                return StatusCode(Convert.ToInt32(ex.StatusCode), JsonResponseHandler.JsonError(ex));
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError(ex.Message);
+                return StatusCode(500, JsonResponseHandler.JsonError(ex));
+            }
+        }
+
+        /// <summary>
+        /// Delete branding detail
+        /// </summary>
+        /// <returns></returns>
+        [MapToApiVersion(1)]
+        [HttpDelete]
+        [ProducesResponseType(200, Type = typeof(ResponseModel))]
+        [ProducesResponseType(500, Type = typeof(InternalServerErrorResponse))]
+        public async Task<ActionResult<ResponseModel>> DeleteBrandingDetail()
+        {
+            try
+            {
+                await _brandingService.DeleteBrandingDetail();
+                _telemetry.TrackTrace(MessageConstants.DELETE_BRANDING, MessageConstants.DELETE_BRANDING_MESSAGE, null, HttpContext.Features.Get<RequestTelemetry>().Id, null, User.FindFirst(MessageConstants.OBJECT_ID_TOKEN_KEY).Value);
+                return Ok(JsonResponseHandler.OkResponse(MessageConstants.BRANDING_DETAIL_DELETE_SUCCESS));
+            }
+            catch (HttpRequestException ex)
+            {
+                _logger.LogError(ex.Message);
+                return StatusCode(Convert.ToInt32(ex.StatusCode), JsonResponseHandler.JsonError(ex));
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError(ex.Message);
+                return StatusCode(500, JsonResponseHandler.JsonError(ex));
+            }
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using System.Dynamic;
+
+namespace TELTARO.BIHub.EmailService.Models
+{
+      
+    public class ReportsFromDb
+    {
+        public Guid TenantId { get; set; }
+        public Guid AssetId { get; set; }
+        public string AssetType { get; set; }
+        public string AssetName { get; set; }
+        public string EmbedUrl { get; set; }
+        public string? WebUrl { get; set; }
+        public string DatasetId { get; set; }
+        public string ReportType { get; set; }
+        public List<System.Dynamic.ExpandoObject> ReportPages { get; set; }
+        public string IsEffectiveIdentityRolesRequired { get; set; }
+        public string IsEffectiveIdentityRequired { get; set; }
+    }
+}

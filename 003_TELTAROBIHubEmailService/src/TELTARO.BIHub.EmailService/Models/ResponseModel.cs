@@ -1,0 +1,8 @@
+namespace TELTARO.BIHub.EmailService.Models
+{
+    public class ResponseModel
+    {
+        public string Message { get; set; }
+        public int StatusCode { get; set; }
+    }
+}
