@@ -19,6 +19,7 @@ namespace TELTARO.BIHub.API.Admin.Models
     {
         public Guid? UserId { get; set; }
         public List<UserTenantView> Tenants { get; set; }
+        public UserPreference Preferences { get; set; }
     }
 
     public class UserView

@@ -10,5 +10,7 @@ namespace TELTARO.BIHub.API.Admin.Models
         public bool IsOwner { get; set; }
         public string TenantLevelRole { get; set; }
         public List<AssetDetailView> Assets { get; set; }
+        public Guid? DefaultThemeId { get; set; }
+        public List<UserGroupDetails> Groups { get; set; }
     }
 }

@@ -16,5 +16,10 @@ namespace TELTARO.BIHub.EmailService.Models
         public List<System.Dynamic.ExpandoObject> ReportPages { get; set; }
         public string IsEffectiveIdentityRolesRequired { get; set; }
         public string IsEffectiveIdentityRequired { get; set; }
+        public string BindedDatasetId { get; set; }
+        public bool CanView { get; set; }
+        public bool CanCreate { get; set; }
+        public bool CanEdit { get; set; }
+        public bool CanExport { get; set; }
     }
 }

@@ -1,0 +1,7 @@
+namespace TELTARO.BIHub.API.Interface
+{
+    public interface IBrandingDetailRepository
+    {
+        Task<BrandingModel> GetBrandingModel();
+    }
+}

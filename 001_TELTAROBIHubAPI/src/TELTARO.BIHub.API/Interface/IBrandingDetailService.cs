@@ -1,0 +1,7 @@
+namespace TELTARO.BIHub.API.Interface
+{
+    public interface IBrandingDetailService
+    {
+        Task<BrandingModel> GetBrandingModel();
+    }
+}

@@ -1,0 +1,9 @@
+namespace TELTARO.BIHub.API.Model
+{
+    public enum ReportTypeEnum
+    {
+        all,
+        report,
+        paginated
+    }
+}

@@ -1,0 +1,14 @@
+namespace TELTARO.BIHub.API.Admin.Models
+{
+    public enum AssetType
+    {
+        Report,
+        Dashboard,
+        Dataset
+    }
+
+    public enum TenantRole
+    {
+        Owner
+    }
+}

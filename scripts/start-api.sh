@@ -1,0 +1,5 @@
+#!/usr/bin/env bash
+# Starts the user API (001) on http://127.0.0.1:5101.
+set -euo pipefail
+cd "$(dirname "$0")/.."
+exec dotnet run --project 001_TELTAROBIHubAPI/TELTARO.BIHub.API.csproj
