@@ -3,4 +3,5 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 dotnet build BIHub.slnx
+bash scripts/start-standins.sh
 dotnet test BIHub.slnx --no-build
