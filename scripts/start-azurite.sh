@@ -4,7 +4,7 @@
 set -euo pipefail
 ROOT="$(cd "$(dirname "$0")/.." && pwd)"
 RUN="$ROOT/.run"; CERTS="$RUN/certs"
-PORT="${AZURITE_PORT:-10000}"; CONTAINER="${AZURITE_CONTAINER:-exports}"
+PORT="${AZURITE_PORT:-10000}"; CONTAINERS="${AZURITE_CONTAINERS:-exports branding}"
 [ -x "$RUN/tools/node_modules/.bin/azurite-blob" ] || npm install --prefix "$RUN/tools" azurite@3.37.0 >/dev/null
 if ! curl -s -o /dev/null "https://127.0.0.1:$PORT/"; then
   mkdir -p "$RUN/azurite"
@@ -12,9 +12,11 @@ if ! curl -s -o /dev/null "https://127.0.0.1:$PORT/"; then
     --cert "$CERTS/server.crt" --key "$CERTS/server.key" --oauth basic --skipApiVersionCheck --loose > "$RUN/azurite.log" 2>&1 &
   for _ in $(seq 60); do curl -s -o /dev/null "https://127.0.0.1:$PORT/" && break; sleep 1; done
 fi
-TOKEN=$(curl -sf -H "X-IDENTITY-HEADER: ${IDENTITY_HEADER:-bihub-identity}" \
+TOKEN=$(curl -sf -H "X-IDENTITY-HEADER: ${IDENTITY_HEADER:-bihub-msi-secret}" \
   "${IDENTITY_ENDPOINT:-https://localhost:5443/msi/token}?resource=https://storage.azure.com&api-version=2019-08-01" \
   | python3 -c 'import json,sys; print(json.load(sys.stdin)["access_token"])')
-curl -s -o /dev/null -X PUT -H "Authorization: Bearer $TOKEN" -H "x-ms-version: 2021-08-06" \
-  "https://127.0.0.1:$PORT/devstoreaccount1/$CONTAINER?restype=container"
-echo "azurite: https://127.0.0.1:$PORT/devstoreaccount1/$CONTAINER"
+for CONTAINER in $CONTAINERS; do
+  curl -s -o /dev/null -X PUT -H "Authorization: Bearer $TOKEN" -H "x-ms-version: 2021-08-06" \
+    "https://127.0.0.1:$PORT/devstoreaccount1/$CONTAINER?restype=container"
+done
+echo "azurite: https://127.0.0.1:$PORT/devstoreaccount1/{$CONTAINERS}"

@@ -20,7 +20,7 @@ var options = new SmtpServerOptionsBuilder()
 
 var services = new SmtpServer.ComponentModel.ServiceProvider();
 services.Add(new FolderMessageStore(Setting("SMTP_MAIL_DIR", ".run/mail")));
-services.Add(new SenderAuthenticator(Setting("SMTP_USER", "reports@bihub.local"), Setting("SMTP_PASSWORD", "smtp-password")));
+services.Add(new SenderAuthenticator(Setting("SMTP_USER", "bihub@localhost"), Setting("SMTP_PASSWORD", "bihub")));
 Console.WriteLine("SMTP stand-in listening");
 await new SmtpServer.SmtpServer(options, services).StartAsync(CancellationToken.None);
 
