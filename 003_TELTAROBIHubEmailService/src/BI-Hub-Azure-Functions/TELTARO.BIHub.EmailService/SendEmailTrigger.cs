@@ -24,7 +24,7 @@ namespace TELTARO.BIHub.EmailService
     public SendEmailTrigger()
     {
       var builder = new ConfigurationBuilder()
-      .SetBasePath(@"C:\home\site\wwwroot")
+      .SetBasePath(Environment.GetEnvironmentVariable("AzureWebJobsScriptRoot") ?? AppContext.BaseDirectory)
       .AddJsonFile("host.json", optional: false, reloadOnChange: true)
       .AddEnvironmentVariables();
 
