@@ -111,7 +111,7 @@ namespace TELTARO.BIHub.API.Controllers
         ///   Confirms to user tenant.
         /// </summary>
         [HttpPost]
-        [Route("{reportId}")]
+        [Route("{reportId:guid}")]
         [UserIdHeader]
         [MapToApiVersion(1.0)]
         [ProducesResponseType(StatusCodes.Status200OK, Type = typeof(Report))]

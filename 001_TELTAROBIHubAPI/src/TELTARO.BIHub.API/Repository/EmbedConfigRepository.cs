@@ -1,5 +1,6 @@
 using Microsoft.PowerBI.Api;
 using Microsoft.PowerBI.Api.Models;
+using Microsoft.Rest;
 using System.Net;
 using TELTARO.BIHub.API.Common;
 using TELTARO.BIHub.API.Interface;
@@ -37,7 +38,7 @@ namespace TELTARO.BIHub.API.Repository
             return new EmbedTokenResponse
             {
                 Report = report,
-                EmbedToken = await _powerBIClientWrapper.GenerateReportTokenInGroupAsync(client, tenantId, report.AssetId, request)
+                EmbedToken = await PowerBICall(_powerBIClientWrapper.GenerateReportTokenInGroupAsync(client, tenantId, report.AssetId, request))
             };
         }
 
@@ -52,7 +53,7 @@ namespace TELTARO.BIHub.API.Repository
                 throw new HttpRequestException(MessageConstants.INVALID_DASHBOARD_OR_INSUFFICIENT_PERMISSION, null, HttpStatusCode.Forbidden);
             }
             var client = await GetPowerBIClient(tenantId, user);
-            return await _powerBIClientWrapper.GenerateDashboardTokenInGroupAsync(client, tenantId, dashboardId, new GenerateTokenRequest(TokenAccessLevel.View));
+            return await PowerBICall(_powerBIClientWrapper.GenerateDashboardTokenInGroupAsync(client, tenantId, dashboardId, new GenerateTokenRequest(TokenAccessLevel.View)));
         }
 
         /// <summary>
@@ -70,7 +71,7 @@ namespace TELTARO.BIHub.API.Repository
                 datasets: new List<GenerateTokenRequestV2Dataset> { new(datasetId.ToString()) },
                 targetWorkspaces: new List<GenerateTokenRequestV2TargetWorkspace> { new(tenantId) },
                 identities: await GetIdentities(user, username, datasetId, datasetId.ToString()));
-            return await _powerBIClientWrapper.GenerateTokenAsync(client, request);
+            return await PowerBICall(_powerBIClientWrapper.GenerateTokenAsync(client, request));
         }
 
         /// <summary>
@@ -101,7 +102,7 @@ namespace TELTARO.BIHub.API.Repository
                     reports: assets.Reports.Select(r => new GenerateTokenRequestV2Report(r.AssetId, r.CanEdit)).ToList(),
                     targetWorkspaces: assets.Datasets.Any() ? new List<GenerateTokenRequestV2TargetWorkspace> { new(tenantId) } : null,
                     identities: identities.Any() ? identities : null);
-                result.EmbedToken = await _powerBIClientWrapper.GenerateTokenAsync(client, request);
+                result.EmbedToken = await PowerBICall(_powerBIClientWrapper.GenerateTokenAsync(client, request));
             }
 
             foreach (var dashboard in assets.Dashboards)
@@ -112,10 +113,22 @@ namespace TELTARO.BIHub.API.Repository
                     DisplayName = dashboard.AssetName,
                     WebUrl = dashboard.WebUrl,
                     EmbedUrl = dashboard.EmbedUrl,
-                    EmbedToken = await _powerBIClientWrapper.GenerateDashboardTokenInGroupAsync(client, tenantId, dashboard.AssetId, new GenerateTokenRequest(TokenAccessLevel.View))
+                    EmbedToken = await PowerBICall(_powerBIClientWrapper.GenerateDashboardTokenInGroupAsync(client, tenantId, dashboard.AssetId, new GenerateTokenRequest(TokenAccessLevel.View)))
                 });
             }
             return new List<AssetWithEmbedTokenV2> { result };
+        }
+
+        private static async Task<T> PowerBICall<T>(Task<T> call)
+        {
+            try
+            {
+                return await call;
+            }
+            catch (HttpOperationException ex)
+            {
+                throw new HttpRequestException(ResponseHandler.GetErrorMessage(ex), null, ex.Response.StatusCode);
+            }
         }
 
         private async Task<PowerBIClient> GetPowerBIClient(Guid tenantId, IUserDetails user)
