@@ -1,7 +1,8 @@
 #!/usr/bin/env bash
-# Starts the Admin API (002) on http://127.0.0.1:5102. Its licence check refuses every request here (see README).
+# Starts the stand-ins, then the Admin API (002) on http://127.0.0.1:5102. Its licence check refuses every request here (see README).
 set -euo pipefail
 cd "$(dirname "$0")/.."
+bash scripts/start-standins.sh
 # App Service app settings that the Azure libraries read from the environment: sign-in host (ARM credential),
 # ARM endpoint (PowerBIDedicated stand-in library) and managed identity (blob), all the Azure stand-in.
 export AZURE_AUTHORITY_HOST="${AZURE_AUTHORITY_HOST:-https://localhost:5443/tfp/bihub/}"
