@@ -5,6 +5,9 @@ using Microsoft.AspNetCore.Mvc.Testing;
 using MySqlConnector;
 using TELTARO.BIHub.API.Controllers;
 
+// the tests share one database and one Power BI stand-in (e.g. the single branding row): one class at a time
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace BIHub.Tests;
 
 /// <summary>
