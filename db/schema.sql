@@ -205,3 +205,15 @@ INSERT INTO Role (RoleId, RoleName, CanCreate, CanEdit, CanExport, CanView, IsEd
   (UUID(), 'Owner', 1, 1, 1, 1, 0),
   (UUID(), 'Contributor', 0, 1, 1, 1, 0),
   (UUID(), 'Viewer', 0, 0, 0, 1, 0);
+
+-- table types of the table-valued parameters (SqlClient sends TVP columns unnamed): the TDS stand-in names each
+-- TVP's columns after tvp_<Parameter>'s columns, in the order the code builds the DataTable
+CREATE OR REPLACE TABLE tvp_Assets (TenantAssetId TEXT, TenantId TEXT, AssetId TEXT, AssetType TEXT, CreatedDate DATETIME,
+  IsEffectiveIdentityRolesRequired BOOLEAN, AssetName TEXT, EmbedUrl TEXT, WebUrl TEXT, DatasetId TEXT, ReportType TEXT,
+  IsEffectiveIdentityRequired BOOLEAN, LastModifiedDate DATETIME, RolesSupported TEXT, ReportPages LONGTEXT);
+CREATE OR REPLACE TABLE tvp_TenantUsers (UserId TEXT, TenantId TEXT, RoleId TEXT);
+CREATE OR REPLACE TABLE tvp_AssetsWithRolesTable (AssetId TEXT);
+CREATE OR REPLACE TABLE tvp_UserGroupList (UserId TEXT);
+CREATE OR REPLACE TABLE tvp_AssetGroupList (AssetId TEXT);
+CREATE OR REPLACE TABLE tvp_AssetGroupRoleList (AssetId TEXT, RoleId TEXT, RlsRole TEXT);
+CREATE OR REPLACE TABLE tvp_ThemeIdType (ThemeId TEXT);

@@ -33,6 +33,7 @@ namespace TELTARO.BIHub.API.Admin.Common
         private readonly string storageAccountUrl;
         private readonly string subscriptionId;
         private readonly string resourceGroupName;
+        private readonly ClientSecretCredentialOptions armCredentialOptions;
         private readonly IPowerBIClientWrapper _powerBIClientWrapper;
 
         public TokenManager(IConfiguration configuration, IPowerBIClientWrapper powerBIClientWrapper)
@@ -51,6 +52,7 @@ namespace TELTARO.BIHub.API.Admin.Common
             storageAccountUrl = configuration["AzureBlob:BlobUrl"];
             resourceGroupName = configuration[configuration["CapacityDetails:ResourceGroupName"]];
             subscriptionId = configuration[configuration["CapacityDetails:SubscriptionId"]];
+            armCredentialOptions = configuration.GetSection("CapacityDetails:CredentialOptions").Get<ClientSecretCredentialOptions>();
             _powerBIClientWrapper = powerBIClientWrapper;
         }
 
@@ -115,7 +117,7 @@ namespace TELTARO.BIHub.API.Admin.Common
         {
             try
             {
-                var credentials = new ClientSecretCredential(tenantId.ToString(), clientId.ToString(), clientSecret);
+                var credentials = new ClientSecretCredential(tenantId.ToString(), clientId.ToString(), clientSecret, armCredentialOptions);
                 var armClient = new ArmClient(credentials);
                 return armClient;
             }
