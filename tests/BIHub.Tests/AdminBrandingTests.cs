@@ -8,8 +8,6 @@ using static BIHub.Tests.UserApiFixture;
 
 namespace BIHub.Tests;
 
-/// <summary>The single branding row is shared with the user API's branding test: tests that write it belong to this collection.</summary>
-
 public class AdminBrandingTests(AdminJobFactory factory) : IClassFixture<AdminJobFactory>
 {
     const string Png = "data:image/png;base64,iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg==";
