@@ -22,7 +22,7 @@ public class AdminJobFactory : AdminApiFactory
     static AdminJobFactory()
     {
         Environment.SetEnvironmentVariable("AZURE_RESOURCE_MANAGER_ENDPOINT", AzureUrl + "/");
-        Environment.SetEnvironmentVariable("IDENTITY_ENDPOINT", AzureUrl + "/msi/token");
+        Environment.SetEnvironmentVariable("IDENTITY_ENDPOINT", "http://127.0.0.1:5080/msi/token");
         Environment.SetEnvironmentVariable("IDENTITY_HEADER", "bihub-msi-secret");
     }
 }

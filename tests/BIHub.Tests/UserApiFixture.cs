@@ -32,7 +32,7 @@ public sealed class UserApiFixture : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
-        Environment.SetEnvironmentVariable("IDENTITY_ENDPOINT", AzureUrl + "/msi/token");
+        Environment.SetEnvironmentVariable("IDENTITY_ENDPOINT", "http://127.0.0.1:5080/msi/token"); // plain HTTP: 003's AppAuthentication fails the revocation check on HTTPS
         Environment.SetEnvironmentVariable("IDENTITY_HEADER", "bihub-msi-secret");
         var servicePrincipal = new HttpClient { BaseAddress = new Uri(AzureUrl) };
         servicePrincipal.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", await ServicePrincipalToken());

@@ -152,7 +152,7 @@ public class UserApiJobTests : IClassFixture<UserApiFixture>
         {
             subscriptionName = "Weekly sales", subject = "Sales", content = "See attached", subscribers = new[] { "ann@contoso.test", "bob@contoso.test" },
             schedule = "0 8 * * 1", isActive = true, reportPageName = "Overview",
-            startDateTime = DateTime.Today, endDateTime = DateTime.Today.AddMonths(3), timeZone = "UTC",
+            startDateTime = DateTime.Today, endDateTime = DateTime.Today.AddMonths(3), timeZone = "(UTC) Coordinated Universal Time",
         };
         var created = await Json(await Client.PostAsJsonAsync(path, subscription), HttpStatusCode.Created);
         var id = (string)created["reportSubscriptionId"];

@@ -79,7 +79,7 @@ public class UserApiRuleTests : IClassFixture<UserApiFixture>
         object Subscription(string schedule, string name, string[] subscribers) => new
         {
             subscriptionName = name, subject = "s", content = "c", subscribers, schedule, isActive = true,
-            startDateTime = DateTime.Today, endDateTime = DateTime.Today.AddDays(7), timeZone = "UTC",
+            startDateTime = DateTime.Today, endDateTime = DateTime.Today.AddDays(7), timeZone = "(UTC) Coordinated Universal Time",
         };
 
         await Refused(await _api.Client.PostAsJsonAsync(path, Subscription("every monday", "n", new[] { "ann@contoso.test" })), HttpStatusCode.BadRequest);
