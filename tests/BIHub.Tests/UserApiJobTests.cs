@@ -161,8 +161,11 @@ public class UserApiJobTests : IClassFixture<UserApiFixture>
         Assert.Equal(_api.Email, (string)listed["createdByUserEmail"]);
         Assert.Equal(2, listed["subscribers"].AsArray().Count);
 
-        await Json(await Client.PutAsJsonAsync($"{path}/{id}", subscription with { subscriptionName = "Monday sales" }));
-        Assert.Equal("Monday sales", (string)((JsonArray)await Json(await Client.GetAsync(path))).Single(s => (string)s["reportSubscriptionId"] == id)["subscriptionName"]);
+        await Json(await Client.PutAsJsonAsync($"{path}/{id}", new { subscriptionName = "Monday sales", isActive = true }));
+        var updated = ((JsonArray)await Json(await Client.GetAsync(path))).Single(s => (string)s["reportSubscriptionId"] == id);
+        Assert.Equal("Monday sales", (string)updated["subscriptionName"]);
+        Assert.Equal("0 8 * * 1", (string)updated["schedule"]);
+        Assert.Equal(2, updated["subscribers"].AsArray().Count);
 
         await Json(await Client.DeleteAsync($"{path}/{id}"));
         Assert.DoesNotContain(((JsonArray)await Json(await Client.GetAsync(path))).Select(s => (string)s["reportSubscriptionId"]), s => s == id);

@@ -151,7 +151,7 @@ namespace TELTARO.BIHub.API.Repository
                 {SQLConstants.BOOKMARK_STATE,(reportSubscription.BookmarkState.IsNullOrEmpty()?null:reportSubscription.BookmarkState) },
                 {SQLConstants.SUBJECT,(reportSubscription.Subject.IsNullOrEmpty()?null:reportSubscription.Subject) },
                 {SQLConstants.CONTENT,(reportSubscription.Content.IsNullOrEmpty()?null:reportSubscription.Content)},
-                {SQLConstants.SUBSCRIBERS,(reportSubscription.Subscribers.Count==0?null:string.Join(";",reportSubscription.Subscribers))},
+                {SQLConstants.SUBSCRIBERS,(reportSubscription.Subscribers.IsNullOrEmpty()?null:string.Join(";",reportSubscription.Subscribers))},
                 {SQLConstants.SCHEDULE,(reportSubscription.Schedule.IsNullOrEmpty()?null:reportSubscription.Schedule) },
                 {SQLConstants.IS_ACTIVE,reportSubscription.IsActive },
                 {SQLConstants.REPORT_PAGE_NAME,(reportSubscription.ReportPageName.IsNullOrEmpty()?null:reportSubscription.ReportPageName) },
