@@ -85,18 +85,9 @@ public sealed class UserApiFixture : IAsyncLifetime
         return (await response.Content.ReadFromJsonAsync<JsonNode>())?.AsObject();
     }
 
-    public static async Task Sql(string sql, params (string Name, object Value)[] parameters)
-    {
-        await using var connection = new MySqlConnection("Server=127.0.0.1;User ID=bihub;Password=bihub;Database=bihub");
-        await connection.OpenAsync();
-        await using var command = new MySqlCommand(sql, connection);
-        foreach (var (name, value) in parameters)
-        {
-            command.Parameters.AddWithValue(name, value is Guid g ? g.ToString() : value);
-        }
-        await command.ExecuteNonQueryAsync();
-    }
+    public static async Task Sql(string sql, params (string Name, object Value)[] parameters) => await SqlValue(sql, parameters);
 
+    /// <summary>Runs the SQL on the database behind the SQL stand-in; the first value it selects, if any.</summary>
     public static async Task<object> SqlValue(string sql, params (string Name, object Value)[] parameters)
     {
         await using var connection = new MySqlConnection("Server=127.0.0.1;User ID=bihub;Password=bihub;Database=bihub");
