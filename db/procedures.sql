@@ -197,9 +197,10 @@ BEGIN
     ORDER BY t.TenantName;
   ELSEIF StatementType = 'Insert' THEN
     INSERT INTO Tenant (TenantId, TenantName, ServicePrincipalProfileId) VALUES (TenantId, TenantName, ServicePrincipalProfileId);
-  ELSEIF StatementType = 'Update' THEN -- only what is sent changes; CapacityId Guid.Empty removes the capacity
+  ELSEIF StatementType = 'Update' THEN -- a rename or theme change keeps the capacity; a capacity update (neither sent)
+    -- stores CapacityId, Guid.Empty or NULL (workspace off its capacity) removing it
     UPDATE Tenant t SET t.TenantName = IFNULL(TenantName, t.TenantName), t.DefaultThemeId = IFNULL(DefaultThemeId, t.DefaultThemeId),
-      t.CapacityId = IF(CapacityId IS NULL, t.CapacityId, NULLIF(CapacityId, '00000000-0000-0000-0000-000000000000'))
+      t.CapacityId = IF(COALESCE(TenantName, DefaultThemeId) IS NULL, NULLIF(CapacityId, '00000000-0000-0000-0000-000000000000'), t.CapacityId)
     WHERE t.TenantId = TenantId;
     SELECT t.* FROM Tenant t WHERE t.TenantId = TenantId;
   ELSEIF StatementType = 'Delete' THEN
@@ -439,6 +440,15 @@ BEGIN
     INSERT INTO ExportHistory (ExportId, ReportId, TenantId, AssetType, ReportName, PageName, VisualName, ExportFormat,
       ExportResult, BookmarkState, BlobUrl)
     VALUES (ExportId, ReportId, TenantId, AssetType, ReportName, PageName, VisualName, ExportFormat, ExportResult, BookmarkState, BlobUrl);
+  END IF;
+END//
+
+CREATE OR REPLACE PROCEDURE UspActivityLogTable(StatementType TEXT, TraceEvent TEXT, TraceMessage TEXT, TraceId TEXT,
+  ParentId TEXT, RequestBody LONGTEXT, AuthUserId TEXT)
+BEGIN
+  IF StatementType = 'Insert' THEN
+    INSERT INTO ActivityLog (TraceEvent, TraceMessage, TraceId, ParentId, RequestBody, AuthUserId)
+    VALUES (TraceEvent, TraceMessage, TraceId, ParentId, RequestBody, AuthUserId);
   END IF;
 END//
 

@@ -34,4 +34,17 @@ public class AdminBrandingTests(AdminJobFactory factory) : IClassFixture<AdminJo
         Assert.Null(Ok(await Controller<BrandingDetailController>(factory).GetBrandingDetail()));
         Assert.Equal(404, Code(await Controller<BrandingDetailController>(factory).DeleteBrandingDetail()));
     }
+
+    [Fact]
+    public async Task A_logo_update_with_an_unknown_image_type_is_refused_and_keeps_the_logo()
+    {
+        await Sql("DELETE FROM BrandDetails");
+        var added = Ok(await Controller<BrandingDetailController>(factory).AddBrandingDetail(new PostBrandingModel { BrandName = "Contoso", Base64String = Png, ImageExtension = "png" }), 201);
+
+        Assert.Equal(400, Code(await Controller<BrandingDetailController>(factory).UpdateBrandingDetail(new PostBrandingModel { BrandName = "Contoso", Base64String = Png, ImageExtension = "tiff" })));
+
+        Assert.True(await BlobExists(added.LogoUrl));
+        var kept = Ok(await Controller<BrandingDetailController>(factory).GetBrandingDetail());
+        Assert.Equal((added.LogoUrl, "png"), (kept.LogoUrl, kept.ImageExtension));
+    }
 }

@@ -241,24 +241,31 @@ public class AdminJobTests(AdminJobFactory factory) : IClassFixture<AdminJobFact
     [Fact]
     public async Task J11_Themes_are_assigned_to_a_tenant_made_its_default_and_unassigned()
     {
-        var tenantId = await DbTenant();
+        var (tenantId, capacityId) = (await DbTenant(), Guid.NewGuid());
+        await Sql("UPDATE Tenant SET CapacityId = @c WHERE TenantId = @t", ("c", capacityId), ("t", tenantId));
         var (a, b) = (Ok(await C<ThemeController>().CreateTheme(new ThemeRequestBody { ThemeName = Name("Theme"), ThemeObject = ThemeObject() })),
                       Ok(await C<ThemeController>().CreateTheme(new ThemeRequestBody { ThemeName = Name("Theme"), ThemeObject = ThemeObject() })));
 
         Ok(await C<ThemeController>().AssignTheme(tenantId, [a.ThemeId, b.ThemeId]));
         Assert.Equal(2, Ok(await C<ThemeController>().GetThemes(tenantId)).Count);
-        Assert.Equal(a.ThemeId, Ok(await C<TenantController>().UpdateTenantTheme(tenantId, a.ThemeId)).DefaultThemeId);
+        var tenant = Ok(await C<TenantController>().UpdateTenantTheme(tenantId, a.ThemeId));
+        Assert.Equal((a.ThemeId, capacityId), (tenant.DefaultThemeId, tenant.CapacityId));
         Ok(await C<ThemeController>().UnassignTheme(tenantId, [a.ThemeId]));
         Assert.Equal([b.ThemeId], Ok(await C<ThemeController>().GetThemes(tenantId)).Select(t => t.ThemeId));
         Assert.Equal(404, Code(await C<ThemeController>().GetTheme(tenantId, a.ThemeId)));
     }
 
     [Fact]
-    public void J12_A_front_end_trace_is_logged()
+    public async Task J12_A_front_end_trace_is_logged()
     {
-        var result = C<TraceController>().LogTrace(new TraceLog { TraceEvent = "PageView", TraceMessage = "Report opened", TraceId = Guid.NewGuid().ToString(), RequestBody = new Dictionary<string, string> { ["page"] = "Overview" } });
+        var (traceId, userId) = (Guid.NewGuid().ToString(), Guid.NewGuid().ToString());
+        var result = C<TraceController>().LogTrace(new TraceLog { TraceEvent = "PageView", TraceMessage = "Report opened", TraceId = traceId, ParentId = "page-1", RequestBody = new Dictionary<string, string> { ["page"] = "Overview" }, authUserId = userId });
 
         Assert.Equal(201, Code(result));
+        object row; // the service writes without waiting
+        for (var tries = 0; (row = await SqlValue("SELECT CONCAT_WS('|', TraceEvent, TraceMessage, ParentId, RequestBody, AuthUserId) FROM ActivityLog WHERE TraceId = @t", ("t", traceId))) == null && tries < 50; tries++)
+            await Task.Delay(100);
+        Assert.Equal($"PageView|Report opened|page-1|{{\"page\":\"Overview\"}}|{userId}", row);
     }
 
     [Fact]
@@ -351,6 +358,17 @@ public class AdminJobTests(AdminJobFactory factory) : IClassFixture<AdminJobFact
     }
 
     [Fact]
+    public async Task A_workspace_taken_off_its_capacity_in_PowerBI_has_its_capacity_cleared_by_the_sync()
+    {
+        var tenant = await PbiTenant();
+        await Sql("UPDATE Tenant SET CapacityId = @c WHERE TenantId = @t", ("c", Guid.NewGuid()), ("t", tenant.TenantId));
+
+        Ok(await C<CapacityController>().RefreshCapacity(tenant.TenantId));
+
+        Assert.Equal(DBNull.Value, await SqlValue("SELECT CapacityId FROM Tenant WHERE TenantId = @t", ("t", tenant.TenantId)));
+    }
+
+    [Fact]
     public async Task J18_Tenants_are_created_listed_read_renamed_and_deleted()
     {
         var name = Name("Tenant");
@@ -412,7 +430,7 @@ public class AdminJobTests(AdminJobFactory factory) : IClassFixture<AdminJobFact
         var assets = JsonNode.Parse(JsonConvert.SerializeObject(Ok(await C<TenantController>().GetAssets(tenant.TenantId))));
         var report = assets["Reports"].AsArray().Single();
         Assert.Equal(("Sales report", "Overview", "Europe,Asia"), ((string)report["Name"], (string)report["Pages"][0]["name"], string.Join(",", report["DatasetDetails"]["Roles"].AsArray().Select(r => (string)r))));
-        Assert.Equal(("Board", "Sales"), ((string)assets["Dashboards"][0]["Name"], (string)assets["Datasets"][0]["Name"]));
+        Assert.Equal(("Board", "Sales", true), ((string)assets["Dashboards"][0]["Name"], (string)assets["Datasets"][0]["Name"], (bool)assets["Datasets"][0]["IsEffectiveIdentityRequired"]));
 
         Ok(await C<TenantController>().BindDataset(tenant.TenantId, reportId, datasetId));
         Assert.Equal(datasetId, Ok(await C<TenantController>().GetBindDataset(tenant.TenantId, reportId)).DatasetId);

@@ -78,6 +78,7 @@ namespace TELTARO.BIHub.API.Admin.Repository
                     asset.DatasetId = Convert.ToString(row["DatasetId"]);
                     asset.RolesSupported = Convert.ToString(row["RolesSupported"]);
                     asset.IsEffectiveIdentityRolesRequired = Convert.ToBoolean(row["IsEffectiveIdentityRolesRequired"]);
+                    asset.IsEffectiveIdentityRequired = Convert.ToBoolean(row["IsEffectiveIdentityRequired"]);
                     assets.Add(asset);
                 }
             }

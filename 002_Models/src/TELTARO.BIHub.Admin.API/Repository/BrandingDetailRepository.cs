@@ -148,15 +148,15 @@ namespace TELTARO.BIHub.API.Admin.Repository
             string imageUrl;
             try
             {
+                if (!MessageConstants.IMAGE_FORMATS_LIST.Contains(brandingModel.ImageExtension))
+                {
+                    throw new HttpRequestException(MessageConstants.INVALID_IMAGE_EXTENTION, null, HttpStatusCode.BadRequest);
+                }
+
                 var blobClient = _tokenManager.GetBlobClient(blobName);
                 var blobExists = await blobClient.DeleteIfExistsAsync();
                 if (blobExists)
                 {
-                    if (!MessageConstants.IMAGE_FORMATS_LIST.Contains(brandingModel.ImageExtension))
-                    {
-                        throw new HttpRequestException(MessageConstants.INVALID_IMAGE_EXTENTION, null, HttpStatusCode.BadRequest);
-                    }
-
                     var format = DateTime.UtcNow.ToString("ddMMyyyyHHmmss");
                     var newBlobName = $"{brandingModel.BrandName}-{format}.{brandingModel.ImageExtension.ToLower()}";
                     var blobClient2 = _tokenManager.GetBlobClient(newBlobName);

@@ -1,12 +1,13 @@
 using TELTARO.BIHub.API.Admin.Models;
 
-namespace TELTARO.BIHub.API.Admin.Interface;
-
-public interface IRoleRepository
+namespace TELTARO.BIHub.API.Admin.Interface
 {
-    Task<List<RoleModel>> GetRoles();
-    Task<RoleModel> GetRole(Guid roleId);
-    Task<string> AddRole(RoleView newRole);
-    Task<string> EditRole(RoleView roleToUpdate, Guid roleId);
-    Task DeleteRole(Guid roleId);
+    public interface IRoleRepository
+    {
+        Task<List<RoleModel>> GetRoles();
+        Task<RoleModel> GetRole(Guid roleId);
+        Task<string> AddRole(RoleView newRole);
+        Task<string> EditRole(RoleView roleToUpdate, Guid roleId);
+        Task DeleteRole(Guid roleId);
+    }
 }

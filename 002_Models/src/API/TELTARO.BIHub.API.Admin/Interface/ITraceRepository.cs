@@ -1,8 +1,9 @@
 using TELTARO.BIHub.API.Admin.Models;
 
-namespace TELTARO.BIHub.API.Admin.Interface;
-
-public interface ITraceRepository
+namespace TELTARO.BIHub.API.Admin.Interface
 {
-    Task LogTrace(TraceLog traceData);
+    public interface ITraceRepository
+    {
+        Task LogTrace(TraceLog traceData);
+    }
 }

@@ -1,8 +1,9 @@
 using TELTARO.BIHub.API.Admin.Models;
 
-namespace TELTARO.BIHub.API.Admin.Interface;
-
-public interface ITraceService
+namespace TELTARO.BIHub.API.Admin.Interface
 {
-    void LogTrace(TraceLog traceData);
+    public interface ITraceService
+    {
+        void LogTrace(TraceLog traceData);
+    }
 }

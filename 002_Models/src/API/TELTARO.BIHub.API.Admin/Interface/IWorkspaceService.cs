@@ -1,12 +1,13 @@
 using Microsoft.PowerBI.Api.Models;
 
-namespace TELTARO.BIHub.API.Admin.Interface;
-
-public interface IWorkspaceService
+namespace TELTARO.BIHub.API.Admin.Interface
 {
-    Task<Guid> CreateWorkspace(string workspaceName, Guid servicePrincipalProfileId);
-    Task DeleteWorkspace(Guid workspaceId, Guid servicePrincipalProfileId);
-    Task<Groups> GetAllWorkspaces();
-    Task<Group?> GetWorkspace(Guid servicePrincipleProfileId);
-    Task<Groups?> GetWorkspaceForMissingDataInDB(Guid servicePrincipleProfileId);
+    public interface IWorkspaceService
+    {
+        Task<Guid> CreateWorkspace(string workspaceName, Guid servicePrincipalProfileId);
+        Task DeleteWorkspace(Guid workspaceId, Guid servicePrincipalProfileId);
+        Task<Groups> GetAllWorkspaces();
+        Task<Group?> GetWorkspace(Guid servicePrincipleProfileId);
+        Task<Groups?> GetWorkspaceForMissingDataInDB(Guid servicePrincipleProfileId);
+    }
 }
