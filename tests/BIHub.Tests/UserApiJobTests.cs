@@ -102,18 +102,22 @@ public class UserApiJobTests : IClassFixture<UserApiFixture>
         Assert.Contains(((JsonArray)await Json(await Client.GetAsync("/reports?type=all"))).Select(r => (string)r["assetId"]), id => id == (string)edited["id"]);
     }
 
+    /// <summary>What an embed token is for: the stand-in writes its scope into the token.</summary>
+    private static JsonNode TokenScope(JsonNode embedToken) =>
+        JsonNode.Parse(Microsoft.IdentityModel.Tokens.Base64UrlEncoder.Decode(((string)embedToken["token"]).Split('.')[0]))["scope"];
+
     [Fact]
     public async Task J07_Embed_tokens_are_generated_for_report_dashboard_dataset_and_all_assets()
     {
         var report = await Json(await Client.PostAsJsonAsync("/reports/generateEmbedToken", new { reportId = _api.ReportId }));
-        Assert.False(string.IsNullOrEmpty((string)report["embedToken"]["token"]));
+        Assert.Equal(_api.ReportId.ToString(), (string)TokenScope(report["embedToken"])["reportId"]);
         Assert.Equal(_api.ReportId.ToString(), (string)report["report"]["assetId"]);
+        Assert.Equal(await UserApiFixture.SqlValue("SELECT EmbedUrl FROM Asset WHERE AssetId = @a", ("a", _api.ReportId)), (string)report["report"]["embedUrl"]);
 
         var dashboard = await Json(await Client.PostAsJsonAsync("/dashboards/generateEmbedToken", new { dashboardId = _api.DashboardId }));
+        Assert.Equal(_api.DashboardId.ToString(), (string)TokenScope(dashboard)["dashboardId"]);
         var dataset = await Json(await Client.PostAsJsonAsync("/datasets/generateEmbedTokenForCreate", new { datasetId = _api.DatasetId }));
-        var tokenRequest = await UserApiFixture.Azure.GetStringAsync($"/test/embedtokens/{dataset["tokenId"]}");
-        Assert.Contains(_api.DatasetId.ToString(), tokenRequest);
-        Assert.NotEqual((string)dashboard["token"], (string)dataset["token"]);
+        Assert.Equal(_api.DatasetId.ToString(), (string)TokenScope(dataset)["datasets"][0]);
 
         var assets = (JsonArray)await Json(await Client.PostAsync("/assetsWithEmbedToken", null));
         Assert.Contains(assets[0]["reports"].AsArray().Select(r => (string)r["assetId"]), id => id == _api.ReportId.ToString());
@@ -150,7 +154,7 @@ public class UserApiJobTests : IClassFixture<UserApiFixture>
         var path = $"/reports/{_api.ReportId}/subscriptions";
         var subscription = new
         {
-            subscriptionName = "Weekly sales", subject = "Sales", content = "See attached", subscribers = new[] { "ann@contoso.test", "bob@contoso.test" },
+            subscriptionName = "Weekly sales", subject = "Sales", content = "See attached", subscribers = new[] { "ann@contoso.test", " bob@contoso.test" },
             schedule = "0 8 * * 1", isActive = true, reportPageName = "Overview",
             startDateTime = DateTime.Today, endDateTime = DateTime.Today.AddMonths(3), timeZone = "(UTC) Coordinated Universal Time",
         };
@@ -159,13 +163,15 @@ public class UserApiJobTests : IClassFixture<UserApiFixture>
 
         var listed = ((JsonArray)await Json(await Client.GetAsync(path))).Single(s => (string)s["reportSubscriptionId"] == id);
         Assert.Equal(_api.Email, (string)listed["createdByUserEmail"]);
-        Assert.Equal(2, listed["subscribers"].AsArray().Count);
+        Assert.Equal(["ann@contoso.test", "bob@contoso.test"], listed["subscribers"].AsArray().Select(s => (string)s));
 
         await Json(await Client.PutAsJsonAsync($"{path}/{id}", new { subscriptionName = "Monday sales", isActive = true }));
         var updated = ((JsonArray)await Json(await Client.GetAsync(path))).Single(s => (string)s["reportSubscriptionId"] == id);
         Assert.Equal("Monday sales", (string)updated["subscriptionName"]);
         Assert.Equal("0 8 * * 1", (string)updated["schedule"]);
         Assert.Equal(2, updated["subscribers"].AsArray().Count);
+        await Json(await Client.PutAsJsonAsync($"{path}/{id}", new { subscribers = new[] { " carol@contoso.test" }, isActive = true }));
+        Assert.Equal("carol@contoso.test", (string)((JsonArray)await Json(await Client.GetAsync(path))).Single(s => (string)s["reportSubscriptionId"] == id)["subscribers"][0]);
 
         await Json(await Client.DeleteAsync($"{path}/{id}"));
         Assert.DoesNotContain(((JsonArray)await Json(await Client.GetAsync(path))).Select(s => (string)s["reportSubscriptionId"]), s => s == id);

@@ -94,9 +94,9 @@ namespace TELTARO.BIHub.API.Service
 
             List<string> invalidEmail = new List<string>();
 
+            reportSubscription.Subscribers = reportSubscription.Subscribers.ConvertAll(subscriber => subscriber.Replace(" ", ""));
             reportSubscription.Subscribers.ForEach(subscriber =>
             {
-                subscriber.Replace(" ", "");
                 if (!IsValidEmail(subscriber))
                 {
                     invalidEmail.Add(subscriber);
@@ -144,6 +144,7 @@ namespace TELTARO.BIHub.API.Service
             }
             List<string> invalidEmail = new List<string>();
 
+            reportSubscription.Subscribers = reportSubscription.Subscribers?.ConvertAll(subscriber => subscriber.Replace(" ", ""));
             reportSubscription.Subscribers?.ForEach(subscriber =>
             {
                 if (!IsValidEmail(subscriber))

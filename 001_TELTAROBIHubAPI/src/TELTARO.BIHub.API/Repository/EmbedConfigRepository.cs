@@ -26,7 +26,7 @@ namespace TELTARO.BIHub.API.Repository
         /// </summary>
         public async Task<EmbedTokenResponse> GetReportEmbedToken(Guid tenantId, IUserDetails user, EmbedConfigReportRequestBody requestBody, string username)
         {
-            var report = await user.Asset(requestBody.ReportId);
+            var report = (await _assetRepository.GetAssetsFromDb(tenantId, user.GetUserId())).Reports.Find(r => r.AssetId == requestBody.ReportId);
             if (report == null || !report.CanView || report.AssetType != MessageConstants.ASSET_TYPE_REPORT)
             {
                 throw new HttpRequestException(MessageConstants.INVALID_REPORT_OR_INSUFFICIENT_PERMISSION, null, HttpStatusCode.Forbidden);
@@ -34,7 +34,6 @@ namespace TELTARO.BIHub.API.Repository
             var client = await GetPowerBIClient(tenantId, user);
             var identities = await GetIdentities(user, username, report.AssetId, report.BindedDatasetId ?? report.DatasetId);
             var request = new GenerateTokenRequest(report.CanEdit ? TokenAccessLevel.Edit : TokenAccessLevel.View, identities: identities);
-            report.TenantId = tenantId;
             return new EmbedTokenResponse
             {
                 Report = report,
@@ -50,7 +49,7 @@ namespace TELTARO.BIHub.API.Repository
             var dashboard = await user.Asset(dashboardId);
             if (dashboard == null || !dashboard.CanView || dashboard.AssetType != MessageConstants.ASSET_TYPE_DASHBOARD)
             {
-                throw new HttpRequestException(MessageConstants.INVALID_DASHBOARD_OR_INSUFFICIENT_PERMISSION, null, HttpStatusCode.Forbidden);
+                throw new HttpRequestException(MessageConstants.INVALID_DASHBOARD_OR_INSUFFICIENT_PERMISSION + $" '{dashboardId}'", null, HttpStatusCode.Forbidden);
             }
             var client = await GetPowerBIClient(tenantId, user);
             return await PowerBICall(_powerBIClientWrapper.GenerateDashboardTokenInGroupAsync(client, tenantId, dashboardId, new GenerateTokenRequest(TokenAccessLevel.View)));
@@ -64,7 +63,7 @@ namespace TELTARO.BIHub.API.Repository
             var dataset = await user.Asset(datasetId);
             if (dataset == null || !dataset.CanCreate || dataset.AssetType != MessageConstants.ASSET_TYPE_DATASET)
             {
-                throw new HttpRequestException(MessageConstants.INSUFFICIENT_DATASET_CREATE_PERMISSION, null, HttpStatusCode.Forbidden);
+                throw new HttpRequestException(MessageConstants.INSUFFICIENT_DATASET_CREATE_PERMISSION + $" '{datasetId}'", null, HttpStatusCode.Forbidden);
             }
             var client = await GetPowerBIClient(tenantId, user);
             var request = new GenerateTokenRequestV2(
