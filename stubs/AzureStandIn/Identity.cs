@@ -1,5 +1,4 @@
 // Stand-in for Azure AD (Microsoft identity platform) and the App Service managed-identity endpoint: client-credentials tokens, OIDC metadata, JWKS, test user tokens.
-using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
@@ -7,7 +6,7 @@ using System.Text.Json.Nodes;
 
 namespace AzureStandIn
 {
-    /// <summary>Issues and checks RS256 JWTs. The key is made at first start and kept in Identity:SigningKeyFile, so that
+    /// <summary>Issues and checks RS256 JWTs. The key is made at first start and kept in the certificate folder, so that
     /// tokens and the APIs' cached signing keys survive a restart of this service.</summary>
     public sealed class Tokens
     {
@@ -17,8 +16,6 @@ namespace AzureStandIn
         public string PublicUrl { get; }
         public string TenantId { get; }
         public string Policy { get; }
-        /// <summary>Users seen by /test/usertoken (e-mail → object id); Power BI reports them as a member's graphId.</summary>
-        public ConcurrentDictionary<string, string> Users { get; } = new(StringComparer.OrdinalIgnoreCase);
 
         public Tokens(IConfiguration config)
         {
@@ -26,7 +23,7 @@ namespace AzureStandIn
             PublicUrl = (config["StandIn:PublicUrl"] ?? "https://localhost:5443").TrimEnd('/');
             TenantId = config["Identity:TenantId"] ?? "00000000-0000-0000-0000-0000000000aa";
             Policy = config["Identity:Policy"] ?? "bihub";
-            var keyFile = config["Identity:SigningKeyFile"] ?? Path.Combine(config["CertDir"], "token-signing-key.pem");
+            var keyFile = Path.Combine(config["CertDir"], "token-signing-key.pem");
             if (File.Exists(keyFile)) _rsa.ImportFromPem(File.ReadAllText(keyFile));
             else
             {
@@ -41,7 +38,7 @@ namespace AzureStandIn
         public string Issuer(string policy, string tenant) => Authority(policy, tenant) + "/v2.0";
         public string StsIssuer => $"https://sts.windows.net/{TenantId}/";
 
-        /// <summary>Configured app registrations (Identity:Apps:n:{ClientId,ClientSecret,ClientSecrets[],ObjectId,DisplayName}).</summary>
+        /// <summary>Configured app registrations (Identity:Apps:n:{ClientId,ClientSecrets[],ObjectId,DisplayName}).</summary>
         public IConfigurationSection App(string clientId)
             => _config.GetSection("Identity:Apps").GetChildren().FirstOrDefault(a => string.Equals(a["ClientId"], clientId, StringComparison.OrdinalIgnoreCase));
 
@@ -119,35 +116,26 @@ namespace AzureStandIn
                 authorization_endpoint = t.Authority(policy, tenant) + "/oauth2/v2.0/authorize",
                 token_endpoint = t.Authority(policy, tenant) + "/oauth2/v2.0/token",
                 jwks_uri = t.Authority(policy, tenant) + "/discovery/v2.0/keys",
-                response_types_supported = new[] { "code", "id_token", "token" },
-                subject_types_supported = new[] { "pairwise" },
-                id_token_signing_alg_values_supported = new[] { "RS256" },
-                token_endpoint_auth_methods_supported = new[] { "client_secret_post", "client_secret_basic" },
             }));
             app.MapGet("/tfp/{policy}/{tenant}/discovery/v2.0/keys", () => Results.Json(t.Jwks()));
 
-            // App Service managed identity: 2019-08-01 (IDENTITY_ENDPOINT + X-IDENTITY-HEADER) and 2017-09-01 (MSI_ENDPOINT + Secret).
+            // App Service managed identity: 2019-08-01 (IDENTITY_ENDPOINT + X-IDENTITY-HEADER).
             app.MapGet("/msi/token", (HttpRequest req) =>
             {
                 var mi = cfg.GetSection("Identity:ManagedIdentity");
                 var version = req.Query["api-version"].ToString();
-                var secret = version == "2017-09-01" ? req.Headers["Secret"].ToString() : req.Headers["X-IDENTITY-HEADER"].ToString();
-                if (version is not ("2019-08-01" or "2017-09-01"))
+                var secret = req.Headers["X-IDENTITY-HEADER"].ToString();
+                if (version != "2019-08-01")
                     return Results.Json(new { statusCode = 400, message = $"Unsupported api-version '{version}'" }, statusCode: 400);
                 if (secret != mi["Secret"])
                     return Results.Json(new { statusCode = 401, message = "Missing or wrong identity header" }, statusCode: 401);
                 var resource = req.Query["resource"].ToString();
                 if (string.IsNullOrEmpty(resource))
                     return Results.Json(new { statusCode = 400, message = "The resource query parameter is required" }, statusCode: 400);
-                var clientId = req.Query["client_id"].ToString() is { Length: > 0 } c ? c : req.Query["clientid"].ToString();
-                if (clientId.Length > 0 && !string.Equals(clientId, mi["ClientId"], StringComparison.OrdinalIgnoreCase))
-                    return Results.Json(new { statusCode = 400, message = $"No managed identity with client id '{clientId}'" }, statusCode: 400);
 
                 var storage = resource.TrimEnd('/').Equals("https://storage.azure.com", StringComparison.OrdinalIgnoreCase);
                 var (token, exp) = t.Issue(storage ? t.StsIssuer : t.Issuer(t.Policy, t.TenantId), resource, TimeSpan.FromHours(1), AppClaims(mi["ClientId"], mi["ObjectId"], "1.0"));
-                // 2019: expires_on in Unix seconds; 2017: the date form AppAuthentication's older clients read.
-                var expiresOn = version == "2019-08-01" ? exp.ToUnixTimeSeconds().ToString() : exp.ToString("MM/dd/yyyy HH:mm:ss +00:00", System.Globalization.CultureInfo.InvariantCulture);
-                return Results.Json(new { access_token = token, expires_on = expiresOn, resource, token_type = "Bearer", client_id = mi["ClientId"] });
+                return Results.Json(new { access_token = token, expires_on = exp.ToUnixTimeSeconds().ToString(), resource, token_type = "Bearer", client_id = mi["ClientId"] });
             });
 
             // Tests and tries: a signed-in user's access token for the APIs.
@@ -155,15 +143,12 @@ namespace AzureStandIn
             {
                 var b = await Http.Body(req);
                 var email = b.Str("email") ?? throw ApiError.Bad("email is required");
-                var oid = b.GuidOf("objectId")?.ToString() ?? t.Users.GetValueOrDefault(email) ?? NameGuid(email).ToString();
-                t.Users[email] = oid;
-                var name = b.Str("name") ?? email.Split('@')[0];
-                var (token, exp) = t.Issue(t.Issuer(t.Policy, t.TenantId), b.Str("audience") ?? cfg["Identity:ApiAudience"] ?? "api://bihub-api",
-                    TimeSpan.FromMinutes(b.IntOf("lifetimeMinutes") ?? 60), new Dictionary<string, object>
-                    {
-                        ["oid"] = oid, ["sub"] = oid, ["email"] = email, ["upn"] = email, ["preferred_username"] = email, ["name"] = name,
-                        ["scp"] = b.Str("scope") ?? "access_as_user", ["azp"] = cfg["Identity:ClientAppId"] ?? "bihub-web", ["ver"] = "2.0", ["idtyp"] = "user",
-                    });
+                var oid = NameGuid(email).ToString();
+                var (token, exp) = t.Issue(t.Issuer(t.Policy, t.TenantId), cfg["Identity:ApiAudience"] ?? "api://bihub-api", TimeSpan.FromHours(1), new Dictionary<string, object>
+                {
+                    ["oid"] = oid, ["sub"] = oid, ["email"] = email, ["upn"] = email, ["preferred_username"] = email, ["name"] = email.Split('@')[0],
+                    ["scp"] = "access_as_user", ["ver"] = "2.0", ["idtyp"] = "user",
+                });
                 return Results.Json(new { access_token = token, token_type = "Bearer", expires_in = (int)(exp - DateTimeOffset.UtcNow).TotalSeconds, objectId = oid, email });
             }));
         }
@@ -189,16 +174,11 @@ namespace AzureStandIn
             if (!req.HasFormContentType) return Fail(400, "invalid_request", 900144, "The request body must contain the parameter 'grant_type'.");
             var form = await req.ReadFormAsync();
             string clientId = form["client_id"], secret = form["client_secret"];
-            if (req.Headers.Authorization.ToString() is var auth && auth.StartsWith("Basic ", StringComparison.OrdinalIgnoreCase))
-            {
-                var pair = Encoding.UTF8.GetString(Convert.FromBase64String(auth[6..].Trim())).Split(':', 2);
-                clientId = Uri.UnescapeDataString(pair[0]); secret = Uri.UnescapeDataString(pair.ElementAtOrDefault(1) ?? "");
-            }
             if (form["grant_type"] != "client_credentials")
                 return Fail(400, "unsupported_grant_type", 70003, $"The app requested an unsupported grant type '{form["grant_type"]}'.");
             var app = t.App(clientId);
             if (app == null) return Fail(400, "unauthorized_client", 700016, $"Application with identifier '{clientId}' was not found in the directory '{tenant}'.");
-            if (string.IsNullOrEmpty(secret) || (secret != app["ClientSecret"] && !app.GetSection("ClientSecrets").GetChildren().Any(c => c.Value == secret)))
+            if (string.IsNullOrEmpty(secret) || !app.GetSection("ClientSecrets").GetChildren().Any(c => c.Value == secret))
                 return Fail(401, "invalid_client", 7000215, "Invalid client secret provided.");
             var scopes = form["scope"].ToString().Split(' ', StringSplitOptions.RemoveEmptyEntries);
             var scope = scopes.FirstOrDefault(s => s.EndsWith("/.default", StringComparison.Ordinal));

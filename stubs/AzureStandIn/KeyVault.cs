@@ -1,7 +1,4 @@
 // Stand-in for Azure Key Vault (secrets, read only): the bearer challenge, then the secret bundle; values from this service's settings (KeyVault:Secrets).
-using System.Security.Cryptography;
-using System.Text;
-
 namespace AzureStandIn
 {
     public static class KeyVaultRoutes
@@ -12,8 +9,8 @@ namespace AzureStandIn
             var secrets = app.Configuration.GetSection("KeyVault:Secrets");
             var created = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 
-            // GET /secrets/{name}/?api-version=7.x (latest; the v3 client adds the trailing slash) or /secrets/{name}/{version}
-            app.MapGet("/secrets/{name}/{version?}", (string name, string version, HttpRequest req, HttpResponse res) =>
+            // GET /secrets/{name}/?api-version=7.x (the latest version; the v3 client adds the trailing slash)
+            app.MapGet("/secrets/{name}", (string name, HttpRequest req, HttpResponse res) =>
             {
                 if (string.IsNullOrEmpty(req.Query["api-version"]))
                     return Error(400, "BadParameter", "The 'api-version' query parameter is required");
@@ -24,12 +21,11 @@ namespace AzureStandIn
                     return Error(401, "Unauthorized", claims == null ? $"AKV10000: Request is missing a Bearer or PoP token ({why})." : "AKV10022: Invalid audience.");
                 }
                 var value = secrets[name];
-                var current = value == null ? null : Convert.ToHexStringLower(SHA256.HashData(Encoding.UTF8.GetBytes(name + "\n" + value)))[..32];
-                if (value == null || (!string.IsNullOrEmpty(version) && version != current))
-                    return Error(404, "SecretNotFound", $"A secret with (name/id) {name}{(string.IsNullOrEmpty(version) ? "" : "/" + version)} was not found in this key vault.");
+                if (value == null)
+                    return Error(404, "SecretNotFound", $"A secret with (name/id) {name} was not found in this key vault.");
                 return Results.Json(new
                 {
-                    value, id = $"{req.Scheme}://{req.Host}/secrets/{name}/{current}",
+                    value, id = $"{req.Scheme}://{req.Host}/secrets/{name}/{created}",
                     attributes = new { enabled = true, created, updated = created, recoveryLevel = "Recoverable+Purgeable" },
                     tags = new Dictionary<string, string>(),
                 });

@@ -6,7 +6,7 @@ namespace AzureStandIn
     public static class PowerBIRoutes
     {
         private static readonly string[] AccessRights = ["Admin", "Member", "Contributor", "Viewer", "None"];
-        private static readonly string[] Formats = ["PDF", "PPTX", "PNG", "XLSX", "CSV", "DOCX"];
+        private static readonly string[] Formats = ["PDF", "PPTX", "PNG", "XLSX", "CSV"];
 
         public static void Map(WebApplication app)
         {
@@ -112,14 +112,14 @@ namespace AzureStandIn
                 var m = new Member { Identifier = id, PrincipalType = type, AccessRight = right };
                 if (type.Equals("User", StringComparison.OrdinalIgnoreCase))
                 {
-                    m.PrincipalType = "User"; m.Email = b.Str("emailAddress") ?? id; m.DisplayName = b.Str("displayName") ?? m.Email;
-                    m.GraphId = b.Str("graphId") ?? t.Users.GetValueOrDefault(m.Email) ?? IdentityRoutes.NameGuid(m.Email).ToString();
+                    m.PrincipalType = "User"; m.Email = b.Str("emailAddress") ?? id; m.DisplayName = m.Email;
+                    m.GraphId = IdentityRoutes.NameGuid(m.Email).ToString();
                 }
                 else
                 {
                     m.GraphId = id;
                     if (Guid.TryParse(id, out var pid) && s.Profiles.FirstOrDefault(p => p.Id == pid) is { } profile) { m.ProfileId = pid; m.DisplayName = profile.DisplayName; }
-                    else m.DisplayName = b.Str("displayName") ?? app.Configuration.GetSection("Identity:Apps").GetChildren().FirstOrDefault(a => a["ObjectId"] == id)?["DisplayName"];
+                    else m.DisplayName = app.Configuration.GetSection("Identity:Apps").GetChildren().FirstOrDefault(a => a["ObjectId"] == id)?["DisplayName"];
                 }
                 w.Members.Add(m);
                 return Ok();
@@ -127,7 +127,7 @@ namespace AzureStandIn
             api.MapPut("groups/{g:guid}/users", (HttpContext ctx, Guid g) => Run(ctx, (c, b) =>
             {
                 var w = s.Group(c, g);
-                var id = b.Str("identifier") ?? b.Str("emailAddress") ?? throw ApiError.Bad("identifier is required");
+                var id = b.Str("identifier") ?? throw ApiError.Bad("identifier is required");
                 var m = w.Members.FirstOrDefault(x => x.Identifier.Equals(id, StringComparison.OrdinalIgnoreCase)) ?? throw ApiError.NotFound("Workspace member", id);
                 m.AccessRight = Right(b);
                 return Ok();
@@ -152,7 +152,7 @@ namespace AzureStandIn
                 var name = b.Str("name") is { Length: > 0 } n ? n : throw ApiError.Bad("name is required");
                 var target = b.GuidOf("targetWorkspaceId") is Guid tw && tw != Guid.Empty ? s.Group(c, tw).Id : g;
                 var model = b.Str("targetModelId") is { Length: > 0 } mid ? (s.VisibleDataset(c, mid) ?? throw ApiError.NotFound("Dataset", mid)).Id : source.DatasetId;
-                var copy = new PbiReport { Id = Guid.NewGuid(), GroupId = target, Name = name, DatasetId = model, ReportType = source.ReportType, Pages = source.Pages.ToList(), FailExport = source.FailExport };
+                var copy = new PbiReport { Id = Guid.NewGuid(), GroupId = target, Name = name, DatasetId = model, ReportType = source.ReportType, Pages = source.Pages.ToList() };
                 s.Reports.Add(copy);
                 return Ok(s.Json(copy));
             }));
@@ -176,11 +176,9 @@ namespace AzureStandIn
             api.MapPost("groups/{g:guid}/reports/{r:guid}/GenerateToken", (HttpContext ctx, Guid g, Guid r) => Run(ctx, (c, b) =>
             {
                 var report = s.Report(c, g, r);
-                var datasetId = b.Str("datasetId") ?? report.DatasetId;
-                var ds = s.VisibleDataset(c, datasetId);
-                if (ds == null && b.Str("datasetId") != null) throw ApiError.NotFound("Dataset", datasetId);
+                var ds = s.VisibleDataset(c, report.DatasetId);
                 s.CheckIdentities(b, ds == null ? [] : [ds]);
-                return Token(s.IssueEmbedToken("report", b, new { groupId = g, reportId = r, datasetId }));
+                return Token(s.IssueEmbedToken("report", b, new { groupId = g, reportId = r, datasetId = report.DatasetId }));
             }));
             api.MapPost("groups/{g:guid}/dashboards/{d:guid}/GenerateToken", (HttpContext ctx, Guid g, Guid d) => Run(ctx, (c, b) =>
             { Dash(c, g, d); return Token(s.IssueEmbedToken("dashboard", b, new { groupId = g, dashboardId = d })); }));
@@ -236,32 +234,19 @@ namespace AzureStandIn
             api.MapGet("capacities", (HttpContext ctx, CancellationToken _) => Run(ctx, (c, _) => Ok(PowerBIState.List(s.Capacities.Select(PowerBIState.Json), Ctx + "capacities"))));
 
             // ARM (management plane) for the Azure.ResourceManager.PowerBIDedicated replacement: any token from this service; api-version required.
-            Task<IResult> Arm(HttpContext ctx, Func<JsonObject, IResult> f) => Http.Guard(async () =>
+            Task<IResult> Arm(HttpContext ctx, Func<IResult> f) => Http.Guard(() =>
             {
                 if (t.FromRequest(ctx.Request, out var why) == null)
                     throw new ApiError(401, "AuthenticationFailed", $"Authentication failed: {why}");
                 if (string.IsNullOrEmpty(ctx.Request.Query["api-version"])) throw new ApiError(400, "MissingApiVersionParameter", "The api-version query parameter (?api-version=) is required for all requests.");
-                var body = ctx.Request.ContentLength > 0 ? await Http.Body(ctx.Request) : new JsonObject();
-                lock (s.Gate) return f(body);
+                lock (s.Gate) return f();
             });
             PbiCapacity ArmCap(string sub, string rg, string name) => s.Capacities.FirstOrDefault(x => Eq(x.Subscription, sub) && Eq(x.ResourceGroup, rg) && Eq(x.Name, name))
                 ?? throw new ApiError(404, "ResourceNotFound", $"The Resource 'Microsoft.PowerBIDedicated/capacities/{name}' under resource group '{rg}' was not found.");
             const string Rp = "/subscriptions/{sub}/resourceGroups/{rg}/providers/Microsoft.PowerBIDedicated/capacities";
-            app.MapGet("/subscriptions/{sub}/providers/Microsoft.PowerBIDedicated/capacities", (HttpContext ctx, string sub) => Arm(ctx, _ =>
-                Ok(new { value = s.Capacities.Where(x => Eq(x.Subscription, sub)).Select(PowerBIState.ArmJson).ToList() })));
-            app.MapGet(Rp, (HttpContext ctx, string sub, string rg) => Arm(ctx, _ =>
+            app.MapGet(Rp, (HttpContext ctx, string sub, string rg) => Arm(ctx, () =>
                 Ok(new { value = s.Capacities.Where(x => Eq(x.Subscription, sub) && Eq(x.ResourceGroup, rg)).Select(PowerBIState.ArmJson).ToList() })));
-            app.MapGet(Rp + "/{name}", (HttpContext ctx, string sub, string rg, string name) => Arm(ctx, _ => Ok(PowerBIState.ArmJson(ArmCap(sub, rg, name)))));
-            app.MapPut(Rp + "/{name}", (HttpContext ctx, string sub, string rg, string name) => Arm(ctx, b =>
-            {
-                var cap = s.Capacities.FirstOrDefault(x => Eq(x.Subscription, sub) && Eq(x.ResourceGroup, rg) && Eq(x.Name, name));
-                var created = cap == null;
-                cap ??= AddCapacity(s, new JsonObject { ["name"] = name, ["subscriptionId"] = sub, ["resourceGroup"] = rg });
-                cap.Region = b.Str("location") ?? cap.Region;
-                cap.Sku = (b.Get("sku") as JsonObject)?.Str("name") ?? cap.Sku;
-                return Results.Json(PowerBIState.ArmJson(cap), statusCode: created ? 201 : 200);
-            }));
-            app.MapPost(Rp + "/{name}/{action:regex(^(resume|suspend)$)}", (HttpContext ctx, string sub, string rg, string name, string action) => Arm(ctx, _ =>
+            app.MapPost(Rp + "/{name}/{action:regex(^(resume|suspend)$)}", (HttpContext ctx, string sub, string rg, string name, string action) => Arm(ctx, () =>
             {
                 var cap = ArmCap(sub, rg, name);
                 cap.ArmState = action.Equals("resume", StringComparison.OrdinalIgnoreCase) ? "Succeeded" : "Paused";
@@ -286,14 +271,12 @@ namespace AzureStandIn
             {
                 var p = b.GuidOf("profileId");
                 if (p != null && !s.Profiles.Any(x => x.Id == p)) throw ApiError.NotFound("Profile", p);
-                var w = s.AddGroup(b.Str("name"), p == null ? null : new Caller(null, null, true, p));
-                if (b.GuidOf("id") is Guid id) w.Id = id;
-                return s.Json(w);
+                return s.Json(s.AddGroup(b.Str("name"), p == null ? null : new Caller(null, null, true, p)));
             }));
             app.MapPost("/test/groups/{g:guid}/datasets", (HttpRequest req, Guid g) => Seed(req, b =>
             {
                 AnyGroup(g);
-                var d = new PbiDataset { Id = b.GuidOf("id")?.ToString() ?? Guid.NewGuid().ToString(), GroupId = g, Name = b.Str("name") ?? throw ApiError.Bad("name is required"),
+                var d = new PbiDataset { Id = Guid.NewGuid().ToString(), GroupId = g, Name = b.Str("name") ?? throw ApiError.Bad("name is required"),
                     Roles = b.Arr("roles").Select(x => x.ToString()).ToList() };
                 s.Datasets.Add(d);
                 return s.Json(d);
@@ -303,9 +286,9 @@ namespace AzureStandIn
                 AnyGroup(g);
                 var r = new PbiReport
                 {
-                    Id = b.GuidOf("id") ?? Guid.NewGuid(), GroupId = g, Name = b.Str("name") ?? throw ApiError.Bad("name is required"),
-                    DatasetId = b.Str("datasetId") ?? "", ReportType = b.Str("reportType") ?? "PowerBIReport", FailExport = b.Str("failExport") == "true",
-                    Pages = b.Arr("pages").Select(p => p is JsonObject o ? (o.Str("name"), o.Str("displayName") ?? o.Str("name")) : (p.ToString(), p.ToString())).ToList(),
+                    Id = Guid.NewGuid(), GroupId = g, Name = b.Str("name") ?? throw ApiError.Bad("name is required"),
+                    DatasetId = b.Str("datasetId") ?? "", ReportType = b.Str("reportType") ?? "PowerBIReport",
+                    Pages = b.Arr("pages").Select(p => (p.ToString(), p.ToString())).ToList(),
                 };
                 s.Reports.Add(r);
                 return s.Json(r);
@@ -313,15 +296,11 @@ namespace AzureStandIn
             app.MapPost("/test/groups/{g:guid}/dashboards", (HttpRequest req, Guid g) => Seed(req, b =>
             {
                 AnyGroup(g);
-                var d = new PbiDashboard { Id = b.GuidOf("id") ?? Guid.NewGuid(), GroupId = g, DisplayName = b.Str("displayName") ?? b.Str("name") ?? throw ApiError.Bad("displayName is required") };
+                var d = new PbiDashboard { Id = Guid.NewGuid(), GroupId = g, DisplayName = b.Str("displayName") ?? throw ApiError.Bad("displayName is required") };
                 s.Dashboards.Add(d);
                 return s.Json(d);
             }));
             app.MapPost("/test/capacities", (HttpRequest req) => Seed(req, b => PowerBIState.Json(AddCapacity(s, b))));
-            app.MapGet("/test/embedtokens/{id:guid}", (Guid id) =>
-            {
-                lock (s.Gate) return s.EmbedTokens.TryGetValue(id, out var e) ? Results.Json(new { e.TokenId, e.Kind, e.Expiration, e.Token, request = e.Request }) : ApiError.NotFound("Embed token", id).ToResult();
-            });
             app.MapGet("/test/state", () =>
             {
                 lock (s.Gate) return Results.Json(new
@@ -330,10 +309,8 @@ namespace AzureStandIn
                     groups = s.Groups.Select(w => new { w.Id, w.Name, w.CapacityId, members = w.Members.Select(s.Json) }),
                     reports = s.Reports.Select(r => new { r.Id, r.GroupId, r.Name, r.DatasetId, r.ReportType, pages = r.Pages.Select(p => p.Name) }),
                     datasets = s.Datasets.Select(d => new { d.Id, d.GroupId, d.Name, d.Roles }), dashboards = s.Dashboards.Select(d => new { d.Id, d.GroupId, d.DisplayName }),
-                    capacities = s.Capacities.Select(PowerBIState.ArmJson), exports = s.Exports.Values.Select(s.Json), embedTokens = s.EmbedTokens.Values.Select(e => new { e.TokenId, e.Kind, e.Expiration }),
                 });
             });
-            app.MapPost("/test/reset", () => { lock (s.Gate) s.Reset(); return Results.Ok(); });
         }
 
         private static bool Eq(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
@@ -350,9 +327,8 @@ namespace AzureStandIn
             if (s.Capacities.Any(x => Eq(x.Name, name))) throw new ApiError(409, "PowerBIEntityAlreadyExists", $"A capacity named '{name}' already exists");
             var c = new PbiCapacity
             {
-                Id = b.GuidOf("id") ?? Guid.NewGuid(), Name = name, DisplayName = b.Str("displayName") ?? name, Sku = b.Str("sku") ?? "A1", Region = b.Str("region") ?? "West Europe",
-                ArmState = Eq(b.Str("state"), "Paused") || Eq(b.Str("state"), "Suspended") ? "Paused" : "Succeeded",
-                Subscription = b.Str("subscriptionId") ?? "00000000-0000-0000-0000-0000000000e1", ResourceGroup = b.Str("resourceGroup") ?? "bihub",
+                Id = Guid.NewGuid(), Name = name, DisplayName = name, Sku = b.Str("sku") ?? "A1", Region = b.Str("region") ?? "West Europe",
+                ArmState = Eq(b.Str("state"), "Paused") ? "Paused" : "Succeeded", Subscription = "00000000-0000-0000-0000-0000000000e1", ResourceGroup = "bihub",
             };
             s.Capacities.Add(c);
             return c;

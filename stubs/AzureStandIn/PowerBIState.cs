@@ -1,4 +1,4 @@
-// Stand-in for the Power BI service's data (and Power BI Dedicated capacities): in-memory workspaces, profiles, members, content, capacities, export jobs, embed tokens.
+// Stand-in for the Power BI service's data (and Power BI Dedicated capacities): in-memory workspaces, profiles, members, content, capacities, export jobs; embed tokens computed from their requests.
 using System.IO.Compression;
 using System.Security.Cryptography;
 using System.Text;
@@ -10,7 +10,7 @@ namespace AzureStandIn
     public sealed class Profile { public Guid Id; public string DisplayName, Owner; }
     public sealed class Member { public string Identifier, PrincipalType, AccessRight, Email, DisplayName, GraphId; public Guid? ProfileId; }
     public sealed class Workspace { public Guid Id; public string Name; public Guid? CapacityId; public List<Member> Members = new(); }
-    public sealed class PbiReport { public Guid Id, GroupId; public string Name, DatasetId, ReportType; public List<(string Name, string DisplayName)> Pages = new(); public bool FailExport; }
+    public sealed class PbiReport { public Guid Id, GroupId; public string Name, DatasetId, ReportType; public List<(string Name, string DisplayName)> Pages = new(); }
     public sealed class PbiDataset { public string Id, Name; public Guid GroupId; public List<string> Roles = new(); }
     public sealed class PbiDashboard { public Guid Id, GroupId; public string DisplayName; }
     /// <summary>Both a Power BI capacity and an ARM Microsoft.PowerBIDedicated/capacities resource. ArmState: Succeeded (running) or Paused.</summary>
@@ -20,7 +20,7 @@ namespace AzureStandIn
         public string Id, ReportName, Format, Status = "NotStarted", Error; public Guid GroupId, ReportId; public int Polls, Percent;
         public DateTime Created, LastAction; public JsonObject Request; public byte[] File;
     }
-    public sealed class EmbedTokenRecord { public Guid TokenId; public DateTime Expiration; public string Kind, Token; public JsonObject Request; }
+    public sealed class EmbedTokenRecord { public Guid TokenId; public DateTime Expiration; public string Token; }
 
     /// <summary>Who calls: the token's object id, whether it is an app, and the profile from X-PowerBI-Profile-Id.</summary>
     public sealed record Caller(string ObjectId, string Email, bool IsApp, Guid? Profile);
@@ -36,14 +36,8 @@ namespace AzureStandIn
         public readonly List<PbiDashboard> Dashboards = new();
         public readonly List<PbiCapacity> Capacities = new();
         public readonly Dictionary<string, ExportJob> Exports = new();
-        public readonly Dictionary<Guid, EmbedTokenRecord> EmbedTokens = new();
         private readonly byte[] _embedKey = RandomNumberGenerator.GetBytes(32);
         public string ApiUrl { get; } = (config["PowerBI:ApiUrl"] ?? "https://localhost:5443/").TrimEnd('/') + "/";
-
-        public void Reset()
-        {
-            Profiles.Clear(); Groups.Clear(); Reports.Clear(); Datasets.Clear(); Dashboards.Clear(); Capacities.Clear(); Exports.Clear(); EmbedTokens.Clear();
-        }
 
         public bool Sees(Caller c, Workspace w) => c.Profile is Guid p
             ? w.Members.Any(m => m.ProfileId == p)
@@ -123,19 +117,16 @@ namespace AzureStandIn
             properties = new { state = c.ArmState, provisioningState = c.ArmState, mode = "Gen2", friendlyName = c.DisplayName, administration = new { members = Array.Empty<string>() } },
         };
 
-        public static string Extension(string format) => format switch
-        { "PDF" => ".pdf", "PPTX" => ".pptx", "PNG" => ".png", "XLSX" => ".xlsx", "CSV" => ".csv", "DOCX" => ".docx", _ => "." + format.ToLowerInvariant() };
+        public static string Extension(string format) => "." + format.ToLowerInvariant();
 
         // ---------------- embed tokens ----------------
         /// <summary>A token string computed from the request: its scope as base64url JSON plus an HMAC over it.</summary>
         public EmbedTokenRecord IssueEmbedToken(string kind, JsonObject request, object scope)
         {
-            var lifetime = Math.Clamp(request.IntOf("lifetimeInMinutes") ?? 60, 1, 24 * 60);
-            var rec = new EmbedTokenRecord { TokenId = Guid.NewGuid(), Expiration = DateTime.UtcNow.AddMinutes(lifetime), Kind = kind, Request = request };
+            var rec = new EmbedTokenRecord { TokenId = Guid.NewGuid(), Expiration = DateTime.UtcNow.AddHours(1) };
             var payload = Tokens.B64(JsonSerializer.SerializeToUtf8Bytes(new
             { tokenId = rec.TokenId, kind, scope, accessLevel = request.Str("accessLevel") ?? "View", identities = request.Get("identities"), exp = new DateTimeOffset(rec.Expiration).ToUnixTimeSeconds() }));
             rec.Token = payload + "." + Tokens.B64(HMACSHA256.HashData(_embedKey, Encoding.ASCII.GetBytes(payload)));
-            EmbedTokens[rec.TokenId] = rec;
             return rec;
         }
 
@@ -163,7 +154,7 @@ namespace AzureStandIn
             if (e.Polls == 1) { e.Status = "Running"; e.Percent = 50; return; }
             var cfg = e.Request.Get("powerBIReportConfiguration") as JsonObject;
             var missing = cfg?.Arr("pages").OfType<JsonObject>().Select(p => p.Str("pageName")).FirstOrDefault(n => n != null && report?.Pages.All(p => p.Name != n) != false);
-            e.Error = report == null ? "The report was deleted" : report.FailExport ? "The export failed (report marked to fail)" : missing != null ? $"Page '{missing}' not found in the report" : null;
+            e.Error = report == null ? "The report was deleted" : missing != null ? $"Page '{missing}' not found in the report" : null;
             if (e.Error != null) { e.Status = "Failed"; e.Percent = 100; return; }
             e.Status = "Succeeded"; e.Percent = 100;
             e.File = MakeFile(e, report);
@@ -240,7 +231,7 @@ namespace AzureStandIn
             return ~crc;
         }
 
-        /// <summary>PPTX/XLSX/DOCX: an Office-style zip (content types + one part holding the text).</summary>
+        /// <summary>PPTX/XLSX: an Office-style zip (content types + one part holding the text).</summary>
         private static byte[] Zip(string format, string text)
         {
             var ms = new MemoryStream();

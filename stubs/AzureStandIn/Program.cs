@@ -12,8 +12,8 @@ var config = builder.Configuration;
 var url = new Uri(config["StandIn:Url"] ?? "https://127.0.0.1:5443");
 var certDir = Environment.GetEnvironmentVariable("BIHUB_CERT_DIR") ?? Path.Combine(builder.Environment.ContentRootPath, "..", "..", ".run", "certs");
 config["CertDir"] = certDir;
-var certPath = config["StandIn:CertificatePath"] ?? Path.Combine(certDir, "server.pfx");
-var certPassword = config["StandIn:CertificatePassword"] ?? Environment.GetEnvironmentVariable("BIHUB_CERT_PASSWORD") ?? "bihub";
+var certPath = Path.Combine(certDir, "server.pfx");
+var certPassword = Environment.GetEnvironmentVariable("BIHUB_CERT_PASSWORD") ?? "bihub";
 var msiUrl = config["StandIn:MsiUrl"] is { Length: > 0 } m ? new Uri(m) : null;
 var cert = X509CertificateLoader.LoadPkcs12FromFile(certPath, certPassword);
 builder.WebHost.ConfigureKestrel(k =>
@@ -78,7 +78,6 @@ namespace AzureStandIn
             => o.Get(name) is JsonValue v ? (v.TryGetValue<string>(out var s) ? s : v.ToJsonString().Trim('"')) : null;
         public static List<JsonNode> Arr(this JsonObject o, string name) => (o.Get(name) as JsonArray)?.Where(n => n != null).ToList() ?? new();
         public static Guid? GuidOf(this JsonObject o, string name) => Guid.TryParse(o.Str(name), out var g) ? g : null;
-        public static int? IntOf(this JsonObject o, string name) => int.TryParse(o.Str(name), out var i) ? i : null;
 
         /// <summary>Runs a handler and turns an <see cref="ApiError"/> into its JSON reply.</summary>
         public static async Task<IResult> Guard(Func<Task<IResult>> handler)

@@ -14,7 +14,7 @@ namespace Microsoft.AnalysisServices.Tabular
         public void Connect(string connectionString)
         {
             var builder = new DbConnectionStringBuilder { ConnectionString = connectionString };
-            Workspace = new Uri(Convert.ToString(builder.TryGetValue("DataSource", out var source) ? source : builder["Data Source"]).TrimEnd('/') + "/");
+            Workspace = new Uri(Convert.ToString(builder["DataSource"]).TrimEnd('/') + "/");
         }
     }
 
@@ -29,11 +29,11 @@ namespace Microsoft.AnalysisServices.Tabular
             var uri = new Uri(_server.Workspace ?? throw new InvalidOperationException("The server is not connected."), $"datasets/{Uri.EscapeDataString(name)}/roles");
             using var json = JsonDocument.Parse(Http.GetStringAsync(uri).GetAwaiter().GetResult());
             var roles = json.RootElement.GetProperty("value").EnumerateArray().Select(r => new ModelRole { Name = r.GetProperty("name").GetString() }).ToList();
-            return new Database { Name = name, Model = new Model { Roles = roles } };
+            return new Database { Model = new Model { Roles = roles } };
         }
     }
 
-    public class Database { public string Name { get; init; } public Model Model { get; init; } }
+    public class Database { public Model Model { get; init; } }
     public class Model { public List<ModelRole> Roles { get; init; } }
     public class ModelRole { public string Name { get; set; } }
 }

@@ -10,25 +10,15 @@ sealed record Settings(IPEndPoint Listen, string MariaDb, string User, string Pa
 
 static class Program
 {
-    static async Task<int> Main(string[] args)
+    static async Task Main()
     {
-        string Get(string arg, string env, string def)
-        {
-            int i = Array.IndexOf(args, "--" + arg);
-            return i >= 0 && i + 1 < args.Length ? args[i + 1] : Environment.GetEnvironmentVariable(env) ?? def;
-        }
-        if (args.Contains("--help") || args.Contains("-h"))
-        {
-            Console.WriteLine("TdsServer [--listen 127.0.0.1:1433] [--mariadb \"<MySqlConnector connection string>\"] [--user bihub] [--password bihub] [--verbose 1]\n" +
-                              "env: TDS_LISTEN, TDS_MARIADB, TDS_USER, TDS_PASSWORD, TDS_VERBOSE");
-            return 0;
-        }
-        string mariaDb = Get("mariadb", "TDS_MARIADB", "Server=127.0.0.1;Port=3306;User ID=bihub;Password=bihub;Database=bihub");
+        static string Get(string env, string def) => Environment.GetEnvironmentVariable(env) ?? def;
+        string mariaDb = Get("TDS_MARIADB", "Server=127.0.0.1;Port=3306;User ID=bihub;Password=bihub;Database=bihub");
         var db = new MySqlConnectionStringBuilder(mariaDb) { AllowUserVariables = true, ConvertZeroDateTime = true };
         // GUIDs stored as CHAR(36) text stay text (nvarchar) unless the connection string asks otherwise.
         if (!mariaDb.Contains("GuidFormat", StringComparison.OrdinalIgnoreCase)) db.GuidFormat = MySqlGuidFormat.None;
-        var settings = new Settings(IPEndPoint.Parse(Get("listen", "TDS_LISTEN", "127.0.0.1:1433")), db.ConnectionString,
-            Get("user", "TDS_USER", "bihub"), Get("password", "TDS_PASSWORD", "bihub"), Get("verbose", "TDS_VERBOSE", "0") == "1");
+        var settings = new Settings(IPEndPoint.Parse(Get("TDS_LISTEN", "127.0.0.1:1433")), db.ConnectionString,
+            Get("TDS_USER", "bihub"), Get("TDS_PASSWORD", "bihub"), Get("TDS_VERBOSE", "0") == "1");
 
         var listener = new TcpListener(settings.Listen);
         listener.Start(512);

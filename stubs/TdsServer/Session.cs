@@ -1,4 +1,4 @@
-// Stands in for SQL Server (TDS) over MariaDB: one client connection (PRELOGIN, LOGIN7, batches, RPC, transactions).
+// Stands in for SQL Server (TDS) over MariaDB: one client connection (PRELOGIN, LOGIN7, RPC, transactions).
 using System.Data;
 using System.Net.Sockets;
 using System.Text;
@@ -21,7 +21,6 @@ sealed class RpcParam
 sealed class RpcCall
 {
     public string Name;
-    public int ProcId;
     public readonly List<RpcParam> Params = new();
 }
 
@@ -79,7 +78,6 @@ sealed class Session
                 bool ok = await LoginAsync(data);
                 await w.FlushAsync(true);
                 return ok;
-            case 0x01: await BatchAsync(new Rd(data)); break;
             case 0x03: await RpcAsync(new Rd(data)); break;
             case 0x0E: await TransactionAsync(new Rd(data)); break;
             case 0x06: w.DoneToken(Wire.Done, Wire.Attn, 0, 0); break;
@@ -140,29 +138,6 @@ sealed class Session
         return true;
     }
 
-    // ---------------- SQL batch ----------------
-
-    async Task BatchAsync(Rd r)
-    {
-        r.AllHeaders();
-        string sql = r.Utf16((r.Buf.Length - r.Pos) / 2).Trim();
-        Log("batch: " + sql);
-        if (sql.Length == 0 || Regex.IsMatch(sql, @"^(SET|USE|PRINT|DECLARE)\b", RegexOptions.IgnoreCase))
-        {
-            w.DoneToken(Wire.Done, 0, 0, 0);
-            return;
-        }
-        try
-        {
-            await using var cmd = new MySqlCommand(sql, db);
-            await using var rd = await cmd.ExecuteReaderAsync();
-            do { if (rd.FieldCount > 0) await WriteResultSetAsync(rd, Wire.Done); } while (await rd.NextResultAsync());
-            int n = rd.RecordsAffected;
-            w.DoneToken(Wire.Done, n >= 0 ? Wire.Count : 0, 0, Math.Max(n, 0));
-        }
-        catch (MySqlException e) { Fail(Wire.Done, e, true); }
-    }
-
     // ---------------- transaction manager ----------------
 
     static string TmName(Rd r) => Encoding.Unicode.GetString(r.Bytes(r.U8()));
@@ -182,22 +157,12 @@ sealed class Session
                 case 8: // TM_ROLLBACK_XACT
                     {
                         TmName(r);
-                        bool again = !r.End && (r.U8() & 1) != 0;
                         await ExecAsync(kind == 7 ? "COMMIT" : "ROLLBACK");
                         var old = BitConverter.GetBytes(tx);
                         tx = 0;
                         w.EnvChangeBin((byte)(kind == 7 ? 9 : 10), default, old);
-                        if (again) { byte iso = r.U8(); TmName(r); await BeginAsync(iso); }
                         break;
                     }
-                case 9: // TM_SAVE_XACT
-                    await ExecAsync("SAVEPOINT `" + TmName(r).Replace("`", "") + "`");
-                    break;
-                case 0: // TM_GET_DTC_ADDRESS: an empty one-column result (no DTC here)
-                    w.U8(0x81); w.U16(1); w.U32(0); w.U16(1);
-                    TdsTypes.WriteTypeInfo(w, new OutCol("", Sql.VarBinary)); w.BVarChar("");
-                    w.DoneToken(Wire.Done, Wire.More | Wire.Count, 0xC1, 0);
-                    break;
                 default:
                     throw new NotSupportedException($"Transaction manager request {kind} (distributed transactions) is not supported by this SQL Server stand-in.");
             }
@@ -236,7 +201,7 @@ sealed class Session
             {
                 var call = new RpcCall();
                 int len = r.U16();
-                if (len == 0xFFFF) call.ProcId = r.U16(); else call.Name = r.Utf16(len);
+                call.Name = r.Utf16(len);
                 r.U16(); // option flags
                 while (!r.End && r.Peek() is not (0xFF or 0xFE or 0x80))
                 {
@@ -275,12 +240,6 @@ sealed class Session
 
     async Task CallAsync(RpcCall call, bool last)
     {
-        if (call.Name == null)
-        {
-            w.Message(2812, 16, $"Procedure id {call.ProcId} (sp_executesql and friends) is not supported by this SQL Server stand-in; use CommandType.StoredProcedure.");
-            w.DoneToken(Wire.DoneProc, Wire.Error | (last ? 0 : Wire.More), 0xE0, 0);
-            return;
-        }
         string proc = ProcName(call.Name);
         Log($"rpc {proc}({string.Join(", ", call.Params.Select(p => p.Name + (p.Output ? " out" : "") + "=" + (Show(p))))})");
         try

@@ -3,7 +3,7 @@
 # Idempotent: whatever already runs is left running; the schema is reloaded only when db/*.sql changed (or TDS_RELOAD=1).
 # Settings (env): TDS_LISTEN (127.0.0.1:1433), TDS_USER / TDS_PASSWORD (SQL login, bihub/bihub),
 #   BIHUB_DB / BIHUB_DB_USER / BIHUB_DB_PASSWORD (MariaDB database and login, bihub/bihub/bihub),
-#   TDS_MARIADB (full MySqlConnector connection string, overrides the three above), TDS_LOG (/tmp/tdsserver.log),
+#   TDS_MARIADB (full MySqlConnector connection string, overrides the three above), TDS_LOG (<repo>/.run/tdsserver.log),
 #   TDS_SCHEMA_DIR (folder of *.sql to load, <repo>/db).
 set -euo pipefail
 HERE="$(cd "$(dirname "$0")" && pwd)"
@@ -12,7 +12,7 @@ LISTEN="${TDS_LISTEN:-127.0.0.1:1433}"
 DB_NAME="${BIHUB_DB:-bihub}"
 DB_USER="${BIHUB_DB_USER:-bihub}"
 DB_PASS="${BIHUB_DB_PASSWORD:-bihub}"
-LOG="${TDS_LOG:-/tmp/tdsserver.log}"
+LOG="${TDS_LOG:-$ROOT/.run/tdsserver.log}"
 SCHEMA_DIR="${TDS_SCHEMA_DIR:-$ROOT/db}"
 export TDS_LISTEN="$LISTEN"
 export TDS_MARIADB="${TDS_MARIADB:-Server=127.0.0.1;Port=3306;User ID=$DB_USER;Password=$DB_PASS;Database=$DB_NAME}"
@@ -60,6 +60,7 @@ if port_open; then
   echo "start.sh: something already answers on $LISTEN (left as it is)"
   exit 0
 fi
+mkdir -p "$(dirname "$LOG")"
 dotnet build "$HERE/TdsServer.csproj" -c Release -nologo -v q -o "$HERE/bin/out" >/dev/null
 nohup dotnet "$HERE/bin/out/TdsServer.dll" >>"$LOG" 2>&1 &
 echo "start.sh: TdsServer pid $! (log $LOG)"

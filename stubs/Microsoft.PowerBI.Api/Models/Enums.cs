@@ -16,7 +16,7 @@ namespace Microsoft.PowerBI.Api.Models
 
     /// <summary>Access level of an embed token (JSON: its name).</summary>
     [Nj.JsonConverter(typeof(StringEnumConverter)), Stj.JsonConverter(typeof(Stj.JsonStringEnumConverter))]
-    public enum TokenAccessLevel { View, Edit, Create }
+    public enum TokenAccessLevel { View, Edit }
 
     /// <summary>Workspace access right: an open set of names, assignable from a string (e.g. an enum's ToString()).</summary>
     [Nj.JsonConverter(typeof(StringValueConverter)), Stj.JsonConverter(typeof(StringValueConverter<GroupUserAccessRight>))]

@@ -40,7 +40,6 @@ namespace Microsoft.PowerBI.Api.Models
     [JsonObject(NamingStrategyType = typeof(CamelCaseNamingStrategy))]
     public class ExportReportSettings
     {
-        public string Locale { get; set; }
     }
 
     [JsonObject(NamingStrategyType = typeof(CamelCaseNamingStrategy))]
@@ -98,39 +97,31 @@ namespace Microsoft.PowerBI.Api.Models
     [JsonObject(NamingStrategyType = typeof(CamelCaseNamingStrategy))]
     public class GenerateTokenRequest
     {
-        public GenerateTokenRequest() { }
-        public GenerateTokenRequest(TokenAccessLevel? accessLevel = null, string datasetId = null, IList<EffectiveIdentity> identities = null, int? lifetimeInMinutes = null)
+        public GenerateTokenRequest(TokenAccessLevel? accessLevel = null, IList<EffectiveIdentity> identities = null)
         {
             AccessLevel = accessLevel;
-            DatasetId = datasetId;
             Identities = identities;
-            LifetimeInMinutes = lifetimeInMinutes;
         }
         public TokenAccessLevel? AccessLevel { get; set; }
-        public string DatasetId { get; set; }
         public IList<EffectiveIdentity> Identities { get; set; }
-        public int? LifetimeInMinutes { get; set; }
     }
 
     /// <summary>Body of the multi-item GenerateToken request.</summary>
     [JsonObject(NamingStrategyType = typeof(CamelCaseNamingStrategy))]
     public class GenerateTokenRequestV2
     {
-        public GenerateTokenRequestV2() { }
         public GenerateTokenRequestV2(IList<GenerateTokenRequestV2Dataset> datasets = null, IList<GenerateTokenRequestV2Report> reports = null,
-            IList<GenerateTokenRequestV2TargetWorkspace> targetWorkspaces = null, IList<EffectiveIdentity> identities = null, int? lifetimeInMinutes = null)
+            IList<GenerateTokenRequestV2TargetWorkspace> targetWorkspaces = null, IList<EffectiveIdentity> identities = null)
         {
             Datasets = datasets;
             Reports = reports;
             TargetWorkspaces = targetWorkspaces;
             Identities = identities;
-            LifetimeInMinutes = lifetimeInMinutes;
         }
         public IList<GenerateTokenRequestV2Dataset> Datasets { get; set; }
         public IList<GenerateTokenRequestV2Report> Reports { get; set; }
         public IList<GenerateTokenRequestV2TargetWorkspace> TargetWorkspaces { get; set; }
         public IList<EffectiveIdentity> Identities { get; set; }
-        public int? LifetimeInMinutes { get; set; }
     }
 
     [JsonObject(NamingStrategyType = typeof(CamelCaseNamingStrategy))]
