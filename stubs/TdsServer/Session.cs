@@ -231,11 +231,11 @@ sealed class Session
         return m.Success ? m.Groups["n"].Value.Trim() : name;
     }
 
-    void Fail(byte doneToken, Exception e, bool last)
+    void Fail(Exception e, bool last)
     {
         int number = e is MySqlException m ? (m.SqlState == "45000" ? 50000 : m.Number) : 50000;
         w.Message(number, 16, e.Message);
-        w.DoneToken(doneToken, Wire.Error | (last ? 0 : Wire.More), doneToken == Wire.DoneProc ? 0xE0 : 0, 0);
+        w.DoneToken(Wire.DoneProc, Wire.Error | (last ? 0 : Wire.More), 0xE0, 0);
     }
 
     async Task CallAsync(RpcCall call, bool last)
@@ -302,7 +302,7 @@ sealed class Session
             cmd.CommandText = $"{sets}; CALL `{routine}`({string.Join(", ", callArgs)})";
             await using (var rd = await cmd.ExecuteReaderAsync())
             {
-                do { if (rd.FieldCount > 0) await WriteResultSetAsync(rd, Wire.DoneInProc); } while (await rd.NextResultAsync());
+                do { if (rd.FieldCount > 0) await WriteResultSetAsync(rd); } while (await rd.NextResultAsync());
             }
 
             // Affected rows (of the last DML statement; none if no DML ran) and OUT parameter values.
@@ -339,7 +339,7 @@ sealed class Session
         catch (Exception e) when (e is not (IOException or SocketException))
         {
             Log($"rpc {proc} failed: {e.Message}");
-            Fail(Wire.DoneProc, e, last);
+            Fail(e, last);
         }
     }
 
@@ -405,7 +405,7 @@ sealed class Session
 
     // ---------------- results ----------------
 
-    async Task WriteResultSetAsync(MySqlDataReader rd, byte doneToken)
+    async Task WriteResultSetAsync(MySqlDataReader rd)
     {
         var schema = rd.GetColumnSchema();
         var cols = schema.Select(c =>
@@ -432,6 +432,6 @@ sealed class Session
             rows++;
             await w.MaybeFlushAsync();
         }
-        w.DoneToken(doneToken, Wire.More | Wire.Count, 0xC1, rows);
+        w.DoneToken(Wire.DoneInProc, Wire.More | Wire.Count, 0xC1, rows);
     }
 }

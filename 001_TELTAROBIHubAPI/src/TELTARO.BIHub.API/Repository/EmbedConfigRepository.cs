@@ -27,7 +27,7 @@ namespace TELTARO.BIHub.API.Repository
         public async Task<EmbedTokenResponse> GetReportEmbedToken(Guid tenantId, IUserDetails user, EmbedConfigReportRequestBody requestBody, string username)
         {
             var report = (await _assetRepository.GetAssetsFromDb(tenantId, user.GetUserId())).Reports.Find(r => r.AssetId == requestBody.ReportId);
-            if (report == null || !report.CanView || report.AssetType != MessageConstants.ASSET_TYPE_REPORT)
+            if (report == null || !report.CanView)
             {
                 throw new HttpRequestException(MessageConstants.INVALID_REPORT_OR_INSUFFICIENT_PERMISSION, null, HttpStatusCode.Forbidden);
             }
