@@ -63,7 +63,7 @@ namespace TELTARO.BIHub.API.Controllers
             catch (HttpRequestException ex)
             {
                 _logger.LogError(ex.Message);
-                return StatusCode(Convert.ToInt32(ex.StatusCode), JsonResponseHandler.JsonError(ex));
+                return StatusCode(Convert.ToInt32(ex.StatusCode ?? System.Net.HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(ex));
             }
             catch (Exception ex)
             {
@@ -97,7 +97,7 @@ namespace TELTARO.BIHub.API.Controllers
             catch (HttpRequestException ex)
             {
                 _logger.LogError(ex.Message);
-                return StatusCode(Convert.ToInt32(ex.StatusCode), JsonResponseHandler.JsonError(ex));
+                return StatusCode(Convert.ToInt32(ex.StatusCode ?? System.Net.HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(ex));
             }
             catch (Exception ex)
             {
@@ -134,7 +134,7 @@ namespace TELTARO.BIHub.API.Controllers
             catch (HttpRequestException ex)
             {
                 _logger.LogError(ex.Message);
-                return StatusCode(Convert.ToInt32(ex.StatusCode), JsonResponseHandler.JsonError(ex));
+                return StatusCode(Convert.ToInt32(ex.StatusCode ?? System.Net.HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(ex));
             }
             catch (Exception ex)
             {
@@ -169,7 +169,7 @@ namespace TELTARO.BIHub.API.Controllers
              catch (HttpRequestException ex)
              {
                  _logger.LogError(ex.Message);
-                 return StatusCode(Convert.ToInt32(ex.StatusCode), JsonResponseHandler.JsonError(ex));
+                 return StatusCode(Convert.ToInt32(ex.StatusCode ?? System.Net.HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(ex));
              }
              catch (Exception ex)
              {
@@ -202,7 +202,7 @@ namespace TELTARO.BIHub.API.Controllers
              catch (HttpRequestException ex)
              {
                  _logger.LogError(ex.Message);
-                 return StatusCode(Convert.ToInt32(ex.StatusCode), JsonResponseHandler.JsonError(ex));
+                 return StatusCode(Convert.ToInt32(ex.StatusCode ?? System.Net.HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(ex));
              }
              catch (Exception ex)
              {

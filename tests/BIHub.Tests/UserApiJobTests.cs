@@ -1,6 +1,8 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json.Nodes;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.Extensions.Configuration;
 
 namespace BIHub.Tests;
 
@@ -130,6 +132,7 @@ public class UserApiJobTests : IClassFixture<UserApiFixture>
     {
         var export = await Json(await Client.PostAsJsonAsync("/export", new { reportId = _api.ReportId, exportType = "PDF", isPaginated = false, pageName = "Overview", filter = "Sales/Region eq 'Europe'" }));
         var request = new { reportId = _api.ReportId, exportId = (string)export["id"] };
+        await Json(await Client.PostAsJsonAsync("/downloadFile", request), HttpStatusCode.InternalServerError); // not ready yet
 
         JsonNode status = null;
         for (var poll = 0; poll < 20 && (string)status?["status"] != "Succeeded"; poll++)
@@ -146,6 +149,10 @@ public class UserApiJobTests : IClassFixture<UserApiFixture>
         var blobUrl = (string)await UserApiFixture.SqlValue("SELECT BlobUrl FROM ExportHistory WHERE ExportId = @e AND ExportResult = 'Downloaded'", ("e", request.exportId));
         Assert.StartsWith("https://127.0.0.1:10000/devstoreaccount1/exports/", blobUrl);
         Assert.Equal(1L, await UserApiFixture.SqlValue("SELECT COUNT(*) FROM ExportHistory WHERE ExportId = @e AND ExportResult = 'Started' AND PageName = 'Overview'", ("e", request.exportId)));
+
+        var (otherId, _) = await _api.SignIn($"other-{Guid.NewGuid():N}@contoso.test");
+        var onOthersData = await _api.AddAsset("Report", new { name = "On others' data", datasetId = await _api.AddAsset("Dataset", new { name = "Others' data" }, otherId) });
+        await Json(await Client.PostAsJsonAsync("/export", new { reportId = onOthersData, exportType = "pdf" }));
     }
 
     [Fact]
@@ -175,6 +182,17 @@ public class UserApiJobTests : IClassFixture<UserApiFixture>
 
         await Json(await Client.DeleteAsync($"{path}/{id}"));
         Assert.DoesNotContain(((JsonArray)await Json(await Client.GetAsync(path))).Select(s => (string)s["reportSubscriptionId"]), s => s == id);
+
+        var undated = Guid.NewGuid();
+        await UserApiFixture.Sql("INSERT INTO ReportSubscription VALUES (@id, 'Undated', @r, NULL, '0 8 * * 1', 'ann@contoso.test', 's', 'c', @u, @e, 0, NULL, '', '', 'UTC')",
+            ("id", undated), ("r", _api.ReportId), ("u", _api.UserId), ("e", _api.Email));
+        Assert.Contains(((JsonArray)await Json(await Client.GetAsync(path))).Select(s => (string)s["reportSubscriptionId"]), s => s == undated.ToString());
+        await using var functionDown = _api.Factory.WithWebHostBuilder(b => b.ConfigureAppConfiguration((_, c) => c.AddInMemoryCollection(
+            new Dictionary<string, string> { ["SendEmailNowFunctionURL"] = "http://127.0.0.1:1/api/SendEmailTrigger?code=" })));
+        var client = functionDown.CreateClient();
+        client.DefaultRequestHeaders.Authorization = Client.DefaultRequestHeaders.Authorization;
+        Assert.Contains("127.0.0.1:1", (string)(await Json(await client.PostAsync($"/sendemail/{undated}", null), HttpStatusCode.InternalServerError))["errorMessage"]);
+        await Json(await Client.DeleteAsync($"{path}/{undated}"));
     }
 
     [Fact]

@@ -40,6 +40,9 @@ public class UserApiRuleTests : IClassFixture<UserApiFixture>
         var viewer = await Viewer();
 
         await Refused(await viewer.GetAsync($"/reports/{_api.ReportId}"), HttpStatusCode.Forbidden);
+        var asOwner = new HttpRequestMessage(HttpMethod.Get, $"/reports/{_api.ReportId}");
+        asOwner.Headers.Add("UserId", _api.UserId.ToString());
+        await Refused(await viewer.SendAsync(asOwner), HttpStatusCode.Forbidden);
         await Refused(await viewer.GetAsync($"/dashboards/{_api.DashboardId}"), HttpStatusCode.Forbidden);
         await Refused(await viewer.PostAsJsonAsync("/reports/generateEmbedToken", new { reportId = _api.ReportId }), HttpStatusCode.Forbidden);
         await Refused(await viewer.PostAsJsonAsync("/datasets/generateEmbedTokenForCreate", new { datasetId = _api.DatasetId }), HttpStatusCode.Forbidden);
@@ -53,7 +56,7 @@ public class UserApiRuleTests : IClassFixture<UserApiFixture>
 
         await Refused(await viewer.DeleteAsync($"/reports/{report}"), HttpStatusCode.Conflict);
         await Refused(await viewer.PostAsJsonAsync($"/reports/{report}", new { name = "copy" }), HttpStatusCode.Forbidden);
-        Assert.Contains("enough access", await Refused(await viewer.PostAsJsonAsync("/export", new { reportId = report, exportType = "pdf" }), HttpStatusCode.BadRequest));
+        Assert.Contains("enough access", await Refused(await viewer.PostAsJsonAsync("/export", new { reportId = report, exportType = "pdf" }), HttpStatusCode.MethodNotAllowed));
         Assert.Contains(report.ToString(), await UserApiFixture.Azure.GetStringAsync("/test/state"));
     }
 
@@ -92,5 +95,7 @@ public class UserApiRuleTests : IClassFixture<UserApiFixture>
     public async Task Preferences_accept_only_tenants_of_the_user()
     {
         await Refused(await _api.Client.PatchAsJsonAsync("/users/me/preferences", new { defaultTenant = Guid.NewGuid() }), HttpStatusCode.BadRequest);
+        var (_, stranger) = await _api.SignIn($"stranger-{Guid.NewGuid():N}@contoso.test");
+        await Refused(await stranger.PatchAsJsonAsync("/users/me/preferences", new { defaultTenant = _api.TenantId }), HttpStatusCode.NotFound);
     }
 }

@@ -84,7 +84,7 @@ namespace TELTARO.BIHub.API.Repository
             }
             catch (Exception ex)
             {
-                throw new HttpRequestException(ex.Message, null, HttpStatusCode.BadRequest);
+                throw new HttpRequestException(ex.Message, null, (ex as HttpRequestException)?.StatusCode ?? HttpStatusCode.BadRequest);
             }
         }
 
@@ -132,7 +132,7 @@ namespace TELTARO.BIHub.API.Repository
                 {
                     throw new HttpRequestException(MessageConstants.EXPORT_STATUS, null, HttpStatusCode.InternalServerError);
                 }
-                var export = await _powerBIClientWrapper.GetFileOfExportToFileInGroupAsync(pbiClient, workspaceID, reportID, request.ExportId);
+                using var export = await _powerBIClientWrapper.GetFileOfExportToFileInGroupAsync(pbiClient, workspaceID, reportID, request.ExportId);
                 MemoryStream exportStream = new MemoryStream();
                 export.CopyTo(exportStream);
                 exportStream.Position = 0;
@@ -158,7 +158,7 @@ namespace TELTARO.BIHub.API.Repository
             }
             catch (Exception ex)
             {
-                throw new HttpRequestException(ex.Message, null, HttpStatusCode.BadRequest);
+                throw new HttpRequestException(ex.Message, null, (ex as HttpRequestException)?.StatusCode ?? HttpStatusCode.BadRequest);
             }
         }
 
@@ -290,7 +290,7 @@ namespace TELTARO.BIHub.API.Repository
                     }
                 }
 
-                var datasetRlsRole = dataset.RlsRole;
+                var datasetRlsRole = dataset?.RlsRole;
                 var concatenatedArray = new List<string>();
 
                 if (datasetRlsRole != null && datasetRlsRole.Length > 0)
@@ -314,7 +314,7 @@ namespace TELTARO.BIHub.API.Repository
 
                 if (report != null && concatenatedArray.Count > 0)
                 {
-                    var identity = new EffectiveIdentity(username, null, new List<Guid?> { report.DatasetId }.Select(datasetId => datasetId.ToString()).ToList(), concatenatedArray);
+                    var identity = new EffectiveIdentity(username, datasets: new List<Guid?> { report.DatasetId }.Select(datasetId => datasetId.ToString()).ToList(), roles: concatenatedArray);
                     exportRequest.PowerBIReportConfiguration.Identities = new List<EffectiveIdentity>();
                     if (identity != null)
                     {
@@ -353,7 +353,7 @@ namespace TELTARO.BIHub.API.Repository
             }
             catch (Exception ex)
             {
-                throw new HttpRequestException(ex.Message, null, HttpStatusCode.BadRequest);
+                throw new HttpRequestException(ex.Message, null, (ex as HttpRequestException)?.StatusCode ?? HttpStatusCode.BadRequest);
             }
         }
 

@@ -70,7 +70,7 @@ namespace Microsoft.PowerBI.Api.Models
     public class EffectiveIdentity
     {
         public EffectiveIdentity() { }
-        public EffectiveIdentity(string username, IList<string> reports, IList<string> datasets, IList<string> roles = null, string customData = null)
+        public EffectiveIdentity(string username, IList<string> reports = null, IList<string> datasets = null, IList<string> roles = null, string customData = null)
         {
             Username = username;
             Reports = reports;

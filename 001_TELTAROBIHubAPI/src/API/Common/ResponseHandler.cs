@@ -1,4 +1,5 @@
 using Microsoft.Rest;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace TELTARO.BIHub.API.Common
@@ -8,14 +9,22 @@ namespace TELTARO.BIHub.API.Common
         public static string GetErrorMessage(HttpOperationException ex)
         {
             string errorMessage;
-            dynamic errJson = JObject.Parse(ex.Response.Content);
-            if (errJson.error.message != null)
+            dynamic errJson;
+            try
+            {
+                errJson = JObject.Parse(ex.Response.Content);
+            }
+            catch (JsonReaderException)
+            {
+                return ex.Message;
+            }
+            if (errJson.error?.message != null)
             {
                 errorMessage = errJson.error.message;
             }
             else
             {
-                errorMessage = errJson.error.code +
+                errorMessage = errJson.error?.code +
                     " - " + ex.Message;
             }
             return errorMessage;

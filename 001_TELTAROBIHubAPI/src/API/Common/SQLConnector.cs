@@ -35,9 +35,9 @@ namespace TELTARO.BIHub.API.Common
                 catch (SqlException e)
                 {
                     var Status = e.Message.Split(";").ToList();
-                    if (Status.Count >= 2)
+                    if (Status.Count >= 2 && int.TryParse(Status[0], out int status))
                     {
-                        throw new HttpRequestException(Convert.ToString(Status[1]), null, (HttpStatusCode)Convert.ToInt32(Status[0]));
+                        throw new HttpRequestException(Convert.ToString(Status[1]), null, (HttpStatusCode)status);
                     }
                     else
                     {
@@ -84,9 +84,9 @@ namespace TELTARO.BIHub.API.Common
                 catch (SqlException e)
                 {
                     var Status = e.Message.Split(";").ToList();
-                    if (Status.Count >= 2)
+                    if (Status.Count >= 2 && int.TryParse(Status[0], out int status))
                     {
-                        throw new HttpRequestException(Convert.ToString(Status[1]), null, (HttpStatusCode)Convert.ToInt32(Status[0]));
+                        throw new HttpRequestException(Convert.ToString(Status[1]), null, (HttpStatusCode)status);
                     }
                     else
                     {
@@ -148,9 +148,9 @@ namespace TELTARO.BIHub.API.Common
                 catch (SqlException e)
                 {
                     var Status = e.Message.Split(";").ToList();
-                    if (Status.Count >= 2)
+                    if (Status.Count >= 2 && int.TryParse(Status[0], out int status))
                     {
-                        throw new HttpRequestException(Convert.ToString(Status[1]), null, (HttpStatusCode)Convert.ToInt32(Status[0]));
+                        throw new HttpRequestException(Convert.ToString(Status[1]), null, (HttpStatusCode)status);
                     }
                     else
                     {

@@ -68,8 +68,8 @@ namespace TELTARO.BIHub.API.Repository
                     subscribers.CreatedByUserId = Guid.Parse(Convert.ToString(subscriptiondata["CreatedByUserId"]));
                     subscribers.IsActive = Convert.ToBoolean(subscriptiondata["IsActive"]);
                     subscribers.ReportPageName = Convert.ToString(subscriptiondata["ReportPageName"]);
-                    subscribers.StartDateTime = DateTime.ParseExact(subscriptiondata["StartDateTime"].ToString().IsNullOrEmpty()?null:Convert.ToString(subscriptiondata["StartDateTime"]), "MM/dd/yyyy hh:mm tt", null);
-                    subscribers.EndDateTime = DateTime.ParseExact(subscriptiondata["EndDateTime"].ToString().IsNullOrEmpty() ? null :Convert.ToString(subscriptiondata["EndDateTime"]), "MM/dd/yyyy hh:mm tt", null);
+                    subscribers.StartDateTime = subscriptiondata["StartDateTime"].ToString().IsNullOrEmpty() ? default : DateTime.ParseExact(Convert.ToString(subscriptiondata["StartDateTime"]), "MM/dd/yyyy hh:mm tt", null);
+                    subscribers.EndDateTime = subscriptiondata["EndDateTime"].ToString().IsNullOrEmpty() ? default : DateTime.ParseExact(Convert.ToString(subscriptiondata["EndDateTime"]), "MM/dd/yyyy hh:mm tt", null);
                     subscribers.TimeZone = Convert.ToString(subscriptiondata["TimeZone"]);
                     subscriptionList.Add(subscribers);
                 }                
@@ -103,8 +103,8 @@ namespace TELTARO.BIHub.API.Repository
                     subscriber.CreatedByUserId = Guid.Parse(Convert.ToString(subscriptiondata["CreatedByUserId"]));
                     subscriber.IsActive = Convert.ToBoolean(subscriptiondata["IsActive"]);
                     subscriber.ReportPageName = Convert.ToString(subscriptiondata["ReportPageName"]);
-                    subscriber.StartDateTime = DateTime.ParseExact(subscriptiondata["StartDateTime"].ToString().IsNullOrEmpty() ? null : Convert.ToString(subscriptiondata["StartDateTime"]), "MM/dd/yyyy hh:mm tt", null);
-                    subscriber.EndDateTime = DateTime.ParseExact(subscriptiondata["EndDateTime"].ToString().IsNullOrEmpty() ? null : Convert.ToString(subscriptiondata["EndDateTime"]), "MM/dd/yyyy hh:mm tt", null);
+                    subscriber.StartDateTime = subscriptiondata["StartDateTime"].ToString().IsNullOrEmpty() ? default : DateTime.ParseExact(Convert.ToString(subscriptiondata["StartDateTime"]), "MM/dd/yyyy hh:mm tt", null);
+                    subscriber.EndDateTime = subscriptiondata["EndDateTime"].ToString().IsNullOrEmpty() ? default : DateTime.ParseExact(Convert.ToString(subscriptiondata["EndDateTime"]), "MM/dd/yyyy hh:mm tt", null);
                     subscriber.TimeZone = Convert.ToString(subscriptiondata["TimeZone"]);
 
                 }

@@ -12,7 +12,7 @@ namespace TELTARO.BIHub.API.Common
             {
 
                 ErrorMessage = ex.Message,
-                StatusCode = Convert.ToInt32(ex.StatusCode)
+                StatusCode = Convert.ToInt32(ex.StatusCode ?? HttpStatusCode.InternalServerError)
             };
             return error;
         }

@@ -29,10 +29,10 @@ namespace TELTARO.BIHub.API.Common
         public static void TakeFromRequest(ActionExecutingContext context, string header, string claimType, string nullMessage)
         {
             var httpContext = context.HttpContext;
-            string value = httpContext.Request.Headers[header].FirstOrDefault();
+            string value = httpContext.User.FindFirst(claimType)?.Value;
             if (string.IsNullOrWhiteSpace(value))
             {
-                value = httpContext.User.FindFirst(claimType)?.Value;
+                value = httpContext.Request.Headers[header].FirstOrDefault();
             }
             if (string.IsNullOrWhiteSpace(value))
             {

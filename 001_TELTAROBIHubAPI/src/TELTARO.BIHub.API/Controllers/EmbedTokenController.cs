@@ -66,7 +66,7 @@ namespace TELTARO.BIHub.API.Controllers
             catch (HttpRequestException ex)
             {
                 _logger.LogError(ex.Message);
-                return StatusCode(Convert.ToInt32(ex.StatusCode), JsonResponseHandler.JsonError(ex));
+                return StatusCode(Convert.ToInt32(ex.StatusCode ?? System.Net.HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(ex));
 
             }
             catch (Exception ex)
@@ -99,7 +99,7 @@ namespace TELTARO.BIHub.API.Controllers
             catch (HttpRequestException ex)
             {
                 _logger.LogError(ex.Message);
-                return StatusCode(Convert.ToInt32(ex.StatusCode), JsonResponseHandler.JsonError(ex));
+                return StatusCode(Convert.ToInt32(ex.StatusCode ?? System.Net.HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(ex));
             }
             catch (Exception ex)
             {
@@ -134,7 +134,7 @@ namespace TELTARO.BIHub.API.Controllers
             catch (HttpRequestException ex)
             {
                 _logger.LogError(ex.Message);
-                return StatusCode(Convert.ToInt32(ex.StatusCode), JsonResponseHandler.JsonError(ex));
+                return StatusCode(Convert.ToInt32(ex.StatusCode ?? System.Net.HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(ex));
             }
             catch (Exception ex)
             {
@@ -170,7 +170,7 @@ namespace TELTARO.BIHub.API.Controllers
             catch (HttpRequestException ex)
             {
                 _logger.LogError(ex.Message);
-                return StatusCode(Convert.ToInt32(ex.StatusCode), JsonResponseHandler.JsonError(ex));
+                return StatusCode(Convert.ToInt32(ex.StatusCode ?? System.Net.HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(ex));
             }
             catch (Exception ex)
             {

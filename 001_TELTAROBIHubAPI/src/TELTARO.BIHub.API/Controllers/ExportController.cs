@@ -56,7 +56,7 @@ namespace TELTARO.BIHub.API.Controllers
             }
             catch (HttpRequestException ex)
             {
-                return StatusCode(Convert.ToInt32(ex.StatusCode), JsonResponseHandler.JsonError(ex));
+                return StatusCode(Convert.ToInt32(ex.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(ex));
             }
             catch (Exception ex)
             {
@@ -100,7 +100,7 @@ namespace TELTARO.BIHub.API.Controllers
             }
             catch (HttpRequestException ex)
             {
-                return StatusCode(Convert.ToInt32(ex.StatusCode), JsonResponseHandler.JsonError(ex));
+                return StatusCode(Convert.ToInt32(ex.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(ex));
             }
             catch (Exception ex)
             {
@@ -129,7 +129,7 @@ namespace TELTARO.BIHub.API.Controllers
             }
             catch (HttpRequestException ex)
             {
-                return StatusCode(Convert.ToInt32(ex.StatusCode), JsonResponseHandler.JsonError(ex));
+                return StatusCode(Convert.ToInt32(ex.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(ex));
             }
             catch (Exception ex)
             {

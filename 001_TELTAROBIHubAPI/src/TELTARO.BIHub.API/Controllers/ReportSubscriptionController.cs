@@ -48,7 +48,7 @@ public class ReportSubscriptionController : Controller
         catch (HttpRequestException httpex)
         {
             _logger.LogError(httpex.Message);
-            return StatusCode(Convert.ToInt32(httpex.StatusCode), JsonResponseHandler.JsonError(httpex));
+            return StatusCode(Convert.ToInt32(httpex.StatusCode ?? System.Net.HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(httpex));
         }
         catch (Exception ex)
         {
@@ -78,7 +78,7 @@ public class ReportSubscriptionController : Controller
         catch (HttpRequestException httpex)
         {
             _logger.LogError(httpex.Message);
-            return StatusCode(Convert.ToInt32(httpex.StatusCode), JsonResponseHandler.JsonError(httpex));
+            return StatusCode(Convert.ToInt32(httpex.StatusCode ?? System.Net.HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(httpex));
         }
         catch (Exception ex)
         {
@@ -110,7 +110,7 @@ public class ReportSubscriptionController : Controller
         catch (HttpRequestException httpex)
         {
             _logger.LogError(httpex.Message);
-            return StatusCode(Convert.ToInt32(httpex.StatusCode), JsonResponseHandler.JsonError(httpex));
+            return StatusCode(Convert.ToInt32(httpex.StatusCode ?? System.Net.HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(httpex));
         }
         catch (Exception ex)
         {
@@ -140,7 +140,7 @@ public class ReportSubscriptionController : Controller
         catch (HttpRequestException httpex)
         {
             _logger.LogError(httpex.Message);
-            return StatusCode(Convert.ToInt32(httpex.StatusCode), JsonResponseHandler.JsonError(httpex));
+            return StatusCode(Convert.ToInt32(httpex.StatusCode ?? System.Net.HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(httpex));
         }
         catch (Exception ex)
         {
@@ -167,7 +167,7 @@ public class ReportSubscriptionController : Controller
         catch (HttpRequestException httpex)
         {
             _logger.LogError(httpex.Message);
-            return StatusCode(Convert.ToInt32(httpex.StatusCode), JsonResponseHandler.JsonError(httpex));
+            return StatusCode(Convert.ToInt32(httpex.StatusCode ?? System.Net.HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(httpex));
         }
         catch (Exception ex)
         {

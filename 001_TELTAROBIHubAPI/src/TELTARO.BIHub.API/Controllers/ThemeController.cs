@@ -49,7 +49,7 @@ public class ThemeController : Controller
         catch (HttpRequestException httpex)
         {
             _logger.LogError(httpex.Message);
-            return StatusCode(Convert.ToInt32(httpex.StatusCode), JsonResponseHandler.JsonError(httpex));
+            return StatusCode(Convert.ToInt32(httpex.StatusCode ?? System.Net.HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(httpex));
         }
         catch (Exception ex)
         {
@@ -75,7 +75,7 @@ public class ThemeController : Controller
         catch (HttpRequestException httpex)
         {
             _logger.LogError(httpex.Message);
-            return StatusCode(Convert.ToInt32(httpex.StatusCode), JsonResponseHandler.JsonError(httpex));
+            return StatusCode(Convert.ToInt32(httpex.StatusCode ?? System.Net.HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(httpex));
         }
         catch (Exception ex)
         {

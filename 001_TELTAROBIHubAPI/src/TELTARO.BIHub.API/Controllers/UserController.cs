@@ -59,7 +59,7 @@ public class UserDetailController : Controller
         catch (HttpRequestException httpex)
         {
             _logger.LogError(httpex.Message);
-            return StatusCode(Convert.ToInt32(httpex.StatusCode), JsonResponseHandler.JsonError(httpex));
+            return StatusCode(Convert.ToInt32(httpex.StatusCode ?? System.Net.HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(httpex));
         }
         catch (Exception ex)
         {
@@ -86,7 +86,7 @@ public class UserDetailController : Controller
         catch (HttpRequestException httpex)
         {
             _logger.LogError(httpex.Message);
-            return StatusCode(Convert.ToInt32(httpex.StatusCode), JsonResponseHandler.JsonError(httpex));
+            return StatusCode(Convert.ToInt32(httpex.StatusCode ?? System.Net.HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(httpex));
         }
         catch (Exception ex)
         {

@@ -151,7 +151,7 @@ namespace TELTARO.BIHub.API.Repository
             {
                 throw new HttpRequestException(MessageConstants.INSUFFICIENT_RLS_ROLES, null, HttpStatusCode.Forbidden);
             }
-            return new List<EffectiveIdentity> { new EffectiveIdentity(username, null, new List<string> { datasetId }, roles.Count > 0 ? roles : null) };
+            return new List<EffectiveIdentity> { new EffectiveIdentity(username, datasets: new List<string> { datasetId }, roles: roles.Count > 0 ? roles : null) };
         }
     }
 }

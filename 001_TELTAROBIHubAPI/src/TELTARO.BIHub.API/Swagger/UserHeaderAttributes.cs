@@ -5,7 +5,7 @@ using TELTARO.BIHub.API.Common;
 namespace TELTARO.BIHub.API.Swagger
 {
     /// <summary>
-    /// Takes the user id from the UserId header, or else from the token's object id claim, into the request context.
+    /// Takes the user id from the token's object id claim, or else from the UserId header, into the request context.
     /// </summary>
     public class UserIdHeaderAttribute : ActionFilterAttribute
     {
@@ -14,7 +14,7 @@ namespace TELTARO.BIHub.API.Swagger
     }
 
     /// <summary>
-    /// Takes the user email from the UserEmail header, or else from the token's email claim, into the request context.
+    /// Takes the user email from the token's email claim, or else from the UserEmail header, into the request context.
     /// </summary>
     public class UserEmailHeaderAttribute : ActionFilterAttribute
     {

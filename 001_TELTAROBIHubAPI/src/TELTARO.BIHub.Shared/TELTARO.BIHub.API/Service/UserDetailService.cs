@@ -48,7 +48,7 @@ namespace TELTARO.BIHub.API.Service
 
             if (userPreference.DefaultTenant == null)
             {
-                userPreference.DefaultTenant = user.Tenants[0].TenantId;
+                userPreference.DefaultTenant = user.Tenants.FirstOrDefault()?.TenantId;
                 userPreference = await userDetailRepository.UpdateUserPreference(userId, userPreference);
             }
 
@@ -73,7 +73,7 @@ namespace TELTARO.BIHub.API.Service
 
             if (!user.Tenants.Where(tenant => tenant.TenantId == userPreference.DefaultTenant).Any())
             {
-                userPreference.DefaultTenant = user.Tenants[0].TenantId;
+                userPreference.DefaultTenant = user.Tenants.FirstOrDefault()?.TenantId;
                 userPreference = await userDetailRepository.UpdateUserPreference(userId, userPreference);
             }
             return userPreference;
@@ -90,6 +90,10 @@ namespace TELTARO.BIHub.API.Service
 
             if (request.DefaultTenant != null)
             {
+                if (user == null)
+                {
+                    throw new HttpRequestException(MessageConstants.USER_NOT_FOUND, null, HttpStatusCode.NotFound);
+                }
                 if (!user.Tenants.Where(tenant => tenant.TenantId == request.DefaultTenant).Any())
                 {
                     throw new HttpRequestException(MessageConstants.USER_NOT_ASSIGNED_TO_TENANT, null, HttpStatusCode.BadRequest);

@@ -14,7 +14,6 @@ namespace TELTARO.BIHub.API.Service
         public Guid UserId;
         private readonly ExecuteProcedure _executeProcedure = null;
         private readonly SQLConnector _sqlConnector = null;
-        private List<AssetInfo> assets = new List<AssetInfo>();
         public UserDetails(Guid _userId)
         {
             UserId = _userId;
@@ -24,6 +23,7 @@ namespace TELTARO.BIHub.API.Service
 
         public async Task<List<AssetInfo>> AssetList(Guid tenantId)
         {
+            List<AssetInfo> assets = new List<AssetInfo>();
             try
             {
                 Dictionary<string, object> dictionaryParameter = new Dictionary<string, object>

@@ -66,7 +66,7 @@ namespace TELTARO.BIHub.API.Controllers
             catch (HttpRequestException e)
             {
                 _logger.LogError(e.Message);
-                return StatusCode(Convert.ToInt32(e.StatusCode), JsonResponseHandler.JsonError(e));
+                return StatusCode(Convert.ToInt32(e.StatusCode ?? System.Net.HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(e));
             }
             catch (Exception e)
             {
@@ -105,7 +105,7 @@ namespace TELTARO.BIHub.API.Controllers
             catch (HttpRequestException e)
             {
                 _logger.LogError(e.Message);
-                return StatusCode(Convert.ToInt32(e.StatusCode), JsonResponseHandler.JsonError(e));
+                return StatusCode(Convert.ToInt32(e.StatusCode ?? System.Net.HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(e));
             }
             catch (Exception e)
             {
@@ -145,7 +145,7 @@ namespace TELTARO.BIHub.API.Controllers
             catch (HttpRequestException e)
             {
                 _logger.LogError(e.Message);
-                return StatusCode(Convert.ToInt32(e.StatusCode), JsonResponseHandler.JsonError(e));
+                return StatusCode(Convert.ToInt32(e.StatusCode ?? System.Net.HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(e));
             }
             catch (Exception e)
             {

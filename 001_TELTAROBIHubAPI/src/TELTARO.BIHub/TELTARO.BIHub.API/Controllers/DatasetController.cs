@@ -65,7 +65,7 @@ namespace TELTARO.BIHub.API.Controllers
             catch (HttpRequestException e)
             {
                 _logger.LogError(e.Message);
-                return StatusCode(Convert.ToInt32(e.StatusCode), JsonResponseHandler.JsonError(e));
+                return StatusCode(Convert.ToInt32(e.StatusCode ?? System.Net.HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(e));
             }
             catch (Exception e)
             {
@@ -104,7 +104,7 @@ namespace TELTARO.BIHub.API.Controllers
             catch (HttpRequestException e)
             {
                 _logger.LogError(e.Message);
-                return StatusCode(Convert.ToInt32(e.StatusCode), JsonResponseHandler.JsonError(e));
+                return StatusCode(Convert.ToInt32(e.StatusCode ?? System.Net.HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(e));
             }
             catch (Exception e)
             {
@@ -146,7 +146,7 @@ namespace TELTARO.BIHub.API.Controllers
             catch (HttpRequestException e)
             {
                 _logger.LogError(e.Message);
-                return StatusCode(Convert.ToInt32(e.StatusCode), JsonResponseHandler.JsonError(e));
+                return StatusCode(Convert.ToInt32(e.StatusCode ?? System.Net.HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(e));
             }
             catch (Exception e)
             {

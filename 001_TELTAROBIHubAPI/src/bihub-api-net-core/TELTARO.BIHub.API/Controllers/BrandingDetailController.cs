@@ -51,7 +51,7 @@ namespace TELTARO.BIHub.API.Controllers
             catch (HttpRequestException exception)
             {
                 this._logger.LogError(exception.Message);
-                return this.StatusCode(Convert.ToInt32(exception.StatusCode), JsonResponseHandler.JsonError(exception));
+                return this.StatusCode(Convert.ToInt32(exception.StatusCode ?? System.Net.HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(exception));
             }
             catch (Exception exception)
             {
