@@ -9,6 +9,7 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using System.ComponentModel.Design;
+using System.Net;
 
 namespace TELTARO.BIHub.API.Admin.Controllers
 {
@@ -66,7 +67,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException ex)
             {
                 _logger.LogError(ex.Message);
-                return StatusCode(Convert.ToInt32(ex.StatusCode), JsonResponseHandler.JsonError(ex));
+                return StatusCode(Convert.ToInt32(ex.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(ex));
             }
             catch (Exception ex)
             {
@@ -96,7 +97,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException ex)
             {
                 _logger.LogError(ex.Message);
-                return StatusCode(Convert.ToInt32(ex.StatusCode), JsonResponseHandler.JsonError(ex));
+                return StatusCode(Convert.ToInt32(ex.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(ex));
             }
             catch (Exception ex)
             {
@@ -126,7 +127,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException ex)
             {
                 _logger.LogError(ex.Message);
-                return StatusCode(Convert.ToInt32(ex.StatusCode), JsonResponseHandler.JsonError(ex));
+                return StatusCode(Convert.ToInt32(ex.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(ex));
             }
             catch (Exception ex)
             {
@@ -154,7 +155,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException ex)
             {
                 _logger.LogError(ex.Message);
-                return StatusCode(Convert.ToInt32(ex.StatusCode), JsonResponseHandler.JsonError(ex));
+                return StatusCode(Convert.ToInt32(ex.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(ex));
             }
             catch (Exception ex)
             {

@@ -7,6 +7,7 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using System.ComponentModel.DataAnnotations;
+using System.Net;
 
 namespace TELTARO.BIHub.API.Admin.Controllers
 {
@@ -55,7 +56,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException httpRequestException)
             {
                 _logger.LogError(httpRequestException.Message);
-                return StatusCode(Convert.ToInt32(httpRequestException.StatusCode), JsonResponseHandler.JsonError(httpRequestException));
+                return StatusCode(Convert.ToInt32(httpRequestException.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(httpRequestException));
             }
             catch (Exception exception)
             {
@@ -94,7 +95,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException httpRequestException)
             {
                 _logger.LogError(httpRequestException.Message);
-                return StatusCode(Convert.ToInt32(httpRequestException.StatusCode), JsonResponseHandler.JsonError(httpRequestException));
+                return StatusCode(Convert.ToInt32(httpRequestException.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(httpRequestException));
             }
             catch (Exception exception)
             {
@@ -128,7 +129,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException httpRequestException)
             {
                 _logger.LogError(httpRequestException.Message);
-                return StatusCode(Convert.ToInt32(httpRequestException.StatusCode), JsonResponseHandler.JsonError(httpRequestException));
+                return StatusCode(Convert.ToInt32(httpRequestException.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(httpRequestException));
             }
             catch (Exception exception)
             {
@@ -166,7 +167,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException httpRequestException)
             {
                 _logger.LogError(httpRequestException.Message);
-                return StatusCode(Convert.ToInt32(httpRequestException.StatusCode), JsonResponseHandler.JsonError(httpRequestException));
+                return StatusCode(Convert.ToInt32(httpRequestException.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(httpRequestException));
             }
             catch (Exception exception)
             {
@@ -202,7 +203,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException httpRequestException)
             {
                 _logger.LogError(httpRequestException.Message);
-                return StatusCode(Convert.ToInt32(httpRequestException.StatusCode), JsonResponseHandler.JsonError(httpRequestException));
+                return StatusCode(Convert.ToInt32(httpRequestException.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(httpRequestException));
             }
             catch (Exception exception)
             {
@@ -238,7 +239,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException httpRequestException)
             {
                 _logger.LogError(httpRequestException.Message);
-                return StatusCode(Convert.ToInt32(httpRequestException.StatusCode), JsonResponseHandler.JsonError(httpRequestException));
+                return StatusCode(Convert.ToInt32(httpRequestException.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(httpRequestException));
             }
             catch (Exception exception)
             {
@@ -274,7 +275,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException httpRequestException)
             {
                 _logger.LogError(httpRequestException.Message);
-                return StatusCode(Convert.ToInt32(httpRequestException.StatusCode), JsonResponseHandler.JsonError(httpRequestException));
+                return StatusCode(Convert.ToInt32(httpRequestException.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(httpRequestException));
             }
             catch (Exception exception)
             {
@@ -313,7 +314,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException httpRequestException)
             {
                 _logger.LogError(httpRequestException.Message);
-                return StatusCode(Convert.ToInt32(httpRequestException.StatusCode), JsonResponseHandler.JsonError(httpRequestException));
+                return StatusCode(Convert.ToInt32(httpRequestException.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(httpRequestException));
             }
             catch (Exception exception)
             {

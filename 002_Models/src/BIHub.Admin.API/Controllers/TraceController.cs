@@ -6,6 +6,7 @@ using Microsoft.ApplicationInsights.DataContracts;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
+using System.Net;
 
 namespace TELTARO.BIHub.API.Admin.Controllers
 {
@@ -53,7 +54,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException httpRequestException)
             {
                 _logger.LogError(httpRequestException.Message);
-                return StatusCode(Convert.ToInt32(httpRequestException.StatusCode), JsonResponseHandler.JsonError(httpRequestException));
+                return StatusCode(Convert.ToInt32(httpRequestException.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(httpRequestException));
             }
             catch (Exception exception)
             {

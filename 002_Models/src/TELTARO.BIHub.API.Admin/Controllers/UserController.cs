@@ -1,4 +1,5 @@
 using System.ComponentModel.DataAnnotations;
+using System.Net;
 using Asp.Versioning;
 using TELTARO.BIHub.API.Admin.Common;
 using TELTARO.BIHub.API.Admin.Interface;
@@ -64,7 +65,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException ex)
             {
                 _logger.LogError(ex.Message);
-                return StatusCode(Convert.ToInt32(ex.StatusCode), JsonError(ex));
+                return StatusCode(Convert.ToInt32(ex.StatusCode ?? HttpStatusCode.InternalServerError), JsonError(ex));
             }
             catch (Exception ex)
             {
@@ -110,7 +111,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException ex)
             {
                 _logger.LogError(ex.Message);
-                return StatusCode(Convert.ToInt32(ex.StatusCode), JsonError(ex));
+                return StatusCode(Convert.ToInt32(ex.StatusCode ?? HttpStatusCode.InternalServerError), JsonError(ex));
             }
             catch (Exception ex)
             {
@@ -160,7 +161,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException ex)
             {
                 _logger.LogError(ex.Message);
-                return StatusCode(Convert.ToInt32(ex.StatusCode), JsonError(ex));
+                return StatusCode(Convert.ToInt32(ex.StatusCode ?? HttpStatusCode.InternalServerError), JsonError(ex));
 
             }
             catch (Exception ex)
@@ -206,7 +207,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException ex)
             {
                 _logger.LogError(ex.Message);
-                return StatusCode(Convert.ToInt32(ex.StatusCode), JsonError(ex));
+                return StatusCode(Convert.ToInt32(ex.StatusCode ?? HttpStatusCode.InternalServerError), JsonError(ex));
             }
             catch (Exception ex)
             {
@@ -252,7 +253,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException ex)
             {
                 _logger.LogError(ex.Message);
-                return StatusCode(Convert.ToInt32(ex.StatusCode), JsonError(ex));
+                return StatusCode(Convert.ToInt32(ex.StatusCode ?? HttpStatusCode.InternalServerError), JsonError(ex));
             }
             catch (Exception ex)
             {
@@ -294,7 +295,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException ex)
             {
                 _logger.LogError(ex.Message);
-                return StatusCode(Convert.ToInt32(ex.StatusCode), JsonError(ex));
+                return StatusCode(Convert.ToInt32(ex.StatusCode ?? HttpStatusCode.InternalServerError), JsonError(ex));
             }
             catch (Exception ex)
             {
@@ -332,7 +333,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException ex)
             {
                 _logger.LogError(ex.Message);
-                return StatusCode(Convert.ToInt32(ex.StatusCode), JsonError(ex));
+                return StatusCode(Convert.ToInt32(ex.StatusCode ?? HttpStatusCode.InternalServerError), JsonError(ex));
             }
             catch (Exception ex)
             {
@@ -378,7 +379,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException ex)
             {
                 _logger.LogError(ex.Message);
-                return StatusCode(Convert.ToInt32(ex.StatusCode), JsonError(ex));
+                return StatusCode(Convert.ToInt32(ex.StatusCode ?? HttpStatusCode.InternalServerError), JsonError(ex));
             }
             catch (Exception ex)
             {

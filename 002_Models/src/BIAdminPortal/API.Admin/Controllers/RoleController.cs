@@ -49,7 +49,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException exp)
             {
                 _logger.LogError(exp.Message);
-                return StatusCode(Convert.ToInt32(exp.StatusCode),
+                return StatusCode(Convert.ToInt32(exp.StatusCode ?? HttpStatusCode.InternalServerError),
                     JsonResponseHandler.JsonError(exp));
             }
             catch (Exception e)
@@ -82,7 +82,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException exp)
             {
                 _logger.LogError(exp.Message);
-                return StatusCode(Convert.ToInt32(exp.StatusCode),
+                return StatusCode(Convert.ToInt32(exp.StatusCode ?? HttpStatusCode.InternalServerError),
                     JsonResponseHandler.JsonError(exp));
             }
             catch (Exception e)
@@ -116,7 +116,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException exp)
             {
                 _logger.LogError(exp.Message);
-                return StatusCode(Convert.ToInt32(exp.StatusCode),
+                return StatusCode(Convert.ToInt32(exp.StatusCode ?? HttpStatusCode.InternalServerError),
                     JsonResponseHandler.JsonError(exp));
             }
             catch (Exception e)
@@ -149,7 +149,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException exp)
             {
                 _logger.LogError(exp.Message);
-                return StatusCode(Convert.ToInt32(exp.StatusCode),
+                return StatusCode(Convert.ToInt32(exp.StatusCode ?? HttpStatusCode.InternalServerError),
                     JsonResponseHandler.JsonError(exp));
             }
             catch (Exception e)

@@ -1,4 +1,5 @@
 using System.ComponentModel.DataAnnotations;
+using System.Net;
 using System.Runtime.InteropServices;
 using Asp.Versioning;
 using TELTARO.BIHub.API.Admin.Common;
@@ -37,7 +38,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException e)
             {
                 _logger.LogError(e.Message);
-                return StatusCode(Convert.ToInt32(e.StatusCode), JsonResponseHandler.JsonError(e));
+                return StatusCode(Convert.ToInt32(e.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(e));
             }
             catch (Exception e)
             {
@@ -60,7 +61,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException e)
             {
                 _logger.LogError(e.Message);
-                return StatusCode(Convert.ToInt32(e.StatusCode), JsonResponseHandler.JsonError(e));
+                return StatusCode(Convert.ToInt32(e.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(e));
             }
             catch (Exception e)
             {
@@ -83,7 +84,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException e)
             {
                 _logger.LogError(e.Message);
-                return StatusCode(Convert.ToInt32(e.StatusCode), JsonResponseHandler.JsonError(e));
+                return StatusCode(Convert.ToInt32(e.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(e));
             }
             catch (Exception e)
             {
@@ -106,7 +107,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException e)
             {
                 _logger.LogError(e.Message);
-                return StatusCode(Convert.ToInt32(e.StatusCode), JsonResponseHandler.JsonError(e));
+                return StatusCode(Convert.ToInt32(e.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(e));
             }
             catch (Exception e)
             {
@@ -129,7 +130,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException e)
             {
                 _logger.LogError(e.Message);
-                return StatusCode(Convert.ToInt32(e.StatusCode), JsonResponseHandler.JsonError(e));
+                return StatusCode(Convert.ToInt32(e.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(e));
             }
             catch (Exception e)
             {
@@ -152,7 +153,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException e)
             {
                 _logger.LogError(e.Message);
-                return StatusCode(Convert.ToInt32(e.StatusCode), JsonResponseHandler.JsonError(e));
+                return StatusCode(Convert.ToInt32(e.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(e));
             }
             catch (Exception e)
             {
@@ -175,7 +176,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException e)
             {
                 _logger.LogError(e.Message);
-                return StatusCode(Convert.ToInt32(e.StatusCode), JsonResponseHandler.JsonError(e));
+                return StatusCode(Convert.ToInt32(e.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(e));
             }
             catch (Exception e)
             {
@@ -198,7 +199,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException e)
             {
                 _logger.LogError(e.Message);
-                return StatusCode(Convert.ToInt32(e.StatusCode), JsonResponseHandler.JsonError(e));
+                return StatusCode(Convert.ToInt32(e.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(e));
             }
             catch (Exception e)
             {
@@ -221,7 +222,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException e)
             {
                 _logger.LogError(e.Message);
-                return StatusCode(Convert.ToInt32(e.StatusCode), JsonResponseHandler.JsonError(e));
+                return StatusCode(Convert.ToInt32(e.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(e));
             }
             catch (Exception e)
             {
@@ -244,7 +245,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException e)
             {
                 _logger.LogError(e.Message);
-                return StatusCode(Convert.ToInt32(e.StatusCode), JsonResponseHandler.JsonError(e));
+                return StatusCode(Convert.ToInt32(e.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(e));
             }
             catch (Exception e)
             {
@@ -267,7 +268,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException e)
             {
                 _logger.LogError(e.Message);
-                return StatusCode(Convert.ToInt32(e.StatusCode), JsonResponseHandler.JsonError(e));
+                return StatusCode(Convert.ToInt32(e.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(e));
             }
             catch (Exception e)
             {
@@ -290,7 +291,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException e)
             {
                 _logger.LogError(e.Message);
-                return StatusCode(Convert.ToInt32(e.StatusCode), JsonResponseHandler.JsonError(e));
+                return StatusCode(Convert.ToInt32(e.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(e));
             }
             catch (Exception e)
             {

@@ -11,7 +11,7 @@ namespace TELTARO.BIHub.API.Admin.Common
             ErrorResponse errorResponse = new()
             {
                 ErrorMessage = ex.Message,
-                StatusCode = Convert.ToInt32(ex.StatusCode)
+                StatusCode = Convert.ToInt32(ex.StatusCode ?? HttpStatusCode.InternalServerError)
             };
             return errorResponse;
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Mvc;
@@ -52,7 +53,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException ex)
             {   
                 _logger.LogError(ex.Message);
-                return StatusCode(Convert.ToInt32(ex.StatusCode), JsonResponseHandler.JsonError(ex));
+                return StatusCode(Convert.ToInt32(ex.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(ex));
             }
             catch (Exception ex)
             {
@@ -86,7 +87,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException ex)
             {
                 _logger.LogError(ex.Message);
-                return StatusCode(Convert.ToInt32(ex.StatusCode), JsonResponseHandler.JsonError(ex));
+                return StatusCode(Convert.ToInt32(ex.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(ex));
             }
             catch (Exception ex)
             {
@@ -120,7 +121,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException ex)
             {
                 _logger.LogError(ex.Message);
-                return StatusCode(Convert.ToInt32(ex.StatusCode), JsonResponseHandler.JsonError(ex));
+                return StatusCode(Convert.ToInt32(ex.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(ex));
             }
             catch (Exception ex)
             {
@@ -154,7 +155,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (HttpRequestException ex)
             {
                 _logger.LogError(ex.Message);
-                return StatusCode(Convert.ToInt32(ex.StatusCode), JsonResponseHandler.JsonError(ex));
+                return StatusCode(Convert.ToInt32(ex.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(ex));
             }
             catch (Exception ex)
             {

@@ -7,6 +7,7 @@ using TELTARO.BIHub.API.Admin.Interface;
 using Microsoft.PowerBI.Api.Models;
 using Microsoft.ApplicationInsights.DataContracts;
 using System.Diagnostics.CodeAnalysis;
+using System.Net;
 using System.Runtime.InteropServices;
 
 namespace TELTARO.BIHub.API.Admin.Controllers;
@@ -49,7 +50,7 @@ public class TenantController : Controller
         catch (HttpRequestException exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(Convert.ToInt32(exception.StatusCode), JsonResponseHandler.JsonError(exception));
+            return StatusCode(Convert.ToInt32(exception.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(exception));
         }
         catch (Exception exception)
         {
@@ -78,7 +79,7 @@ public class TenantController : Controller
         catch (HttpRequestException exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(Convert.ToInt32(exception.StatusCode), JsonResponseHandler.JsonError(exception));
+            return StatusCode(Convert.ToInt32(exception.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(exception));
         }
         catch (Exception exception)
         {
@@ -114,7 +115,7 @@ public class TenantController : Controller
         catch (HttpRequestException exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(Convert.ToInt32(exception.StatusCode), JsonResponseHandler.JsonError(exception));
+            return StatusCode(Convert.ToInt32(exception.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(exception));
         }
         catch (Exception exception)
         {
@@ -143,7 +144,7 @@ public class TenantController : Controller
         catch (HttpRequestException exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(Convert.ToInt32(exception.StatusCode), JsonResponseHandler.JsonError(exception));
+            return StatusCode(Convert.ToInt32(exception.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(exception));
         }
         catch (Exception exception)
         {
@@ -171,7 +172,7 @@ public class TenantController : Controller
         catch (HttpRequestException exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(Convert.ToInt32(exception.StatusCode), JsonResponseHandler.JsonError(exception));
+            return StatusCode(Convert.ToInt32(exception.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(exception));
         }
         catch (Exception exception)
         {
@@ -198,7 +199,7 @@ public class TenantController : Controller
         catch (HttpRequestException exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(Convert.ToInt32(exception.StatusCode), JsonResponseHandler.JsonError(exception));
+            return StatusCode(Convert.ToInt32(exception.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(exception));
         }
         catch (Exception exception)
         {
@@ -226,7 +227,7 @@ public class TenantController : Controller
         catch (HttpRequestException exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(Convert.ToInt32(exception.StatusCode), JsonResponseHandler.JsonError(exception));
+            return StatusCode(Convert.ToInt32(exception.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(exception));
         }
         catch (Exception exception)
         {
@@ -253,7 +254,7 @@ public class TenantController : Controller
         catch (HttpRequestException exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(Convert.ToInt32(exception.StatusCode), JsonResponseHandler.JsonError(exception));
+            return StatusCode(Convert.ToInt32(exception.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(exception));
         }
         catch (Exception exception)
         {
@@ -283,7 +284,7 @@ public class TenantController : Controller
         catch (HttpRequestException exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(Convert.ToInt32(exception.StatusCode), JsonResponseHandler.JsonError(exception));
+            return StatusCode(Convert.ToInt32(exception.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(exception));
         }
         catch (Exception exception)
         {
@@ -311,7 +312,7 @@ public class TenantController : Controller
         catch (HttpRequestException exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(Convert.ToInt32(exception.StatusCode), JsonResponseHandler.JsonError(exception));
+            return StatusCode(Convert.ToInt32(exception.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(exception));
         }
         catch (Exception exception)
         {
@@ -338,7 +339,7 @@ public class TenantController : Controller
         catch (HttpRequestException exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(Convert.ToInt32(exception.StatusCode), JsonResponseHandler.JsonError(exception));
+            return StatusCode(Convert.ToInt32(exception.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(exception));
         }
         catch (Exception exception)
         {
@@ -366,7 +367,7 @@ public class TenantController : Controller
         catch (HttpRequestException exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(Convert.ToInt32(exception.StatusCode), JsonResponseHandler.JsonError(exception));
+            return StatusCode(Convert.ToInt32(exception.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(exception));
         }
         catch (Exception exception)
         {
@@ -394,7 +395,7 @@ public class TenantController : Controller
         catch (HttpRequestException exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(Convert.ToInt32(exception.StatusCode), JsonResponseHandler.JsonError(exception));
+            return StatusCode(Convert.ToInt32(exception.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(exception));
         }
         catch (Exception exception)
         {
@@ -422,7 +423,7 @@ public class TenantController : Controller
         catch (HttpRequestException exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(Convert.ToInt32(exception.StatusCode), JsonResponseHandler.JsonError(exception));
+            return StatusCode(Convert.ToInt32(exception.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(exception));
         }
         catch (Exception exception)
         {
@@ -451,7 +452,7 @@ public class TenantController : Controller
         catch (HttpRequestException exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(Convert.ToInt32(exception.StatusCode), JsonResponseHandler.JsonError(exception));
+            return StatusCode(Convert.ToInt32(exception.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(exception));
         }
         catch (Exception exception)
         {
@@ -479,7 +480,7 @@ public class TenantController : Controller
         catch (HttpRequestException exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(Convert.ToInt32(exception.StatusCode), JsonResponseHandler.JsonError(exception));
+            return StatusCode(Convert.ToInt32(exception.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(exception));
         }
         catch (Exception exception)
         {
@@ -507,7 +508,7 @@ public class TenantController : Controller
         catch (HttpRequestException exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(Convert.ToInt32(exception.StatusCode), JsonResponseHandler.JsonError(exception));
+            return StatusCode(Convert.ToInt32(exception.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(exception));
         }
         catch (Exception exception)
         {
@@ -535,7 +536,7 @@ public class TenantController : Controller
         catch (HttpRequestException exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(Convert.ToInt32(exception.StatusCode), JsonResponseHandler.JsonError(exception));
+            return StatusCode(Convert.ToInt32(exception.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(exception));
         }
         catch (Exception exception)
         {
@@ -563,7 +564,7 @@ public class TenantController : Controller
         catch (HttpRequestException exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(Convert.ToInt32(exception.StatusCode), JsonResponseHandler.JsonError(exception));
+            return StatusCode(Convert.ToInt32(exception.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(exception));
         }
         catch (Exception exception)
         {
@@ -591,7 +592,7 @@ public class TenantController : Controller
         catch (HttpRequestException exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(Convert.ToInt32(exception.StatusCode), JsonResponseHandler.JsonError(exception));
+            return StatusCode(Convert.ToInt32(exception.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(exception));
         }
         catch (Exception exception)
         {
@@ -618,7 +619,7 @@ public class TenantController : Controller
         catch (HttpRequestException exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(Convert.ToInt32(exception.StatusCode), JsonResponseHandler.JsonError(exception));
+            return StatusCode(Convert.ToInt32(exception.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(exception));
         }
         catch (Exception exception)
         {
@@ -646,7 +647,7 @@ public class TenantController : Controller
         catch (HttpRequestException exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(Convert.ToInt32(exception.StatusCode), JsonResponseHandler.JsonError(exception));
+            return StatusCode(Convert.ToInt32(exception.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(exception));
         }
         catch (Exception exception)
         {
@@ -673,7 +674,7 @@ public class TenantController : Controller
         catch (HttpRequestException exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(Convert.ToInt32(exception.StatusCode), JsonResponseHandler.JsonError(exception));
+            return StatusCode(Convert.ToInt32(exception.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(exception));
         }
         catch (Exception exception)
         {
@@ -700,7 +701,7 @@ public class TenantController : Controller
         catch (HttpRequestException exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(Convert.ToInt32(exception.StatusCode), JsonResponseHandler.JsonError(exception));
+            return StatusCode(Convert.ToInt32(exception.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(exception));
         }
         catch (Exception exception)
         {
@@ -727,7 +728,7 @@ public class TenantController : Controller
         catch (HttpRequestException exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(Convert.ToInt32(exception.StatusCode), JsonResponseHandler.JsonError(exception));
+            return StatusCode(Convert.ToInt32(exception.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(exception));
         }
         catch (Exception exception)
         {
