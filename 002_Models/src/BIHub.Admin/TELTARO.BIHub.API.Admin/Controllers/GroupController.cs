@@ -216,7 +216,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             try
             {
                 var groupUsers = await _groupService.GetGroupAssets(groupId);
-                _telemetry.TrackTrace(MessageConstants.GET_GROUP_USERS, MessageConstants.GET_GROUP_ASSETS_MESSAGE, null, HttpContext.Features.Get<Microsoft.ApplicationInsights.DataContracts.RequestTelemetry>().Id, null, User.FindFirst(MessageConstants.OBJECT_ID_TOKEN_KEY).Value);
+                _telemetry.TrackTrace(MessageConstants.GET_GROUP_ASSETS, MessageConstants.GET_GROUP_ASSETS_MESSAGE, null, HttpContext.Features.Get<Microsoft.ApplicationInsights.DataContracts.RequestTelemetry>().Id, null, User.FindFirst(MessageConstants.OBJECT_ID_TOKEN_KEY).Value);
                 return Ok(groupUsers);
             }
             catch (HttpRequestException e)

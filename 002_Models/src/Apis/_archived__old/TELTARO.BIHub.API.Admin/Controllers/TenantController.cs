@@ -218,7 +218,7 @@ public class TenantController : Controller
     {
         try
         {
-            TenantModel updatedTenant = await _tenantService.UpdateTenant(tenantId, Uri.UnescapeDataString(displayName));
+            TenantModel updatedTenant = await _tenantService.UpdateTenant(tenantId, displayName);
 
             _telemetry.TrackTrace(MessageConstants.PUT_TENANT, MessageConstants.PUT_TENANT_MESSAGE, null, HttpContext.Features.Get<RequestTelemetry>()!.Id, Newtonsoft.Json.JsonConvert.SerializeObject(updatedTenant), User.FindFirst(MessageConstants.OBJECT_ID_TOKEN_KEY).Value);
 
@@ -360,7 +360,7 @@ public class TenantController : Controller
         {
             NameAvailability tenants = await _tenantService.TenantNameAvailability(tenantId, tenantName);
 
-            _telemetry.TrackTrace(MessageConstants.GET_TENANTS_UPDATE_NAME_AVAILABLE, MessageConstants.GET_TENANTS_UPDATE_NAME_AVAILABLE_MESSAGE, null, HttpContext.Features.Get<RequestTelemetry>()!.Id, Newtonsoft.Json.JsonConvert.SerializeObject(tenants), User.FindFirst(MessageConstants.OBJECT_ID_TOKEN_KEY).Value);
+            _telemetry.TrackTrace(MessageConstants.GET_TENANTS_ONBOARD_AVAILABLE, MessageConstants.GET_TENANTS_ONBOARD_AVAILABLE_MESSAGE, null, HttpContext.Features.Get<RequestTelemetry>()!.Id, Newtonsoft.Json.JsonConvert.SerializeObject(tenants), User.FindFirst(MessageConstants.OBJECT_ID_TOKEN_KEY).Value);
 
             return Ok(tenants);
         }
@@ -388,7 +388,7 @@ public class TenantController : Controller
         {
             NameAvailability tenantToOnboard = await _tenantService.TenantUpdateNameAvailability(tenantId, tenantName);
 
-            _telemetry.TrackTrace(MessageConstants.GET_TENANTS_ONBOARD_AVAILABLE, MessageConstants.GET_TENANTS_ONBOARD_AVAILABLE_MESSAGE, null, HttpContext.Features.Get<RequestTelemetry>()!.Id, Newtonsoft.Json.JsonConvert.SerializeObject(tenantToOnboard), User.FindFirst(MessageConstants.OBJECT_ID_TOKEN_KEY).Value);
+            _telemetry.TrackTrace(MessageConstants.GET_TENANTS_UPDATE_NAME_AVAILABLE, MessageConstants.GET_TENANTS_UPDATE_NAME_AVAILABLE_MESSAGE, null, HttpContext.Features.Get<RequestTelemetry>()!.Id, Newtonsoft.Json.JsonConvert.SerializeObject(tenantToOnboard), User.FindFirst(MessageConstants.OBJECT_ID_TOKEN_KEY).Value);
 
             return Ok(tenantToOnboard);
         }
@@ -529,7 +529,7 @@ public class TenantController : Controller
         {
             List<TenantAdminModel> admins = await _tenantService.GetTenantLevelUsers(tenantId, role);
 
-            _telemetry.TrackTrace(MessageConstants.GET_BIND_DATASET, MessageConstants.GET_TENANT_OWNER_MESSAGE, null, HttpContext.Features.Get<RequestTelemetry>()!.Id, Newtonsoft.Json.JsonConvert.SerializeObject(new { tenantId }), User.FindFirst(MessageConstants.OBJECT_ID_TOKEN_KEY).Value);
+            _telemetry.TrackTrace(MessageConstants.GET_TENANT_OWNER, MessageConstants.GET_TENANT_OWNER_MESSAGE, null, HttpContext.Features.Get<RequestTelemetry>()!.Id, Newtonsoft.Json.JsonConvert.SerializeObject(new { tenantId }), User.FindFirst(MessageConstants.OBJECT_ID_TOKEN_KEY).Value);
 
             return Ok(admins);
         }
