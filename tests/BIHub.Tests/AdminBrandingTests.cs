@@ -35,13 +35,15 @@ public class AdminBrandingTests(AdminJobFactory factory) : IClassFixture<AdminJo
         Assert.Equal(404, Code(await Controller<BrandingDetailController>(factory).DeleteBrandingDetail()));
     }
 
-    [Fact]
-    public async Task A_logo_update_with_an_unknown_image_type_is_refused_and_keeps_the_logo()
+    [Theory]
+    [InlineData(Png, "tiff", 400)]
+    [InlineData("data:image/png;base64,not base64!", "png", 500)]
+    public async Task A_logo_update_with_an_unknown_image_type_or_invalid_data_is_refused_and_keeps_the_logo(string base64, string extension, int status)
     {
         await Sql("DELETE FROM BrandDetails");
         var added = Ok(await Controller<BrandingDetailController>(factory).AddBrandingDetail(new PostBrandingModel { BrandName = "Contoso", Base64String = Png, ImageExtension = "png" }), 201);
 
-        Assert.Equal(400, Code(await Controller<BrandingDetailController>(factory).UpdateBrandingDetail(new PostBrandingModel { BrandName = "Contoso", Base64String = Png, ImageExtension = "tiff" })));
+        Assert.Equal(status, Code(await Controller<BrandingDetailController>(factory).UpdateBrandingDetail(new PostBrandingModel { BrandName = "Contoso", Base64String = base64, ImageExtension = extension })));
 
         Assert.True(await BlobExists(added.LogoUrl));
         var kept = Ok(await Controller<BrandingDetailController>(factory).GetBrandingDetail());

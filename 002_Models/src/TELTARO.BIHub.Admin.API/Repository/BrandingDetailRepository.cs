@@ -63,7 +63,7 @@ namespace TELTARO.BIHub.API.Admin.Repository
             var existingBrandingModel = await GetBrandingModel();
             if (existingBrandingModel is not null)
             {
-                throw new HttpRequestException(MessageConstants.IMAGE_ALREADY_EXISTS, null, HttpStatusCode.NotFound);
+                throw new HttpRequestException(MessageConstants.IMAGE_ALREADY_EXISTS, null, HttpStatusCode.Conflict);
             }
 
             string imageUrl;
@@ -154,7 +154,7 @@ namespace TELTARO.BIHub.API.Admin.Repository
                 }
 
                 var blobClient = _tokenManager.GetBlobClient(blobName);
-                var blobExists = await blobClient.DeleteIfExistsAsync();
+                var blobExists = (await blobClient.ExistsAsync()).Value;
                 if (blobExists)
                 {
                     var format = DateTime.UtcNow.ToString("ddMMyyyyHHmmss");
@@ -169,6 +169,10 @@ namespace TELTARO.BIHub.API.Admin.Repository
                     using var stream = new MemoryStream(binData);
                     stream.Seek(0, SeekOrigin.Begin);
                     await blobClient2.UploadAsync(stream, options);
+                    if (newBlobName != blobName)
+                    {
+                        await blobClient.DeleteIfExistsAsync();
+                    }
                     imageUrl = blobClient2.Uri.ToString();
                 }
                 else
