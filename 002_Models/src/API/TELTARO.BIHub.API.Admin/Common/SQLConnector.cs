@@ -28,9 +28,9 @@ namespace TELTARO.BIHub.API.Admin.Common
                 {
                     List<string> message = ex.Message.Split(";").ToList();
 
-                    if (message.Count() >= 2)
+                    if (message.Count() >= 2 && int.TryParse(message[0], out int status))
                     {
-                        throw new HttpRequestException(Convert.ToString(message[1]), null, (HttpStatusCode)Convert.ToInt32(message[0]));
+                        throw new HttpRequestException(Convert.ToString(message[1]), null, (HttpStatusCode)status);
                     }
                     else
                     {
@@ -68,9 +68,9 @@ namespace TELTARO.BIHub.API.Admin.Common
                 {
                     List<string> message = ex.Message.Split(";").ToList();
 
-                    if (message.Count() >= 2)
+                    if (message.Count() >= 2 && int.TryParse(message[0], out int status))
                     {
-                        throw new HttpRequestException(Convert.ToString(message[1]), null, (HttpStatusCode)Convert.ToInt32(message[0]));
+                        throw new HttpRequestException(Convert.ToString(message[1]), null, (HttpStatusCode)status);
                     }
                     else
                     {
@@ -118,9 +118,9 @@ namespace TELTARO.BIHub.API.Admin.Common
                 {
                     List<string> message = ex.Message.Split(";").ToList();
 
-                    if (message.Count() >= 2)
+                    if (message.Count() >= 2 && int.TryParse(message[0], out int status))
                     {
-                        throw new HttpRequestException(Convert.ToString(message[1]), null, (HttpStatusCode)Convert.ToInt32(message[0]));
+                        throw new HttpRequestException(Convert.ToString(message[1]), null, (HttpStatusCode)status);
                     }
                     else
                     {

@@ -10,7 +10,7 @@ namespace TELTARO.BIHub.API.Admin.Common
         // Check of hex code is valid
         internal static void ValidateHexCode(this string color)
         {
-            Regex regex = new Regex("^#(?:[0-9a-fA-F]{3,4}){1,2}$");
+            Regex regex = new Regex("^#(?:(?:[0-9a-fA-F]{3}){1,2}|(?:[0-9a-fA-F]{4}){1,2})$");
             if (!regex.IsMatch(color))
             {
                 throw new HttpRequestException(color + " is not a valid hex code", null, HttpStatusCode.BadRequest);
