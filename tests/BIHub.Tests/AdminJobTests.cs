@@ -9,6 +9,8 @@ using admin::TELTARO.BIHub.API.Admin.Models;
 using Microsoft.ApplicationInsights.DataContracts;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using static BIHub.Tests.UserApiFixture;
@@ -31,7 +33,7 @@ public class AdminJobFactory : AdminApiFactory
 /// admin (objectidentifier claim) and the request telemetry; data in the database and the Power BI stand-in.</summary>
 public class AdminJobTests(AdminJobFactory factory) : IClassFixture<AdminJobFactory>
 {
-    public static T Controller<T>(AdminApiFactory factory) where T : ControllerBase
+    public static T Controller<T>(WebApplicationFactory<TenantController> factory) where T : ControllerBase
     {
         var services = factory.Services.CreateScope().ServiceProvider;
         var http = new DefaultHttpContext { RequestServices = services };
@@ -332,6 +334,17 @@ public class AdminJobTests(AdminJobFactory factory) : IClassFixture<AdminJobFact
         Assert.Equal("Contributor", member.GroupUserAccessRight.ToString());
         Ok(await C<WorkspaceController>().DeleteWorkspacePbiUser(tenant.TenantId, email));
         Assert.DoesNotContain(Ok(await C<WorkspaceController>().GetWorkspacePbiUser(tenant.TenantId)).Value, u => u.Identifier == email);
+    }
+
+    [Theory]
+    [InlineData("http://127.0.0.1:9/", 500)]              // nothing listens: the request error has no status code
+    [InlineData("https://localhost:5443/missing/", 404)]  // an answer without a JSON error body
+    public async Task A_PowerBI_call_that_fails_without_a_status_or_an_error_body_answers_an_error_status(string powerBIUrl, int status)
+    {
+        var tenantId = await DbTenant();
+        var broken = factory.WithWebHostBuilder(b => b.ConfigureAppConfiguration((_, c) => c.AddInMemoryCollection(new Dictionary<string, string> { ["PowerBIUrl"] = powerBIUrl })));
+
+        Assert.Equal(status, Code(await Controller<WorkspaceController>(broken).GetWorkspacePbiUser(tenantId)));
     }
 
     static async Task<HttpClient> SpClient(AdminApiFactory factory)

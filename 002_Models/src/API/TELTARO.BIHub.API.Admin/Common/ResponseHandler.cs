@@ -13,7 +13,15 @@ namespace TELTARO.BIHub.API.Admin.Common
             string errorMessage;
             string? JsonMessageString = (ex.Response as HttpMessageWrapper)?.Content;
 
-            dynamic parsedObject = Json.JObject.Parse(JsonMessageString);
+            dynamic parsedObject;
+            try
+            {
+                parsedObject = Json.JObject.Parse(JsonMessageString ?? string.Empty);
+            }
+            catch (JsonReaderException)
+            {
+                return ex.Message;
+            }
 
             if (parsedObject?.error?.message != null)
             {
