@@ -424,7 +424,7 @@ public class AdminJobTests(AdminJobFactory factory) : IClassFixture<AdminJobFact
         Assert.Equal(1, Ok(await C<TenantController>().GetUserToOnboardDetails(workspaceId)).NewUsers);
         var onboarded = Ok(await C<TenantController>().OnboardExistingTenant(name, workspaceId, OnboardUser.enabled));
         Assert.Equal((workspaceId, 1), (onboarded.OnboardedTenant.TenantId, onboarded.SuccessUserCount));
-        Assert.Equal("Viewer", await SqlValue("SELECT r.RoleName FROM UserTenant ut JOIN Role r ON r.RoleId = ut.RoleId WHERE ut.TenantId = @t", ("t", workspaceId)));
+        Assert.Equal("Contributor", await SqlValue("SELECT r.RoleName FROM UserTenant ut JOIN Role r ON r.RoleId = ut.RoleId WHERE ut.TenantId = @t", ("t", workspaceId)));
         var details = Ok(await C<TenantController>().GetUserToOnboardDetails(workspaceId));
         Assert.Equal((1, 0), (details.ExistingUsers, details.NewUsers));
         Assert.Equal(0, Ok(await C<TenantController>().OnboardExistingTenant(workspaceId)).UnOnboardedUser.Count);

@@ -174,7 +174,10 @@ namespace TELTARO.BIHub.API.Admin.Service
 
             if (result <= 0)
             {
-                await DeleteServicePrincipleProfileId(servicePrincipalProfile.Id);
+                if (availableTenantName == null)
+                {
+                    await DeleteServicePrincipleProfileId(servicePrincipalProfile.Id);
+                }
                 throw new Exception(MessageConstants.DATABASE_SERVICE_FAILED);
             }
 
@@ -203,7 +206,7 @@ namespace TELTARO.BIHub.API.Admin.Service
                             }
                             else if (tenantUser.GroupUserAccessRight.Equals(GroupUserAccessRight.Member))
                             {
-                                tenantUserRoles.Rows.Add(tenantUser.GraphId, Convert.ToString(tenantId), Convert.ToString(roles.Find(role => role.RoleName.ToLower().Equals("viewer")).RoleId));
+                                tenantUserRoles.Rows.Add(tenantUser.GraphId, Convert.ToString(tenantId), Convert.ToString(roles.Find(role => role.RoleName.ToLower().Equals(Convert.ToString(GroupUserAccessRight.Contributor).ToLower())).RoleId));
                             }
                             else if (!tenantUser.GroupUserAccessRight.Equals(GroupUserAccessRight.None))
                             {
@@ -216,12 +219,12 @@ namespace TELTARO.BIHub.API.Admin.Service
                 }
                 catch (HttpRequestException hrEx)
                 {
-                    await TenantCreationRollback(tenantId, servicePrincipalProfile.Id);
+                    await (availableTenantName == null ? TenantCreationRollback(tenantId, servicePrincipalProfile.Id) : _tenantRepository.DeleteTenant(tenantId));
                     throw new HttpRequestException(hrEx.Message, null, hrEx.StatusCode);
                 }
                 catch (HttpOperationException hopsEx)
                 {
-                    await TenantCreationRollback(tenantId, servicePrincipalProfile.Id);
+                    await (availableTenantName == null ? TenantCreationRollback(tenantId, servicePrincipalProfile.Id) : _tenantRepository.DeleteTenant(tenantId));
                     throw new HttpRequestException(ResponseHandler.GetErrorMessage(hopsEx), null, hopsEx.Response.StatusCode);
                 }
             }
