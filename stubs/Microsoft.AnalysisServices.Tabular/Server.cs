@@ -4,7 +4,7 @@ using System.Text.Json;
 
 namespace Microsoft.AnalysisServices.Tabular
 {
-    public class Server
+    public class Server : IDisposable
     {
         internal Uri Workspace { get; private set; }
         public DatabaseCollection Databases { get; }
@@ -16,6 +16,9 @@ namespace Microsoft.AnalysisServices.Tabular
             var builder = new DbConnectionStringBuilder { ConnectionString = connectionString };
             Workspace = new Uri(Convert.ToString(builder["DataSource"]).TrimEnd('/') + "/");
         }
+
+        // the library's Server disconnects when disposed
+        public void Dispose() => Workspace = null;
     }
 
     public class DatabaseCollection

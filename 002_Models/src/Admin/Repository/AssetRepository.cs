@@ -99,7 +99,7 @@ namespace TELTARO.BIHub.API.Admin.Repository
                     workspaceName = workspaces.Value[0].Name;
                 }
                 var connectionstring = _tokenManager.GetDatasourceConnectionString(tenant.TenantName);
-                var server = new Server();
+                using var server = new Server();
                 server.Connect(connectionstring);
                 var database = server.Databases.GetByName(datasetName);
                 var model = database.Model;
