@@ -169,4 +169,19 @@ public class EmailServiceRuleTests(EmailServiceFixture email)
         await EmailServiceFixture.MailWithPdf(due);
         Assert.Empty(EmailServiceFixture.Mails(skipped));
     }
+
+    [Theory]
+    [InlineData("StartDateTime")]
+    [InlineData("TimeZone")]
+    public async Task A_subscription_with_an_empty_column_does_not_stop_the_run(string column)
+    {
+        var due = EmailServiceFixture.Unique("Due");
+        await email.AddSubscription(due);
+        var (id, _) = await email.AddSubscription(EmailServiceFixture.Unique("Empty " + column));
+        await UserApiFixture.Sql($"UPDATE ReportSubscription SET {column} = '' WHERE ReportSubscriptionId = @id", ("id", id));
+
+        await email.RunTimer();
+
+        await EmailServiceFixture.MailWithPdf(due);
+    }
 }

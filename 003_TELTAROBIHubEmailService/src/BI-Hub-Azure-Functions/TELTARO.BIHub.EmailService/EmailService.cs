@@ -68,8 +68,8 @@ namespace TELTARO.BIHub.EmailService
                     reportSubscription.CreatedByUserEmail = Convert.ToString(row["CreatedByUserEmail"]);
                     reportSubscription.IsActive = Convert.ToBoolean(row["IsActive"]);
                     reportSubscription.ReportPageName = Convert.ToString(row["ReportPageName"]);
-                    reportSubscription.StartDateTime = DateTime.ParseExact(string.IsNullOrEmpty(Convert.ToString(row["StartDateTime"])) ? null : Convert.ToString(row["StartDateTime"]), "MM/dd/yyyy hh:mm tt", null);
-                    reportSubscription.EndDateTime = DateTime.ParseExact(string.IsNullOrEmpty(Convert.ToString(row["EndDateTime"])) ? null : Convert.ToString(row["EndDateTime"]), "MM/dd/yyyy hh:mm tt", null);
+                    reportSubscription.StartDateTime = string.IsNullOrEmpty(Convert.ToString(row["StartDateTime"])) ? default : DateTime.ParseExact(Convert.ToString(row["StartDateTime"]), "MM/dd/yyyy hh:mm tt", null);
+                    reportSubscription.EndDateTime = string.IsNullOrEmpty(Convert.ToString(row["EndDateTime"])) ? default : DateTime.ParseExact(Convert.ToString(row["EndDateTime"]), "MM/dd/yyyy hh:mm tt", null);
                     reportSubscription.TimeZone = Convert.ToString(row["TimeZone"]);
                     reportSubscriptions.Add(reportSubscription);
                 }
@@ -81,7 +81,7 @@ namespace TELTARO.BIHub.EmailService
         {
             CrontabSchedule schedule = CrontabSchedule.Parse(cronExpression);
             DateTime lastLocalExecutionDateTime;
-            if (timeZone != "(UTC) Coordinated Universal Time")
+            if (timeZone != null && (timeZone.StartsWith("(UTC+") || timeZone.StartsWith("(UTC-")))
             {
                 var windowsTimeZones = timeZone.Substring(4, 6).Split(':');
                 int hours = int.Parse(windowsTimeZones[0]);
