@@ -127,6 +127,28 @@ public class EmailServiceJobTests(EmailServiceFixture email)
         Assert.StartsWith("%PDF", Encoding.ASCII.GetString(pdf));
     }
 
+    [Theory]
+    [InlineData("export", "ann@contoso.test")]
+    [InlineData("mail", "j\u00fcrgen@contoso.test")] // non-ASCII local part: the SMTP client does not send it
+    public async Task The_HTTP_function_answers_an_error_when_the_export_or_the_mail_fails(string failing, string subscriber)
+    {
+        var subject = EmailServiceFixture.Unique("Failing " + failing);
+        var (_, reportId) = await email.AddSubscription(subject, active: false);
+        if (failing == "export") // a report in the database that the Power BI workspace does not hold
+        {
+            reportId = Guid.NewGuid();
+            await UserApiFixture.Sql("INSERT INTO Asset (AssetId, TenantId, AssetType, AssetName, ReportType) VALUES (@a, @t, 'Report', @n, 'PowerBIReport')",
+                ("a", reportId), ("t", email.Api.TenantId), ("n", subject));
+            await email.Api.Map(email.Api.UserId, reportId, "Owner");
+        }
+        var body = new { reportId, subscribers = new[] { subscriber }, subject, content = "See attached", createdByUserId = email.Api.UserId, createdByUserEmail = email.Api.Email };
+
+        var response = await email.Front.PostAsJsonAsync("/api/SendEmailTrigger?code=local-function-key", body);
+
+        Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+        Assert.Empty(EmailServiceFixture.Mails(subject));
+    }
+
     [Fact]
     public async Task The_user_APIs_send_now_reaches_the_HTTP_function_and_the_mail_is_sent()
     {

@@ -64,6 +64,7 @@ namespace TELTARO.BIHub.EmailService
       catch (HttpRequestException ex)
       {
         log.LogError(ex.Message);
+        return new ObjectResult(false) { StatusCode = StatusCodes.Status500InternalServerError };
       }
       return new OkObjectResult(true);
     }

@@ -37,6 +37,7 @@ namespace TELTARO.BIHub.EmailService.Repository
             smtpClient.UseDefaultCredentials = false;
             smtpClient.EnableSsl = true;
             smtpClient.Credentials = new NetworkCredential(_keyvault.SenderEmail, _keyvault.SenderPassword);
+            Exception failure = null;
 
 
             while (messages.Count > 0)
@@ -56,10 +57,15 @@ namespace TELTARO.BIHub.EmailService.Repository
                     else
                     {
                         _log.LogError(MessageConstants.MAIL_SEND_FAILED, messages.Peek().MailMessage.To, messages.Peek().MailMessage, e);
+                        failure = e;
                     }
                 }
 
                 messages.Dequeue();
+            }
+            if (failure != null)
+            {
+                throw new HttpRequestException(failure.Message, failure);
             }
         }
         #endregion
