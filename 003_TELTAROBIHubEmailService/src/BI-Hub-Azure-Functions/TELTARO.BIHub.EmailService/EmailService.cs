@@ -134,6 +134,7 @@ namespace TELTARO.BIHub.EmailService
                     catch (System.Net.Http.HttpRequestException ex)
                     {
                         _logger.LogError(ex.Message);
+                        throw;
                     }
                 }));
             }
@@ -143,9 +144,10 @@ namespace TELTARO.BIHub.EmailService
                 await Task.WhenAll(tasks);
                 _logger.Log(LogLevel.Information, MessageConstants.ALL_MAIL_SEND_SUCCESS);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                _logger.LogError(MessageConstants.MAIL_SEND_FAILED);
+                _logger.LogError(ex, MessageConstants.MAIL_SEND_FAILED);
+                throw;
             }
         }
 
