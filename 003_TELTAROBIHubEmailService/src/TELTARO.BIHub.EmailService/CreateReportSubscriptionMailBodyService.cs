@@ -46,7 +46,7 @@ namespace TELTARO.BIHub.EmailService.Services
                 BookmarkState = reportSubscription.BookmarkState,
                 PageName = reportSubscription.ReportPageName,
                 ExportType = "pdf",
-                IsPaginated = report.ReportType == PAGINATED_REPORT
+                IsPaginated = report?.ReportType == PAGINATED_REPORT
             };
 
             var exportStartResult = await _exportRepository.GetExportID(user, report, dataset, exportReportConfiguration, userName);

@@ -71,7 +71,7 @@ namespace TELTARO.BIHub.EmailService.Repository
                 exportStatus1.Status = exportStatus.Status.ToString();
                 return exportStatus1;
             }catch (Exception e){
-                throw new HttpRequestException(e.Message, null, HttpStatusCode.BadRequest);
+                throw new HttpRequestException(e.Message, null, (e as HttpRequestException)?.StatusCode ?? HttpStatusCode.BadRequest);
             }
         }
 
@@ -95,8 +95,6 @@ namespace TELTARO.BIHub.EmailService.Repository
                 {
                     ExportHistory exportHistory = new(){ExportId = request.ExportId, ReportId = reportID, ExportStatus = MessageConstants.FAILED, ExportType = exportStatus.ResourceFileExtension.Substring(1), ReportName = exportStatus.ReportName, WorkspaceId = workspaceID};
                     await LogExportHistory(exportHistory);
-                    Dictionary<string,object> sqlParams = new(){{ SQLConstants.EXPORT_ID,request.ExportId},{ SQLConstants.REPORT_ID,reportID},{ SQLConstants.TENANT_ID,workspaceID},{ SQLConstants.REPORT_NAME,exportStatus.ReportName},{ SQLConstants.EXPORT_FORMAT,exportStatus.ResourceFileExtension.Substring(1)},{ SQLConstants.EXPORT_RESULT,MessageConstants.FAILED},{ SQLConstants.STATEMENT_TYPE,SQLConstants.INSERT} };
-                    await _executeProcedure.ExecuteWriteProcedure(sqlParams, SQLConstants.EXPORT_HISTORY_SP);
                     throw new HttpRequestException(MessageConstants.DOWNLOAD_FAILED, null, HttpStatusCode.InternalServerError);
                 }
                 if (exportStatus.Status != ExportState.Succeeded)
@@ -104,7 +102,7 @@ namespace TELTARO.BIHub.EmailService.Repository
                     throw new HttpRequestException(MessageConstants.EXPORT_STATUS, null, HttpStatusCode.InternalServerError);
                 }
 
-                Stream exportedStream = pbiClient.Reports.GetFileOfExportToFileInGroup(workspaceID,reportID, request.ExportId);                                
+                using Stream exportedStream = pbiClient.Reports.GetFileOfExportToFileInGroup(workspaceID,reportID, request.ExportId);                                
                 MemoryStream exportStream = new MemoryStream();
                 exportedStream.CopyTo(exportStream);
                 exportStream.Position = 0;
@@ -139,7 +137,7 @@ namespace TELTARO.BIHub.EmailService.Repository
                 exportStream.Position = 0;
                 return exportStream;
             }catch (Exception e){
-                throw new HttpRequestException(e.Message, null, HttpStatusCode.BadRequest);
+                throw new HttpRequestException(e.Message, null, (e as HttpRequestException)?.StatusCode ?? HttpStatusCode.BadRequest);
             }
         }
     
@@ -217,7 +215,7 @@ namespace TELTARO.BIHub.EmailService.Repository
                         }
                     }
 
-                    foreach (var s in report.RlsRole){
+                    foreach (var s in report.RlsRole ?? Array.Empty<string>()){
                         if (!string.IsNullOrWhiteSpace(s)){
                             roles.Add(s);
                         }
@@ -246,7 +244,7 @@ namespace TELTARO.BIHub.EmailService.Repository
                 }
             }
             catch (Exception e){
-                throw new HttpRequestException(e.Message, null, HttpStatusCode.BadRequest);
+                throw new HttpRequestException(e.Message, null, (e as HttpRequestException)?.StatusCode ?? HttpStatusCode.BadRequest);
             }
         }
 
