@@ -52,6 +52,10 @@ namespace TELTARO.BIHub.EmailService
 
       string requestBody = await new StreamReader(req.Body).ReadToEndAsync();
       ReportSubscription report = JsonConvert.DeserializeObject<ReportSubscription>(requestBody);
+      if (report == null)
+      {
+        return new BadRequestObjectResult(false);
+      }
 
       SendEmailModel sendEmailData = new SendEmailModel { Subject = report.Subject, Body = report.Content, createdByUserId = report.CreatedByUserId, MailId = report.Subscribers };
 

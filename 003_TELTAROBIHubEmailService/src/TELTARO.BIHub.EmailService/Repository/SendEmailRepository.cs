@@ -32,7 +32,7 @@ namespace TELTARO.BIHub.EmailService.Repository
         public async Task SendEmail(Queue<Models.MessageModel> messages)
         {
             
-            SmtpClient smtpClient = new SmtpClient(emailSMTPHost, Convert.ToInt32(emailPort));
+            using SmtpClient smtpClient = new SmtpClient(emailSMTPHost, Convert.ToInt32(emailPort));
             
             smtpClient.UseDefaultCredentials = false;
             smtpClient.EnableSsl = true;

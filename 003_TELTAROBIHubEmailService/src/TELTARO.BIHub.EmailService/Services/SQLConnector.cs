@@ -44,9 +44,9 @@ namespace TELTARO.BIHub.EmailService.Services
                     List<string> sqlMessage = ex.Message.Split(";").ToList();
 
                     // checking whether the exception is assigned from SQL user-defined error or not
-                    if (sqlMessage.Count >= 2)
+                    if (sqlMessage.Count >= 2 && int.TryParse(sqlMessage[0], out int status))
                     {
-                        throw new HttpRequestException(Convert.ToString(sqlMessage[1]), null, (HttpStatusCode)Convert.ToInt32(sqlMessage[0]));
+                        throw new HttpRequestException(Convert.ToString(sqlMessage[1]), null, (HttpStatusCode)status);
                     }
                     else
                     {
@@ -91,9 +91,9 @@ namespace TELTARO.BIHub.EmailService.Services
                     List<string> sqlMessage = ex.Message.Split(";").ToList();
 
                     // checking whether the exception is assigned from SQL user-defined error or not
-                    if (sqlMessage.Count >= 2)
+                    if (sqlMessage.Count >= 2 && int.TryParse(sqlMessage[0], out int status))
                     {
-                        throw new HttpRequestException(Convert.ToString(sqlMessage[1]), null, (HttpStatusCode)Convert.ToInt32(sqlMessage[0]));
+                        throw new HttpRequestException(Convert.ToString(sqlMessage[1]), null, (HttpStatusCode)status);
                     }
                     else
                     {

@@ -16,8 +16,6 @@ namespace TELTARO.BIHub.EmailService.Services
         public Guid _userId { get; private set; }
         private Keyvault _keyvault;
         private readonly IExecuteProcedure _executeProcedure;
-        
-        private List<AssetInfo>? assets = new List<AssetInfo>();
 
         /// <summary>
         /// Creates the user details for the given user
@@ -37,6 +35,7 @@ namespace TELTARO.BIHub.EmailService.Services
         {
             Dictionary<string, object> parameterList = new Dictionary<string, object> { { SQLConstants.USER_ID, Convert.ToString(_userId) } };
             DataTable dataTable = (await _executeProcedure.ExecuteReadProcedure(parameterList, SQLConstants.USER_ASSET_DETAILS));
+            List<AssetInfo>? assets = new List<AssetInfo>();
             try
             {
                 DataRow? firstRow = dataTable.Rows[0];
