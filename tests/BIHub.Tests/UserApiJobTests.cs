@@ -184,7 +184,7 @@ public class UserApiJobTests : IClassFixture<UserApiFixture>
         Assert.DoesNotContain(((JsonArray)await Json(await Client.GetAsync(path))).Select(s => (string)s["reportSubscriptionId"]), s => s == id);
 
         var undated = Guid.NewGuid();
-        await UserApiFixture.Sql("INSERT INTO ReportSubscription VALUES (@id, 'Undated', @r, NULL, '0 8 * * 1', 'ann@contoso.test', 's', 'c', @u, @e, 0, NULL, '', '', 'UTC')",
+        await UserApiFixture.Sql("INSERT INTO ReportSubscription VALUES (@id, 'Undated', @r, NULL, '0 8 * * 1', 'ann@contoso.test', 's', 'c', @u, @e, 0, NULL, '', '', '(UTC) Coordinated Universal Time')",
             ("id", undated), ("r", _api.ReportId), ("u", _api.UserId), ("e", _api.Email));
         Assert.Contains(((JsonArray)await Json(await Client.GetAsync(path))).Select(s => (string)s["reportSubscriptionId"]), s => s == undated.ToString());
         await using var functionDown = _api.Factory.WithWebHostBuilder(b => b.ConfigureAppConfiguration((_, c) => c.AddInMemoryCollection(

@@ -95,6 +95,8 @@ namespace TELTARO.BIHub.EmailService.Repository
                 {
                     ExportHistory exportHistory = new(){ExportId = request.ExportId, ReportId = reportID, ExportStatus = MessageConstants.FAILED, ExportType = exportStatus.ResourceFileExtension.Substring(1), ReportName = exportStatus.ReportName, WorkspaceId = workspaceID};
                     await LogExportHistory(exportHistory);
+                    Dictionary<string,object> sqlParams = new(){{ SQLConstants.EXPORT_ID,request.ExportId},{ SQLConstants.REPORT_ID,reportID},{ SQLConstants.TENANT_ID,workspaceID},{ SQLConstants.REPORT_NAME,exportStatus.ReportName},{ SQLConstants.EXPORT_FORMAT,exportStatus.ResourceFileExtension.Substring(1)},{ SQLConstants.EXPORT_RESULT,MessageConstants.FAILED},{ SQLConstants.STATEMENT_TYPE,SQLConstants.INSERT} };
+                    await _executeProcedure.ExecuteWriteProcedure(sqlParams, SQLConstants.EXPORT_HISTORY_SP);
                     throw new HttpRequestException(MessageConstants.DOWNLOAD_FAILED, null, HttpStatusCode.InternalServerError);
                 }
                 if (exportStatus.Status != ExportState.Succeeded)
