@@ -83,9 +83,9 @@ namespace TELTARO.BIHub.EmailService
             DateTime lastLocalExecutionDateTime;
             if (timeZone != null && (timeZone.StartsWith("(UTC+") || timeZone.StartsWith("(UTC-")))
             {
-                var windowsTimeZones = timeZone.Substring(4, 6).Split(':');
-                int hours = int.Parse(windowsTimeZones[0]);
-                int minutes = windowsTimeZones[0].StartsWith("-") ? -int.Parse(windowsTimeZones[1]) : int.Parse(windowsTimeZones[1]);
+                var offsetParts = timeZone.Substring(4, 6).Split(':');
+                int hours = int.Parse(offsetParts[0]);
+                int minutes = offsetParts[0].StartsWith("-") ? -int.Parse(offsetParts[1]) : int.Parse(offsetParts[1]);
                 TimeSpan offset = new TimeSpan(hours, minutes, 0);
                 var utcTime = DateTime.UtcNow.Add(offset);
                 //Get next schedule
@@ -127,8 +127,8 @@ namespace TELTARO.BIHub.EmailService
                     sendEmailData.MailId = reportSubscription.Subscribers;
                     try
                     {
-                        var _exportReport = new CreateReportSubscriptionMailBodyService(log, configuration, _keyvault);
-                        var mailBody = await _exportReport.GetMailBody(reportSubscription.CreatedByUserId, reportSubscription.CreatedByUserEmail, reportSubscription);
+                        var mailBodyService = new CreateReportSubscriptionMailBodyService(log, configuration, _keyvault);
+                        var mailBody = await mailBodyService.GetMailBody(reportSubscription.CreatedByUserId, reportSubscription.CreatedByUserEmail, reportSubscription);
                         await _sendEmailService.SendEmail(sendEmailData, mailBody);
                     }
                     catch (System.Net.Http.HttpRequestException ex)

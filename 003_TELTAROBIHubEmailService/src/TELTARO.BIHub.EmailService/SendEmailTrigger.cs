@@ -51,18 +51,18 @@ namespace TELTARO.BIHub.EmailService
       await _keyvault.FetchCredentials();
 
       string requestBody = await new StreamReader(req.Body).ReadToEndAsync();
-      ReportSubscription report = JsonConvert.DeserializeObject<ReportSubscription>(requestBody);
-      if (report == null)
+      ReportSubscription reportSubscription = JsonConvert.DeserializeObject<ReportSubscription>(requestBody);
+      if (reportSubscription == null)
       {
         return new BadRequestObjectResult(false);
       }
 
-      SendEmailModel sendEmailData = new SendEmailModel { Subject = report.Subject, Body = report.Content, createdByUserId = report.CreatedByUserId, MailId = report.Subscribers };
+      SendEmailModel sendEmailData = new SendEmailModel { Subject = reportSubscription.Subject, Body = reportSubscription.Content, createdByUserId = reportSubscription.CreatedByUserId, MailId = reportSubscription.Subscribers };
 
       try
       {
-        var _exportReport = new CreateReportSubscriptionMailBodyService(log, _configuration, _keyvault);
-        var mailBody = await _exportReport.GetMailBody(report.CreatedByUserId, report.CreatedByUserEmail, report);
+        var mailBodyService = new CreateReportSubscriptionMailBodyService(log, _configuration, _keyvault);
+        var mailBody = await mailBodyService.GetMailBody(reportSubscription.CreatedByUserId, reportSubscription.CreatedByUserEmail, reportSubscription);
         await _sendEmailService.SendEmail(sendEmailData, mailBody);
       }
       catch (HttpRequestException ex)

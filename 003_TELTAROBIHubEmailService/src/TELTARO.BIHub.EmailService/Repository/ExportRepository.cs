@@ -67,9 +67,9 @@ namespace TELTARO.BIHub.EmailService.Repository
                     await LogExportHistory(exportHistory);
                 }
 
-                ExportStatus exportStatus1 = JsonConvert.DeserializeObject<ExportStatus>(JsonConvert.SerializeObject(exportStatus));
-                exportStatus1.Status = exportStatus.Status.ToString();
-                return exportStatus1;
+                ExportStatus exportStatusResult = JsonConvert.DeserializeObject<ExportStatus>(JsonConvert.SerializeObject(exportStatus));
+                exportStatusResult.Status = exportStatus.Status.ToString();
+                return exportStatusResult;
             }catch (Exception e){
                 throw new HttpRequestException(e.Message, null, (e as HttpRequestException)?.StatusCode ?? HttpStatusCode.BadRequest);
             }
@@ -132,8 +132,8 @@ namespace TELTARO.BIHub.EmailService.Repository
                     Console.WriteLine("Upload to Azure Blob Storage failed: " + ex.Message);
                 }
                 
-                ExportHistory exportHistory1 = new(){ExportId = request.ExportId, ReportId = reportID, ExportStatus = MessageConstants.DOWNLOADED, ExportType = exportStatus.ResourceFileExtension.Substring(1), ReportName = exportStatus.ReportName, WorkspaceId = workspaceID,BlobUrl = blobUploadResponse};
-                await LogExportHistory(exportHistory1);
+                ExportHistory downloadHistory = new(){ExportId = request.ExportId, ReportId = reportID, ExportStatus = MessageConstants.DOWNLOADED, ExportType = exportStatus.ResourceFileExtension.Substring(1), ReportName = exportStatus.ReportName, WorkspaceId = workspaceID,BlobUrl = blobUploadResponse};
+                await LogExportHistory(downloadHistory);
                 _logger.LogInformation(MessageConstants.EXPORT_SUCCESS + request.ReportId.ToString() + $"\t[{DateTime.UtcNow}]");
 
                 exportStream.Position = 0;
@@ -210,25 +210,25 @@ namespace TELTARO.BIHub.EmailService.Repository
                     List<string> roles = new List<string>();
 
                     if (rlsRole != null && rlsRole.Length> 0){
-                         foreach (var s in rlsRole){
-                            if (!string.IsNullOrWhiteSpace(s)){
-                                roles.Add(s);
+                         foreach (var role in rlsRole){
+                            if (!string.IsNullOrWhiteSpace(role)){
+                                roles.Add(role);
                             }
                         }
                     }
 
-                    foreach (var s in report.RlsRole ?? Array.Empty<string>()){
-                        if (!string.IsNullOrWhiteSpace(s)){
-                            roles.Add(s);
+                    foreach (var role in report.RlsRole ?? Array.Empty<string>()){
+                        if (!string.IsNullOrWhiteSpace(role)){
+                            roles.Add(role);
                         }
                     }
                     if (report != null && roles.Count > 0){
-                        var rdlsdataset = new List<Guid?> 
+                        var datasets = new List<Guid?> 
                         { 
                             report.DatasetId 
                         };
                
-                        var reportIdentity = new EffectiveIdentity(username,null,rdlsdataset.Select(datasetId => datasetId.ToString()).ToList(), roles,null);
+                        var reportIdentity = new EffectiveIdentity(username,null,datasets.Select(datasetId => datasetId.ToString()).ToList(), roles,null);
                     
                         exportReportRequest.PowerBIReportConfiguration.Identities = new List<EffectiveIdentity>();
                         exportReportRequest.PowerBIReportConfiguration.Identities.Add(reportIdentity);

@@ -57,12 +57,12 @@ namespace TELTARO.BIHub.EmailService.Services
 
             var exportStatusResult = await _exportRepository.GetStatus(user, report, statusRequestParams);
 
-            bool exportStatus = exportStatusResult.Status == ExportState.Succeeded.ToString() || exportStatusResult.Status == ExportState.Failed.ToString();
+            bool exportFinished = exportStatusResult.Status == ExportState.Succeeded.ToString() || exportStatusResult.Status == ExportState.Failed.ToString();
 
-            while (!exportStatus)
+            while (!exportFinished)
             {
                 exportStatusResult = await _exportRepository.GetStatus(user, report, statusRequestParams);
-                exportStatus = exportStatusResult.Status == ExportState.Succeeded.ToString() || exportStatusResult.Status == ExportState.Failed.ToString();
+                exportFinished = exportStatusResult.Status == ExportState.Succeeded.ToString() || exportStatusResult.Status == ExportState.Failed.ToString();
                 if (exportStatusResult.Status != ExportState.Succeeded.ToString() && exportStatusResult.Status != ExportState.Failed.ToString())
                 {
                     await Task.Delay(TimeSpan.FromSeconds(3));

@@ -77,14 +77,14 @@ namespace TELTARO.BIHub.EmailService.Services
                 await sqlCon.OpenAsync();
                 try
                 {
-                    int rowAffeceted = await sqlCommand.ExecuteNonQueryAsync();
+                    int rowCount = await sqlCommand.ExecuteNonQueryAsync();
 
                     // Validating whether the command is triggered in success or failure
-                    if (rowAffeceted < 0 && Convert.ToInt32(returnParameter.Value) == 1)
+                    if (rowCount < 0 && Convert.ToInt32(returnParameter.Value) == 1)
                     {
                         return 0;
                     }
-                    return rowAffeceted;
+                    return rowCount;
                 }
                 catch (SqlException ex)
                 {

@@ -73,8 +73,8 @@ namespace TELTARO.BIHub.EmailService.Services
             var confidentialClientApplication = ConfidentialClientApplicationBuilder.Create(clientId).WithClientSecret(clientSecret).WithAuthority(new Uri(resourceUrl + tenantId)).Build();
 
             // Creating and returning access token from confidential client application.
-            var accessToken = await confidentialClientApplication.AcquireTokenForClient(powerBIScopes).ExecuteAsync();
-            return accessToken.AccessToken;
+            var result = await confidentialClientApplication.AcquireTokenForClient(powerBIScopes).ExecuteAsync();
+            return result.AccessToken;
         }
     }
 
