@@ -185,7 +185,7 @@ namespace TELTARO.BIHub.EmailService.Repository
 
                     Export export = await pbiClient.Reports.ExportToFileInGroupAsync(workspaceID, report.AssetId, exportReportRequest);
 
-                    ExportHistory exportHistory = new(){ExportId = export.Id, ReportId = report.AssetId, AssetType = !string.IsNullOrWhiteSpace(request.VisualName) ? MessageConstants.EXPORT_VISUAL : !string.IsNullOrWhiteSpace(request.PageName) ? MessageConstants.EXPORT_PAGE : MessageConstants.POWER_BI_REPORT, BookmarkState = request.BookmarkState, ExportStatus = MessageConstants.STARTED, ExportType = request.ExportType.ToString(), PageName = request.PageName, ReportName = report.AssetName, VisualName = request.VisualName, WorkspaceId = workspaceID};
+                    ExportHistory exportHistory = new(){ExportId = export.Id, ReportId = report.AssetId, AssetType = !string.IsNullOrWhiteSpace(request.VisualName) ? MessageConstants.EXPORT_VISUAL : !string.IsNullOrWhiteSpace(request.PageName) ? MessageConstants.EXPORT_PAGE : MessageConstants.POWER_BI_REPORT, BookmarkState = request.BookmarkState, ExportStatus = MessageConstants.STARTED, ExportType = request.ExportType, PageName = request.PageName, ReportName = report.AssetName, VisualName = request.VisualName, WorkspaceId = workspaceID};
                     await LogExportHistory(exportHistory);
                     return export;
                 }
@@ -240,7 +240,7 @@ namespace TELTARO.BIHub.EmailService.Repository
 
                     Export export = await pbiClient.Reports.ExportToFileInGroupAsync(workspaceID, report.AssetId, exportReportRequest);
 
-                    ExportHistory exportHistory = new(){ExportId = export.Id, ReportId = report.AssetId, AssetType = !string.IsNullOrWhiteSpace(request.VisualName) ? MessageConstants.EXPORT_VISUAL : !string.IsNullOrWhiteSpace(request.PageName) ? MessageConstants.EXPORT_PAGE : MessageConstants.POWER_BI_REPORT, BookmarkState = request.BookmarkState, ExportStatus = MessageConstants.STARTED, ExportType = request.ExportType.ToString(), PageName = request.PageName, ReportName = report.AssetName, VisualName = request.VisualName, WorkspaceId = workspaceID};
+                    ExportHistory exportHistory = new(){ExportId = export.Id, ReportId = report.AssetId, AssetType = !string.IsNullOrWhiteSpace(request.VisualName) ? MessageConstants.EXPORT_VISUAL : !string.IsNullOrWhiteSpace(request.PageName) ? MessageConstants.EXPORT_PAGE : MessageConstants.POWER_BI_REPORT, BookmarkState = request.BookmarkState, ExportStatus = MessageConstants.STARTED, ExportType = request.ExportType, PageName = request.PageName, ReportName = report.AssetName, VisualName = request.VisualName, WorkspaceId = workspaceID};
                     await LogExportHistory(exportHistory);
                     return export;
                 }

@@ -52,7 +52,7 @@ namespace TELTARO.BIHub.EmailService.Services
              AccountStorageName = secretTasks[6].Result.Value;
              TenantId = secretTasks[7].Result.Value;
              ServicePrincipalObjectId = secretTasks[8].Result.Value;
-             FunctionAppUrl = (secretTasks[9].Result.Value).ToString().Split("/api")[0];
+             FunctionAppUrl = secretTasks[9].Result.Value.Split("/api")[0];
              ConnectionString = $"Server={ServerName};Authentication=Active Directory Service Principal; Encrypt=True; Database={DatabaseName}; User Id={ClientId}; Password={ClientSecret}";
         }
     }

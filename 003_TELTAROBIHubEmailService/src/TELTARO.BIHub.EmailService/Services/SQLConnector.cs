@@ -46,7 +46,7 @@ namespace TELTARO.BIHub.EmailService.Services
                     // checking whether the exception is assigned from SQL user-defined error or not
                     if (sqlMessage.Count >= 2 && int.TryParse(sqlMessage[0], out int status))
                     {
-                        throw new HttpRequestException(Convert.ToString(sqlMessage[1]), null, (HttpStatusCode)status);
+                        throw new HttpRequestException(sqlMessage[1], null, (HttpStatusCode)status);
                     }
                     else
                     {
@@ -93,7 +93,7 @@ namespace TELTARO.BIHub.EmailService.Services
                     // checking whether the exception is assigned from SQL user-defined error or not
                     if (sqlMessage.Count >= 2 && int.TryParse(sqlMessage[0], out int status))
                     {
-                        throw new HttpRequestException(Convert.ToString(sqlMessage[1]), null, (HttpStatusCode)status);
+                        throw new HttpRequestException(sqlMessage[1], null, (HttpStatusCode)status);
                     }
                     else
                     {
