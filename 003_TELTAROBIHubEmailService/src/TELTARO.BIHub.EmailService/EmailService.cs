@@ -101,7 +101,7 @@ namespace TELTARO.BIHub.EmailService
             var subscriptions = await GetAllReportsSubscription();
             foreach (var reportSub in subscriptions)
             {
-                var lastLocalExecutionDateTime = this.ConvertCronToDateTime(reportSub.Schedule, reportSub.TimeZone);
+                var lastLocalExecutionDateTime = ConvertCronToDateTime(reportSub.Schedule, reportSub.TimeZone);
 
                 //Check if the subscription was due within the last 15 minutes.
                 if ((lastLocalExecutionDateTime - DateTime.UtcNow.AddMinutes(-15)).TotalMinutes <= 15)
@@ -131,7 +131,7 @@ namespace TELTARO.BIHub.EmailService
                         var mailBody = await mailBodyService.GetMailBody(reportSubscription.CreatedByUserId, reportSubscription.CreatedByUserEmail, reportSubscription);
                         await _sendEmailService.SendEmail(sendEmailData, mailBody);
                     }
-                    catch (System.Net.Http.HttpRequestException ex)
+                    catch (HttpRequestException ex)
                     {
                         _logger.LogError(ex.Message);
                         throw;
@@ -154,7 +154,7 @@ namespace TELTARO.BIHub.EmailService
         [FunctionName("GetSubscriptionDetails")]
         public async Task Run([TimerTrigger("0 */15 * * * *", RunOnStartup = false)] TimerInfo myTimer, ILogger log)
         {
-            log.LogInformation($"{"GetSubscriptionDetails FunctionApp triggered at:"} {DateTime.Now}");
+            log.LogInformation($"GetSubscriptionDetails FunctionApp triggered at: {DateTime.Now}");
             _logger = log;
             _sendEmailService = new SendEmailService(_logger, _configuration, _keyvault);
             await _keyvault.FetchCredentials();

@@ -13,7 +13,7 @@ namespace TELTARO.BIHub.EmailService.Models
         public string? WebUrl { get; set; }
         public string DatasetId { get; set; }
         public string ReportType { get; set; }
-        public List<System.Dynamic.ExpandoObject> ReportPages { get; set; }
+        public List<ExpandoObject> ReportPages { get; set; }
         public string IsEffectiveIdentityRolesRequired { get; set; }
         public string IsEffectiveIdentityRequired { get; set; }
         public string BindedDatasetId { get; set; }

@@ -36,7 +36,7 @@ namespace TELTARO.BIHub.EmailService.Services
 
             Queue<MessageModel> messages = new Queue<MessageModel>();
 
-            Attachment attachment = new Attachment(mailBody.ExportStream, exportFileName, "application/pdf");
+            Attachment attachment = new Attachment(mailBody.ExportStream, exportFileName, MimeType.PDF);
 
             sendEmailData.MailId.ForEach(receiverEmail =>
             {
