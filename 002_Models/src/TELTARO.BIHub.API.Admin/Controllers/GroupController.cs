@@ -215,9 +215,9 @@ namespace TELTARO.BIHub.API.Admin.Controllers
         {
             try
             {
-                var groupUsers = await _groupService.GetGroupAssets(groupId);
+                var groupAssets = await _groupService.GetGroupAssets(groupId);
                 _telemetry.TrackTrace(MessageConstants.GET_GROUP_ASSETS, MessageConstants.GET_GROUP_ASSETS_MESSAGE, null, HttpContext.Features.Get<Microsoft.ApplicationInsights.DataContracts.RequestTelemetry>().Id, null, User.FindFirst(MessageConstants.OBJECT_ID_TOKEN_KEY).Value);
-                return Ok(groupUsers);
+                return Ok(groupAssets);
             }
             catch (HttpRequestException e)
             {
@@ -238,9 +238,9 @@ namespace TELTARO.BIHub.API.Admin.Controllers
         {
             try
             {
-                var groupUsers = await _groupService.AddAssetsToGroup(tenantId, groupId, assets);
+                var groupAssets = await _groupService.AddAssetsToGroup(tenantId, groupId, assets);
                 _telemetry.TrackTrace(MessageConstants.POST_GROUP_ASSETS, MessageConstants.POST_GROUP_ASSETS_MESSAGE, null, HttpContext.Features.Get<Microsoft.ApplicationInsights.DataContracts.RequestTelemetry>().Id, null, User.FindFirst(MessageConstants.OBJECT_ID_TOKEN_KEY).Value);
-                return Ok(groupUsers);
+                return Ok(groupAssets);
             }
             catch (HttpRequestException e)
             {

@@ -358,11 +358,11 @@ public class TenantController : Controller
     {
         try
         {
-            NameAvailability tenants = await _tenantService.TenantNameAvailability(tenantId, tenantName);
+            NameAvailability nameAvailability = await _tenantService.TenantNameAvailability(tenantId, tenantName);
 
-            _telemetry.TrackTrace(MessageConstants.GET_TENANTS_ONBOARD_AVAILABLE, MessageConstants.GET_TENANTS_ONBOARD_AVAILABLE_MESSAGE, null, HttpContext.Features.Get<RequestTelemetry>()!.Id, Newtonsoft.Json.JsonConvert.SerializeObject(tenants), User.FindFirst(MessageConstants.OBJECT_ID_TOKEN_KEY).Value);
+            _telemetry.TrackTrace(MessageConstants.GET_TENANTS_ONBOARD_AVAILABLE, MessageConstants.GET_TENANTS_ONBOARD_AVAILABLE_MESSAGE, null, HttpContext.Features.Get<RequestTelemetry>()!.Id, Newtonsoft.Json.JsonConvert.SerializeObject(nameAvailability), User.FindFirst(MessageConstants.OBJECT_ID_TOKEN_KEY).Value);
 
-            return Ok(tenants);
+            return Ok(nameAvailability);
         }
         catch (HttpRequestException exception)
         {
@@ -386,11 +386,11 @@ public class TenantController : Controller
     {
         try
         {
-            NameAvailability tenantToOnboard = await _tenantService.TenantUpdateNameAvailability(tenantId, tenantName);
+            NameAvailability nameAvailability = await _tenantService.TenantUpdateNameAvailability(tenantId, tenantName);
 
-            _telemetry.TrackTrace(MessageConstants.GET_TENANTS_UPDATE_NAME_AVAILABLE, MessageConstants.GET_TENANTS_UPDATE_NAME_AVAILABLE_MESSAGE, null, HttpContext.Features.Get<RequestTelemetry>()!.Id, Newtonsoft.Json.JsonConvert.SerializeObject(tenantToOnboard), User.FindFirst(MessageConstants.OBJECT_ID_TOKEN_KEY).Value);
+            _telemetry.TrackTrace(MessageConstants.GET_TENANTS_UPDATE_NAME_AVAILABLE, MessageConstants.GET_TENANTS_UPDATE_NAME_AVAILABLE_MESSAGE, null, HttpContext.Features.Get<RequestTelemetry>()!.Id, Newtonsoft.Json.JsonConvert.SerializeObject(nameAvailability), User.FindFirst(MessageConstants.OBJECT_ID_TOKEN_KEY).Value);
 
-            return Ok(tenantToOnboard);
+            return Ok(nameAvailability);
         }
         catch (HttpRequestException exception)
         {

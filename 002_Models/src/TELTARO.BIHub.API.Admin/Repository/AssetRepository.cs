@@ -128,9 +128,9 @@ namespace TELTARO.BIHub.API.Admin.Repository
             var listOfDashboard = newAssetModel.FindAll(asset => asset.AssetType == Convert.ToString(AssetType.Dashboard));
             var listOfDataset = newAssetModel.FindAll(asset => asset.AssetType == Convert.ToString(AssetType.Dataset));
 
-            var lisOfReports = new List<dynamic>();
-            var lisOfDashBoards = new List<dynamic>();
-            var lisOfDataset = new List<dynamic>();
+            var reports = new List<dynamic>();
+            var dashboards = new List<dynamic>();
+            var datasets = new List<dynamic>();
 
             if (listOfReport.Count > 0)
             {
@@ -152,7 +152,7 @@ namespace TELTARO.BIHub.API.Admin.Repository
                             };
                         }
                     }
-                    lisOfReports.Add(new
+                    reports.Add(new
                     {
                         Id = report.AssetId,
                         Name = report.AssetName,
@@ -167,12 +167,12 @@ namespace TELTARO.BIHub.API.Admin.Repository
             {
                 foreach (var dashboard in listOfDashboard)
                 {
-                    var datashboard = new
+                    var newDashboard = new
                     {
                         Id = dashboard.AssetId,
                         Name = dashboard.AssetName
                     };
-                    lisOfDashBoards.Add(datashboard);
+                    dashboards.Add(newDashboard);
                 }
 
             }
@@ -188,7 +188,7 @@ namespace TELTARO.BIHub.API.Admin.Repository
                         IsEffectiveIdentityRolesRequired = Convert.ToBoolean(dataset.IsEffectiveIdentityRolesRequired),
                         Roles = dataset.RolesSupported.IsNullOrEmpty() ? null : dataset.RolesSupported?.Split(",").ToList()
                     };
-                    lisOfDataset.Add(newDataset);
+                    datasets.Add(newDataset);
                 }
             }
 
@@ -196,9 +196,9 @@ namespace TELTARO.BIHub.API.Admin.Repository
             {
                 TenantId = tenant.TenantId,
                 TenantName = tenant.TenantName,
-                Reports = lisOfReports,
-                Dashboards = lisOfDashBoards,
-                Datasets = lisOfDataset
+                Reports = reports,
+                Dashboards = dashboards,
+                Datasets = datasets
             };
             return tenantDetails;
         }

@@ -159,7 +159,7 @@ namespace TELTARO.BIHub.API.Admin.Repository
                 {
                     var format = DateTime.UtcNow.ToString("ddMMyyyyHHmmss");
                     var newBlobName = $"{brandingModel.BrandName}-{format}.{brandingModel.ImageExtension.ToLower()}";
-                    var blobClient2 = _tokenManager.GetBlobClient(newBlobName);
+                    var newBlobClient = _tokenManager.GetBlobClient(newBlobName);
                     var base64Data = Regex.Replace(brandingModel.Base64String, MessageConstants.IMAGE_FORMATS, string.Empty);
                     var binData = Convert.FromBase64String(base64Data);
                     var options = new BlobUploadOptions
@@ -168,12 +168,12 @@ namespace TELTARO.BIHub.API.Admin.Repository
                     };
                     using var stream = new MemoryStream(binData);
                     stream.Seek(0, SeekOrigin.Begin);
-                    await blobClient2.UploadAsync(stream, options);
+                    await newBlobClient.UploadAsync(stream, options);
                     if (newBlobName != blobName)
                     {
                         await blobClient.DeleteIfExistsAsync();
                     }
-                    imageUrl = blobClient2.Uri.ToString();
+                    imageUrl = newBlobClient.Uri.ToString();
                 }
                 else
                 {

@@ -37,14 +37,14 @@ namespace TELTARO.BIHub.API.Admin.Repository
             {
                 await _powerBIClientWrapper.AssignToCapacityAsync(powerBIClient, tenantId, new AssignToCapacityRequest(capacityId));
 
-                Dictionary<string, object> capacityStoredProcedure = new()
+                Dictionary<string, object> parameters = new()
                 {
                     {"@TenantId", tenantId},
                     {"@CapacityId", capacityId},
                     {"@StatementType", Common.SQLConstants.UPDATE}
                 };
 
-                await _executeProcedure.ExecuteWriteProcedure(capacityStoredProcedure, Common.SQLConstants.TENANTS_SP);
+                await _executeProcedure.ExecuteWriteProcedure(parameters, Common.SQLConstants.TENANTS_SP);
             }
             catch (HttpOperationException ex)
             {
@@ -63,14 +63,14 @@ namespace TELTARO.BIHub.API.Admin.Repository
             {
                 await _powerBIClientWrapper.AssignToCapacityAsync(powerBIClient, tenantId, new AssignToCapacityRequest(Guid.Empty));
 
-                Dictionary<string, object> capacityStoredProcedure = new()
+                Dictionary<string, object> parameters = new()
                 {
                     {"@TenantId", tenantId},
                     {"@CapacityId", Guid.Empty},
                     {"@StatementType", Common.SQLConstants.UPDATE}
                 };
                 
-                await _executeProcedure.ExecuteWriteProcedure(capacityStoredProcedure, Common.SQLConstants.TENANTS_SP);
+                await _executeProcedure.ExecuteWriteProcedure(parameters, Common.SQLConstants.TENANTS_SP);
             }
             catch (HttpOperationException ex)
             {

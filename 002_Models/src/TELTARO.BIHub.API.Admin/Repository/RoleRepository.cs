@@ -103,8 +103,8 @@ namespace TELTARO.BIHub.API.Admin.Repository
                 { "@CanView", roleToUpdate.CanView },
                 {"@StatementType",SQLConstants.UPDATE}
              };
-            string roleId1 = await _executeProcedure.ExecuteOutputWriteProcedure(ParamList, SQLConstants.ROLES_SP);
-            return roleId1;
+            string updatedRoleId = await _executeProcedure.ExecuteOutputWriteProcedure(ParamList, SQLConstants.ROLES_SP);
+            return updatedRoleId;
         }
 
         public async Task DeleteRole(Guid roleId)

@@ -317,13 +317,13 @@ namespace TELTARO.BIHub.API.Admin.Repository
 
             DataTable dt = await _executeProcedure.ExecuteReadProcedure(parameters, SQLConstants.DATASET_BIND_SP);
 
-            List<BindingModelGet> objTenantList = new();
+            List<BindingModelGet> bindingList = new();
 
             if (dt.Rows.Count > 0)
             {
                 foreach (DataRow row in dt.Rows)
                 {
-                    objTenantList.Add(new BindingModelGet
+                    bindingList.Add(new BindingModelGet
                     {
                         ReportId = Guid.Parse(Convert.ToString(row["ReportId"])),
                         DatasetId = Guid.Parse(Convert.ToString(row["DatasetId"])),
@@ -333,7 +333,7 @@ namespace TELTARO.BIHub.API.Admin.Repository
 
             }
 
-            return objTenantList;
+            return bindingList;
         }
 
         /// <summary>

@@ -118,11 +118,11 @@ namespace TELTARO.BIHub.API.Admin.Service
             await _tenantRepository.CheckTenantNameExist(tenantName);
             PowerBIClient pbiClient = await _tokenManager.GetPowerBiClient();
             ServicePrincipalProfiles serviceProfiles = await _powerBIClientWrapper.GetProfilesAsync(pbiClient);
-            ServicePrincipalProfile? availableTenantName = serviceProfiles.Value.ToList().Find(profile => profile.DisplayName == tenantName);
+            ServicePrincipalProfile? existingProfile = serviceProfiles.Value.ToList().Find(profile => profile.DisplayName == tenantName);
             ServicePrincipalProfile servicePrincipalProfile = new ServicePrincipalProfile();
             TenantModel tenantDetails = new TenantModel();
 
-            if (availableTenantName == null)
+            if (existingProfile == null)
             {
                 servicePrincipalProfile = await CreateServicePrincipalProfile(tenantName, pbiClient);
                 WorkspaceRoleAssignmentModel pbiUserRequest = new WorkspaceRoleAssignmentModel()
@@ -151,12 +151,12 @@ namespace TELTARO.BIHub.API.Admin.Service
             {
                 var tenantUsers = await _powerBIClientWrapper.GetGroupUsersAsync(pbiClient, tenantId);
                 var users = tenantUsers.Value.ToList();
-                var isUserExist = users.Any(user => user.Profile?.Id.ToString().Equals(availableTenantName.Id.ToString()) == true
+                var isUserExist = users.Any(user => user.Profile?.Id.ToString().Equals(existingProfile.Id.ToString()) == true
                                 &&
                                 user.GroupUserAccessRight.Equals(GroupUserAccessRight.Admin));
                 if (isUserExist)
                 {
-                    servicePrincipalProfile = availableTenantName;
+                    servicePrincipalProfile = existingProfile;
                     tenantDetails = new TenantModel()
                     {
                         TenantName = tenantName,
@@ -174,7 +174,7 @@ namespace TELTARO.BIHub.API.Admin.Service
 
             if (result <= 0)
             {
-                if (availableTenantName == null)
+                if (existingProfile == null)
                 {
                     await DeleteServicePrincipleProfileId(servicePrincipalProfile.Id);
                 }
@@ -219,12 +219,12 @@ namespace TELTARO.BIHub.API.Admin.Service
                 }
                 catch (HttpRequestException hrEx)
                 {
-                    await (availableTenantName == null ? TenantCreationRollback(tenantId, servicePrincipalProfile.Id) : _tenantRepository.DeleteTenant(tenantId));
+                    await (existingProfile == null ? TenantCreationRollback(tenantId, servicePrincipalProfile.Id) : _tenantRepository.DeleteTenant(tenantId));
                     throw new HttpRequestException(hrEx.Message, null, hrEx.StatusCode);
                 }
                 catch (HttpOperationException hopsEx)
                 {
-                    await (availableTenantName == null ? TenantCreationRollback(tenantId, servicePrincipalProfile.Id) : _tenantRepository.DeleteTenant(tenantId));
+                    await (existingProfile == null ? TenantCreationRollback(tenantId, servicePrincipalProfile.Id) : _tenantRepository.DeleteTenant(tenantId));
                     throw new HttpRequestException(ResponseHandler.GetErrorMessage(hopsEx), null, hopsEx.Response.StatusCode);
                 }
             }
@@ -399,8 +399,8 @@ namespace TELTARO.BIHub.API.Admin.Service
                 }
                 PowerBIClient pbiClient = await _tokenManager.GetPowerBiClient();
                 ServicePrincipalProfiles serviceProfiles = await _powerBIClientWrapper.GetProfilesAsync(pbiClient);
-                ServicePrincipalProfile? availableTenantName = serviceProfiles.Value.ToList().Find(profile => profile.DisplayName == tenantName);
-                if (availableTenantName == null)
+                ServicePrincipalProfile? existingProfile = serviceProfiles.Value.ToList().Find(profile => profile.DisplayName == tenantName);
+                if (existingProfile == null)
                 {
                     return new NameAvailability
                     {
@@ -414,7 +414,7 @@ namespace TELTARO.BIHub.API.Admin.Service
                     var tenantUsers = await _powerBIClientWrapper.GetGroupUsersAsync(pbiClient, tenantId);
                     var users = tenantUsers.Value.ToList();
                     var isUserExist = users.Any(user => !object.Equals(user.Profile, null)
-                                && user.Profile.Id.ToString().Equals(availableTenantName.Id.ToString())
+                                && user.Profile.Id.ToString().Equals(existingProfile.Id.ToString())
                                 && user.GroupUserAccessRight.Equals(GroupUserAccessRight.Admin));
                     if (isUserExist)
                     {
@@ -456,8 +456,8 @@ namespace TELTARO.BIHub.API.Admin.Service
                 }
                 PowerBIClient pbiClient = await _tokenManager.GetPowerBiClient();
                 ServicePrincipalProfiles serviceProfiles = await _powerBIClientWrapper.GetProfilesAsync(pbiClient);
-                ServicePrincipalProfile? availableTenantName = serviceProfiles.Value.ToList().Find(profile => profile.DisplayName == tenantName);
-                if (availableTenantName == null)
+                ServicePrincipalProfile? existingProfile = serviceProfiles.Value.ToList().Find(profile => profile.DisplayName == tenantName);
+                if (existingProfile == null)
                 {
                     return new NameAvailability
                     {
@@ -543,10 +543,10 @@ namespace TELTARO.BIHub.API.Admin.Service
         public async Task RefreshCapacityDetailsInTenant(Guid tenantId)
         {
             var tenant = await _tenantRepository.GetTenant(tenantId);
-            var Group = await _workspaceService.GetWorkspace(tenant.ServicePrincipalProfileId);
-            if (Group != null)
+            var group = await _workspaceService.GetWorkspace(tenant.ServicePrincipalProfileId);
+            if (group != null)
             {
-                await _tenantRepository.RefreshCapacityDetailsInTenant(Group.Id, Group.CapacityId);
+                await _tenantRepository.RefreshCapacityDetailsInTenant(group.Id, group.CapacityId);
             }
         }
 

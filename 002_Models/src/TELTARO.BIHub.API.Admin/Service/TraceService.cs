@@ -4,14 +4,14 @@ using TELTARO.BIHub.API.Admin.Models;
 namespace TELTARO.BIHub.API.Admin.Service;
 public class TraceService : ITraceService
 {
-    private ITraceRepository _usageRepository;
-    public TraceService(ITraceRepository usageRepository)
+    private ITraceRepository _traceRepository;
+    public TraceService(ITraceRepository traceRepository)
     {
-        _usageRepository = usageRepository;
+        _traceRepository = traceRepository;
     }
 
     public void LogTrace(TraceLog traceData)
     {
-        _usageRepository.LogTrace(traceData);
+        _traceRepository.LogTrace(traceData);
     }
 }
