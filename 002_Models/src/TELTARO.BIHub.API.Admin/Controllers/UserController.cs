@@ -52,13 +52,13 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             try
             {
                 string? tenantAdminId = null;
-                tenantAdminId = string.IsNullOrEmpty(Convert.ToString(@HttpContext.Items["tenantAdminId"])) ? null : Convert.ToString(HttpContext.Items["tenantAdminId"]);
+                tenantAdminId = string.IsNullOrEmpty(Convert.ToString(HttpContext.Items["tenantAdminId"])) ? null : Convert.ToString(HttpContext.Items["tenantAdminId"]);
                 dynamic user = await _userService.GetUser(userId, tenantAdminId, include);
 
                 _telemetry.TrackTrace(MessageConstants.GET_USER, MessageConstants.GET_USER_MESSAGE, null,
-                @HttpContext.Features.Get<Microsoft.ApplicationInsights.DataContracts.RequestTelemetry>()!.Id,
+                HttpContext.Features.Get<Microsoft.ApplicationInsights.DataContracts.RequestTelemetry>()!.Id,
                 Newtonsoft.Json.JsonConvert.SerializeObject(user),
-                @User.FindFirst(MessageConstants.OBJECT_ID_TOKEN_KEY)!.Value);
+                User.FindFirst(MessageConstants.OBJECT_ID_TOKEN_KEY)!.Value);
 
                 return Ok(user);
             }
@@ -102,9 +102,9 @@ namespace TELTARO.BIHub.API.Admin.Controllers
                 UserDetails users = await _userService.GetUsers(pageNumber, pageSize, include, tenantId, roleId, assetId, orderBy, order);
 
                 _telemetry.TrackTrace(MessageConstants.GET_USERS, MessageConstants.GET_USERS_MESSAGE, null,
-                @HttpContext.Features.Get<Microsoft.ApplicationInsights.DataContracts.RequestTelemetry>()!.Id,
+                HttpContext.Features.Get<Microsoft.ApplicationInsights.DataContracts.RequestTelemetry>()!.Id,
                 Newtonsoft.Json.JsonConvert.SerializeObject(new { users.TotalCount }),
-                @User.FindFirst(MessageConstants.OBJECT_ID_TOKEN_KEY)!.Value);
+                User.FindFirst(MessageConstants.OBJECT_ID_TOKEN_KEY)!.Value);
 
                 return Ok(users);
             }
@@ -152,9 +152,9 @@ namespace TELTARO.BIHub.API.Admin.Controllers
                 await _userService.CreateUser(user, adminTenants);
 
                 _telemetry.TrackTrace(MessageConstants.POST_USER, MessageConstants.POST_USER_MESSAGE, null,
-                @HttpContext.Features.Get<Microsoft.ApplicationInsights.DataContracts.RequestTelemetry>()!.Id,
+                HttpContext.Features.Get<Microsoft.ApplicationInsights.DataContracts.RequestTelemetry>()!.Id,
                 Newtonsoft.Json.JsonConvert.SerializeObject(user),
-                @User.FindFirst(MessageConstants.OBJECT_ID_TOKEN_KEY)!.Value);
+                User.FindFirst(MessageConstants.OBJECT_ID_TOKEN_KEY)!.Value);
 
                 return CreatedAtAction(null, CreatedResponse(MessageConstants.USER_CREATION_SUCCESS));
             }
@@ -194,13 +194,13 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             try
             {
                 string? tenantAdminId = null;
-                tenantAdminId = string.IsNullOrEmpty(Convert.ToString(@HttpContext.Items["tenantAdminId"])) ? null : Convert.ToString(HttpContext.Items["tenantAdminId"]);
+                tenantAdminId = string.IsNullOrEmpty(Convert.ToString(HttpContext.Items["tenantAdminId"])) ? null : Convert.ToString(HttpContext.Items["tenantAdminId"]);
                 await _userService.DeleteUser(userId, tenantAdminId);
 
                 _telemetry.TrackTrace(MessageConstants.DELETE_USER, MessageConstants.DELETE_USER_MESSAGE, null,
-                @HttpContext.Features.Get<Microsoft.ApplicationInsights.DataContracts.RequestTelemetry>()!.Id,
+                HttpContext.Features.Get<Microsoft.ApplicationInsights.DataContracts.RequestTelemetry>()!.Id,
                 Newtonsoft.Json.JsonConvert.SerializeObject(new { userId }),
-                @User.FindFirst(MessageConstants.OBJECT_ID_TOKEN_KEY)!.Value);
+                User.FindFirst(MessageConstants.OBJECT_ID_TOKEN_KEY)!.Value);
 
                 return Ok(OkResponse(MessageConstants.DELETED_USER_SUCCESS));
             }
@@ -244,9 +244,9 @@ namespace TELTARO.BIHub.API.Admin.Controllers
                 await _userService.AssignRoleTenant(userId, tenantId, assets);
 
                 _telemetry.TrackTrace(MessageConstants.ASSIGN_USER, MessageConstants.ASSIGN_USER_MESSAGE, null,
-                @HttpContext.Features.Get<Microsoft.ApplicationInsights.DataContracts.RequestTelemetry>()!.Id,
+                HttpContext.Features.Get<Microsoft.ApplicationInsights.DataContracts.RequestTelemetry>()!.Id,
                 Newtonsoft.Json.JsonConvert.SerializeObject(new { userId, tenantId, assets }),
-                @User.FindFirst(MessageConstants.OBJECT_ID_TOKEN_KEY)!.Value);
+                User.FindFirst(MessageConstants.OBJECT_ID_TOKEN_KEY)!.Value);
 
                 return CreatedAtAction(null, CreatedResponse(MessageConstants.ASSETS_ASSIGN_SUCCESS));
             }
@@ -287,9 +287,9 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             {
                 var assetresult = await _userService.UpdateDynamicDatasetIdForAsset(requestBody.AssetId, requestBody.DynamicDatasetId, userId);
                 _telemetry.TrackTrace(MessageConstants.PUT_DYNAMIC_DATASET_ID, MessageConstants.UPDATE_ASSET_MESSAGE, null,
-                @HttpContext.Features.Get<Microsoft.ApplicationInsights.DataContracts.RequestTelemetry>()?.Id,
+                HttpContext.Features.Get<Microsoft.ApplicationInsights.DataContracts.RequestTelemetry>()?.Id,
                 Newtonsoft.Json.JsonConvert.SerializeObject(new { assetId = requestBody.AssetId, dynamicDatasetId = requestBody.DynamicDatasetId }),
-                @User.FindFirst(MessageConstants.OBJECT_ID_TOKEN_KEY)?.Value!);
+                User.FindFirst(MessageConstants.OBJECT_ID_TOKEN_KEY)?.Value!);
                 return Ok(assetresult);
             }
             catch (HttpRequestException ex)
@@ -325,9 +325,9 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             {
                 await _userService.DeleteDynamicDatasetIdForAsset(assetId, userId);
                 _telemetry.TrackTrace(MessageConstants.DELETE_DYNAMIC_DATASET_ID, MessageConstants.DELETE_DYNAMIC_DATASET_ID_MESSAGE, null,
-                @HttpContext.Features.Get<Microsoft.ApplicationInsights.DataContracts.RequestTelemetry>()?.Id,
+                HttpContext.Features.Get<Microsoft.ApplicationInsights.DataContracts.RequestTelemetry>()?.Id,
                 Newtonsoft.Json.JsonConvert.SerializeObject(new { assetId, userId }),
-                @User.FindFirst(MessageConstants.OBJECT_ID_TOKEN_KEY)?.Value!);
+                User.FindFirst(MessageConstants.OBJECT_ID_TOKEN_KEY)?.Value!);
                 return Ok(OkResponse(MessageConstants.DYNAMIC_DATASETID_DELETE_SUCCESS));
             }
             catch (HttpRequestException ex)
@@ -370,9 +370,9 @@ namespace TELTARO.BIHub.API.Admin.Controllers
                 await _userService.DepriveRoleTenant(userId, tenantId, assets);
 
                 _telemetry.TrackTrace(MessageConstants.REVOKE_USER, MessageConstants.REVOKE_USER_MESSAGE, null,
-                @HttpContext.Features.Get<Microsoft.ApplicationInsights.DataContracts.RequestTelemetry>()!.Id,
+                HttpContext.Features.Get<Microsoft.ApplicationInsights.DataContracts.RequestTelemetry>()!.Id,
                 Newtonsoft.Json.JsonConvert.SerializeObject(new { userId, tenantId, assets }),
-                @User.FindFirst(MessageConstants.OBJECT_ID_TOKEN_KEY)!.Value);
+                User.FindFirst(MessageConstants.OBJECT_ID_TOKEN_KEY)!.Value);
 
                 return Ok(OkResponse(MessageConstants.ROLE_REVOKE_SUCCESS));
             }

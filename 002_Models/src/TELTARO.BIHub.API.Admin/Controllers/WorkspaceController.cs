@@ -26,7 +26,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
         {
             _workspaceRoleAssignmentService = workspaceRoleAssignmentService;
             _logger = logger;
-            this._telemetry = itelemetry;
+            _telemetry = itelemetry;
         }
 
         /// <summary>
@@ -46,7 +46,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             try
             {
                 var workspaceRoleAssignment = await _workspaceRoleAssignmentService.GetWorkspacePbiUser(tenantId);
-                this._telemetry.TrackTrace(MessageConstants.GET_WORKSPACE_USERS, MessageConstants.GET_WORKSPACE_USERS_MESSAGE, null,
+                _telemetry.TrackTrace(MessageConstants.GET_WORKSPACE_USERS, MessageConstants.GET_WORKSPACE_USERS_MESSAGE, null,
                 HttpContext.Features.Get<Microsoft.ApplicationInsights.DataContracts.RequestTelemetry>().Id, Newtonsoft.Json.JsonConvert.SerializeObject(workspaceRoleAssignment), User.FindFirst(MessageConstants.OBJECT_ID_TOKEN_KEY).Value);
                 return Ok(workspaceRoleAssignment);
             }
@@ -80,7 +80,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             try
             {
                 await _workspaceRoleAssignmentService.CreateWorkspacePbiUser(tenantId, workspaceRoleAssignmentModel);
-                this._telemetry.TrackTrace(MessageConstants.POST_WORKSPACE_USER, MessageConstants.POST_WORKSPACE_USER_MESSAGE, null,
+                _telemetry.TrackTrace(MessageConstants.POST_WORKSPACE_USER, MessageConstants.POST_WORKSPACE_USER_MESSAGE, null,
                 HttpContext.Features.Get<Microsoft.ApplicationInsights.DataContracts.RequestTelemetry>().Id, Newtonsoft.Json.JsonConvert.SerializeObject(workspaceRoleAssignmentModel), User.FindFirst(MessageConstants.OBJECT_ID_TOKEN_KEY).Value);
                 return Ok(JsonResponseHandler.OkResponse(MessageConstants.ROLE_ASSIGN_SUCCESS));
             }
@@ -114,7 +114,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             try
             {
                 await _workspaceRoleAssignmentService.DeleteWorkspacePbiUser(tenantId, userIdentifier);
-                this._telemetry.TrackTrace(MessageConstants.DELETE_WORKSPACE_USER, MessageConstants.DELETE_WORKSPACE_USER_MESSAGE, null,
+                _telemetry.TrackTrace(MessageConstants.DELETE_WORKSPACE_USER, MessageConstants.DELETE_WORKSPACE_USER_MESSAGE, null,
                 HttpContext.Features.Get<Microsoft.ApplicationInsights.DataContracts.RequestTelemetry>().Id, Newtonsoft.Json.JsonConvert.SerializeObject(new {tenantId,userIdentifier}), User.FindFirst(MessageConstants.OBJECT_ID_TOKEN_KEY).Value);
                 return Ok(JsonResponseHandler.OkResponse(MessageConstants.DELETED_USER_SUCCESS));
             }
@@ -148,7 +148,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             try
             {
                 await _workspaceRoleAssignmentService.UpdateWorkspacePbiUser(tenantId, workspaceRoleAssignmentModel);
-                this._telemetry.TrackTrace(MessageConstants.PUT_WORKSPACE_USER, MessageConstants.PUT_WORKSPACE_USER_MESSAGE, null,
+                _telemetry.TrackTrace(MessageConstants.PUT_WORKSPACE_USER, MessageConstants.PUT_WORKSPACE_USER_MESSAGE, null,
                 HttpContext.Features.Get<Microsoft.ApplicationInsights.DataContracts.RequestTelemetry>().Id, Newtonsoft.Json.JsonConvert.SerializeObject(new {tenantId,workspaceRoleAssignmentModel}), User.FindFirst(MessageConstants.OBJECT_ID_TOKEN_KEY).Value);
                 return Ok(JsonResponseHandler.OkResponse(MessageConstants.UPDATED_USER));
             }

@@ -41,10 +41,10 @@ namespace TELTARO.BIHub.API.Admin.Repository
                 {
                     {"@TenantId", tenantId},
                     {"@CapacityId", capacityId},
-                    {"@StatementType", Common.SQLConstants.UPDATE}
+                    {"@StatementType", SQLConstants.UPDATE}
                 };
 
-                await _executeProcedure.ExecuteWriteProcedure(parameters, Common.SQLConstants.TENANTS_SP);
+                await _executeProcedure.ExecuteWriteProcedure(parameters, SQLConstants.TENANTS_SP);
             }
             catch (HttpOperationException ex)
             {
@@ -67,10 +67,10 @@ namespace TELTARO.BIHub.API.Admin.Repository
                 {
                     {"@TenantId", tenantId},
                     {"@CapacityId", Guid.Empty},
-                    {"@StatementType", Common.SQLConstants.UPDATE}
+                    {"@StatementType", SQLConstants.UPDATE}
                 };
                 
-                await _executeProcedure.ExecuteWriteProcedure(parameters, Common.SQLConstants.TENANTS_SP);
+                await _executeProcedure.ExecuteWriteProcedure(parameters, SQLConstants.TENANTS_SP);
             }
             catch (HttpOperationException ex)
             {

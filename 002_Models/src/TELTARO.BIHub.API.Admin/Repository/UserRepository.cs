@@ -206,7 +206,7 @@ namespace TELTARO.BIHub.API.Admin.Repository
 
             if (include != IncludeProps.none)
             {
-                if (include != default)
+                if (include != IncludeProps.tenants)
                 {
                     dataView.Sort = $"{orderBy} {order}";
                 }
