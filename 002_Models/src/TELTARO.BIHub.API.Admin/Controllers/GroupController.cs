@@ -25,8 +25,8 @@ namespace TELTARO.BIHub.API.Admin.Controllers
         }
 
         [HttpGet("/tenants/{tenantId}/groups")]
-        [ProducesResponseType((int)StatusCodes.Status200OK, Type = typeof(List<CommonModel.GroupModel>))]
-        [ProducesResponseType((int)StatusCodes.Status500InternalServerError)]
+        [ProducesResponseType(StatusCodes.Status200OK, Type = typeof(List<CommonModel.GroupModel>))]
+        [ProducesResponseType(StatusCodes.Status500InternalServerError)]
         public async Task<ActionResult<List<CommonModel.GroupModel>>> GetGroups(Guid tenantId)
         {
             try
@@ -48,8 +48,8 @@ namespace TELTARO.BIHub.API.Admin.Controllers
         }
 
         [HttpGet("/tenants/{tenantId}/groups/{groupId}")]
-        [ProducesResponseType((int)StatusCodes.Status200OK, Type = typeof(CommonModel.GroupModel))]
-        [ProducesResponseType((int)StatusCodes.Status500InternalServerError)]
+        [ProducesResponseType(StatusCodes.Status200OK, Type = typeof(CommonModel.GroupModel))]
+        [ProducesResponseType(StatusCodes.Status500InternalServerError)]
         public async Task<ActionResult<CommonModel.GroupModel>> GetGroup(Guid tenantId, Guid groupId)
         {
             try
@@ -71,8 +71,8 @@ namespace TELTARO.BIHub.API.Admin.Controllers
         }
 
         [HttpPost("/tenants/{tenantId}/groups")]
-        [ProducesResponseType((int)StatusCodes.Status201Created, Type = typeof(CommonModel.GroupModel))]
-        [ProducesResponseType((int)StatusCodes.Status500InternalServerError)]
+        [ProducesResponseType(StatusCodes.Status201Created, Type = typeof(CommonModel.GroupModel))]
+        [ProducesResponseType(StatusCodes.Status500InternalServerError)]
         public async Task<ActionResult<CommonModel.GroupModel>> CreateGroup(Guid tenantId, CommonModel.GroupCreateRequest group)
         {
             try
@@ -94,8 +94,8 @@ namespace TELTARO.BIHub.API.Admin.Controllers
         }
 
         [HttpPut("/tenants/{tenantId}/groups/{groupId}")]
-        [ProducesResponseType((int)StatusCodes.Status200OK, Type = typeof(CommonModel.GroupModel))]
-        [ProducesResponseType((int)StatusCodes.Status500InternalServerError)]
+        [ProducesResponseType(StatusCodes.Status200OK, Type = typeof(CommonModel.GroupModel))]
+        [ProducesResponseType(StatusCodes.Status500InternalServerError)]
         public async Task<ActionResult<CommonModel.GroupModel>> UpdateGroup(Guid tenantId, Guid groupId, CommonModel.GroupUpdateRequest group)
         {
             try
@@ -117,8 +117,8 @@ namespace TELTARO.BIHub.API.Admin.Controllers
         }
 
         [HttpDelete("/groups/{groupId}")]
-        [ProducesResponseType((int)StatusCodes.Status200OK, Type = typeof(CommonModel.ResponseModel))]
-        [ProducesResponseType((int)StatusCodes.Status500InternalServerError)]
+        [ProducesResponseType(StatusCodes.Status200OK, Type = typeof(CommonModel.ResponseModel))]
+        [ProducesResponseType(StatusCodes.Status500InternalServerError)]
         public async Task<ActionResult<CommonModel.ResponseModel>> DeleteGroup(Guid groupId)
         {
             try
@@ -140,8 +140,8 @@ namespace TELTARO.BIHub.API.Admin.Controllers
         }
 
         [HttpGet("/groups/{groupId}/users")]
-        [ProducesResponseType((int)StatusCodes.Status200OK, Type = typeof(List<Guid>))]
-        [ProducesResponseType((int)StatusCodes.Status500InternalServerError)]
+        [ProducesResponseType(StatusCodes.Status200OK, Type = typeof(List<Guid>))]
+        [ProducesResponseType(StatusCodes.Status500InternalServerError)]
         public async Task<ActionResult<List<Guid>>> GetGroupUsers(Guid groupId)
         {
             try
@@ -163,8 +163,8 @@ namespace TELTARO.BIHub.API.Admin.Controllers
         }
 
         [HttpPost("/tenants/{tenantId}/groups/{groupId}/users")]
-        [ProducesResponseType((int)StatusCodes.Status200OK, Type = typeof(CommonModel.UserGroupResponse))]
-        [ProducesResponseType((int)StatusCodes.Status500InternalServerError)]
+        [ProducesResponseType(StatusCodes.Status200OK, Type = typeof(CommonModel.UserGroupResponse))]
+        [ProducesResponseType(StatusCodes.Status500InternalServerError)]
         public async Task<ActionResult<CommonModel.UserGroupResponse>> AddUsersToGroup(Guid tenantId, Guid groupId, [Required][FromBody] List<Guid> users)
         {
             try
@@ -186,8 +186,8 @@ namespace TELTARO.BIHub.API.Admin.Controllers
         }
 
         [HttpDelete("/groups/{groupId}/users")]
-        [ProducesResponseType((int)StatusCodes.Status200OK, Type = typeof(CommonModel.ResponseModel))]
-        [ProducesResponseType((int)StatusCodes.Status500InternalServerError)]
+        [ProducesResponseType(StatusCodes.Status200OK, Type = typeof(CommonModel.ResponseModel))]
+        [ProducesResponseType(StatusCodes.Status500InternalServerError)]
         public async Task<ActionResult<CommonModel.ResponseModel>> RemoveUsersFromGroup(Guid groupId, [Required] [FromBody] List<Guid> users)
         {
             try
@@ -209,8 +209,8 @@ namespace TELTARO.BIHub.API.Admin.Controllers
         }
 
         [HttpGet("/groups/{groupId}/assets")]
-        [ProducesResponseType((int)StatusCodes.Status200OK, Type = typeof(List<CommonModel.AssetGroup>))]
-        [ProducesResponseType((int)StatusCodes.Status500InternalServerError)]
+        [ProducesResponseType(StatusCodes.Status200OK, Type = typeof(List<CommonModel.AssetGroup>))]
+        [ProducesResponseType(StatusCodes.Status500InternalServerError)]
         public async Task<ActionResult<List<CommonModel.AssetGroup>>> GetGroupAssets(Guid groupId)
         {
             try
@@ -232,8 +232,8 @@ namespace TELTARO.BIHub.API.Admin.Controllers
         }
 
         [HttpPost("/tenants/{tenantId}/groups/{groupId}/assets")]
-        [ProducesResponseType((int)StatusCodes.Status200OK, Type = typeof(CommonModel.AssetGroupResponse))]
-        [ProducesResponseType((int)StatusCodes.Status500InternalServerError)]
+        [ProducesResponseType(StatusCodes.Status200OK, Type = typeof(CommonModel.AssetGroupResponse))]
+        [ProducesResponseType(StatusCodes.Status500InternalServerError)]
         public async Task<ActionResult<CommonModel.AssetGroupResponse>> AddAssetsToGroup(Guid tenantId, Guid groupId, [Required] [FromBody] List<CommonModel.AssetRoleType> assets)
         {
             try
@@ -255,8 +255,8 @@ namespace TELTARO.BIHub.API.Admin.Controllers
         }
 
         [HttpPatch("/tenants/{tenantId}/groups/{groupId}/assets/{assetId}")]
-        [ProducesResponseType((int)StatusCodes.Status200OK, Type = typeof(CommonModel.ResponseModel))]
-        [ProducesResponseType((int)StatusCodes.Status500InternalServerError)]
+        [ProducesResponseType(StatusCodes.Status200OK, Type = typeof(CommonModel.ResponseModel))]
+        [ProducesResponseType(StatusCodes.Status500InternalServerError)]
         public async Task<ActionResult<CommonModel.ResponseModel>> UpdateAssetsFromGroup(Guid tenantId, Guid groupId, Guid assetId, [Optional] [FromQuery] Guid roleId, [Optional] [FromBody] List<string>? rlsRoles)
         {
             try
@@ -278,8 +278,8 @@ namespace TELTARO.BIHub.API.Admin.Controllers
         }
 
         [HttpDelete("/groups/{groupId}/assets")]
-        [ProducesResponseType((int)StatusCodes.Status200OK, Type = typeof(CommonModel.ResponseModel))]
-        [ProducesResponseType((int)StatusCodes.Status500InternalServerError)]
+        [ProducesResponseType(StatusCodes.Status200OK, Type = typeof(CommonModel.ResponseModel))]
+        [ProducesResponseType(StatusCodes.Status500InternalServerError)]
         public async Task<ActionResult<CommonModel.ResponseModel>> RemoveAssetsFromGroup(Guid groupId, [Required] [FromBody] List<Guid> assets)
         {
             try

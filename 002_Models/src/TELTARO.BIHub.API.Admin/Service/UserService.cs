@@ -217,7 +217,7 @@ namespace TELTARO.BIHub.API.Admin.Service
             if (missingRoleIdsAssets.Count > 0)
             {
                 string missingStrings = string.Join(",", missingRoleIdsAssets);
-                throw new HttpRequestException(missingStrings + (missingRoleIdsAssets.Count == newUser.Asset.Count ? MessageConstants.ONE_ASSET_ROLE_TENANT_NOT_FOUND_ASSIGN_2 : MessageConstants.ONE_ASSET_ROLE_TENANT_NOT_FOUND_ASSIGN_1), null, missingRoleIdsAssets.Count == newUser.Asset.Count ? HttpStatusCode.BadRequest : (HttpStatusCode)207);
+                throw new HttpRequestException(missingStrings + (missingRoleIdsAssets.Count == newUser.Asset.Count ? MessageConstants.ONE_ASSET_ROLE_TENANT_NOT_FOUND_ASSIGN_2 : MessageConstants.ONE_ASSET_ROLE_TENANT_NOT_FOUND_ASSIGN_1), null, missingRoleIdsAssets.Count == newUser.Asset.Count ? HttpStatusCode.BadRequest : HttpStatusCode.MultiStatus);
             }
         }
 
@@ -283,7 +283,7 @@ namespace TELTARO.BIHub.API.Admin.Service
             if (missingRoleIdsAssets.Count > 0)
             {
                 string missingStrings = string.Join(",", missingRoleIdsAssets);
-                throw new HttpRequestException(missingStrings + (missingRoleIdsAssets.Count == assets.Count ? MessageConstants.ONE_ASSET_ROLE_TENANT_NOT_FOUND_ASSIGN_2 : MessageConstants.ONE_ASSET_ROLE_TENANT_NOT_FOUND_ASSIGN_1), null, missingRoleIdsAssets.Count == assets.Count ? HttpStatusCode.BadRequest : (HttpStatusCode)207);
+                throw new HttpRequestException(missingStrings + (missingRoleIdsAssets.Count == assets.Count ? MessageConstants.ONE_ASSET_ROLE_TENANT_NOT_FOUND_ASSIGN_2 : MessageConstants.ONE_ASSET_ROLE_TENANT_NOT_FOUND_ASSIGN_1), null, missingRoleIdsAssets.Count == assets.Count ? HttpStatusCode.BadRequest : HttpStatusCode.MultiStatus);
             }
             if (newAssignedRoleTenant == 0)
             {
@@ -321,7 +321,7 @@ namespace TELTARO.BIHub.API.Admin.Service
 
             if (wrongAssetIdsOrRoles.Count > 0)
             {
-                throw new HttpRequestException(string.Join(",", wrongAssetIdsOrRoles) + (validAssetsWithRoles.Count == 0 ? MessageConstants.ONE_ASSET_TENANT_NOT_FOUND_REVOKE_2 : MessageConstants.ONE_ASSET_TENANT_NOT_FOUND_REVOKE_1), null, validAssetsWithRoles.Count == 0 ? HttpStatusCode.BadRequest : (HttpStatusCode)207);
+                throw new HttpRequestException(string.Join(",", wrongAssetIdsOrRoles) + (validAssetsWithRoles.Count == 0 ? MessageConstants.ONE_ASSET_TENANT_NOT_FOUND_REVOKE_2 : MessageConstants.ONE_ASSET_TENANT_NOT_FOUND_REVOKE_1), null, validAssetsWithRoles.Count == 0 ? HttpStatusCode.BadRequest : HttpStatusCode.MultiStatus);
             }
         }
     }
