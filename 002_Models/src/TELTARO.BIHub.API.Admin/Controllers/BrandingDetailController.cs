@@ -53,9 +53,9 @@ namespace TELTARO.BIHub.API.Admin.Controllers
         /// <returns></returns>
         [MapToApiVersion(1)]
         [HttpGet]
-        [ProducesResponseType(200, Type = typeof(BrandingModel))]
-        [ProducesResponseType(204)]
-        [ProducesResponseType(500, Type = typeof(InternalServerErrorResponse))]
+        [ProducesResponseType(StatusCodes.Status200OK, Type = typeof(BrandingModel))]
+        [ProducesResponseType(StatusCodes.Status204NoContent)]
+        [ProducesResponseType(StatusCodes.Status500InternalServerError, Type = typeof(InternalServerErrorResponse))]
         public async Task<ActionResult<BrandingModel>> GetBrandingDetail()
         {
             try
@@ -72,7 +72,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex.Message);
-                return StatusCode(500, JsonResponseHandler.JsonError(ex));
+                return StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(ex));
             }
         }
 
@@ -83,9 +83,9 @@ namespace TELTARO.BIHub.API.Admin.Controllers
         /// <returns></returns>
         [MapToApiVersion(1)]
         [HttpPost]
-        [ProducesResponseType(201, Type = typeof(BrandingModel))]
-        [ProducesResponseType(400, Type = typeof(BadRequestErrorResponse))]
-        [ProducesResponseType(500, Type = typeof(InternalServerErrorResponse))]
+        [ProducesResponseType(StatusCodes.Status201Created, Type = typeof(BrandingModel))]
+        [ProducesResponseType(StatusCodes.Status400BadRequest, Type = typeof(BadRequestErrorResponse))]
+        [ProducesResponseType(StatusCodes.Status500InternalServerError, Type = typeof(InternalServerErrorResponse))]
         public async Task<ActionResult<BrandingModel>> AddBrandingDetail(PostBrandingModel brandingModel)
         {
             try
@@ -102,7 +102,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex.Message);
-                return StatusCode(500, JsonResponseHandler.JsonError(ex));
+                return StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(ex));
             }
         }
 
@@ -113,9 +113,9 @@ namespace TELTARO.BIHub.API.Admin.Controllers
         /// <returns></returns>
         [MapToApiVersion(1)]
         [HttpPut]
-        [ProducesResponseType(200, Type = typeof(BrandingModel))]
-        [ProducesResponseType(400, Type = typeof(BadRequestErrorResponse))]
-        [ProducesResponseType(500, Type = typeof(InternalServerErrorResponse))]
+        [ProducesResponseType(StatusCodes.Status200OK, Type = typeof(BrandingModel))]
+        [ProducesResponseType(StatusCodes.Status400BadRequest, Type = typeof(BadRequestErrorResponse))]
+        [ProducesResponseType(StatusCodes.Status500InternalServerError, Type = typeof(InternalServerErrorResponse))]
         public async Task<ActionResult<BrandingModel>> UpdateBrandingDetail(PostBrandingModel brandingModel)
         {
             try
@@ -132,7 +132,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex.Message);
-                return StatusCode(500, JsonResponseHandler.JsonError(ex));
+                return StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(ex));
             }
         }
 
@@ -142,8 +142,8 @@ namespace TELTARO.BIHub.API.Admin.Controllers
         /// <returns></returns>
         [MapToApiVersion(1)]
         [HttpDelete]
-        [ProducesResponseType(200, Type = typeof(ResponseModel))]
-        [ProducesResponseType(500, Type = typeof(InternalServerErrorResponse))]
+        [ProducesResponseType(StatusCodes.Status200OK, Type = typeof(ResponseModel))]
+        [ProducesResponseType(StatusCodes.Status500InternalServerError, Type = typeof(InternalServerErrorResponse))]
         public async Task<ActionResult<ResponseModel>> DeleteBrandingDetail()
         {
             try
@@ -160,7 +160,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex.Message);
-                return StatusCode(500, JsonResponseHandler.JsonError(ex));
+                return StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(ex));
             }
         }
     }

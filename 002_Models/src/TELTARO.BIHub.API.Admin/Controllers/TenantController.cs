@@ -33,10 +33,10 @@ public class TenantController : Controller
     [HttpPost]
     [Route("{tenantId}/refreshAssets")]
     [MapToApiVersion(1.0)]
-    [ProducesResponseType(statusCode: 200, type: typeof(ResponseModel))]
-    [ProducesResponseType(statusCode: 401, type: typeof(UnauthorizedErrorResponse))]
-    [ProducesResponseType(statusCode: 404, type: typeof(NotFoundErrorResponse))]
-    [ProducesResponseType(statusCode: 500, type: typeof(InternalServerErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status200OK, type: typeof(ResponseModel))]
+    [ProducesResponseType(statusCode: StatusCodes.Status401Unauthorized, type: typeof(UnauthorizedErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status404NotFound, type: typeof(NotFoundErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status500InternalServerError, type: typeof(InternalServerErrorResponse))]
     public async Task<ActionResult<ResponseModel>> RefreshAssets(Guid tenantId)
     {
         try
@@ -55,17 +55,17 @@ public class TenantController : Controller
         catch (Exception exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(500, MessageConstants.INTERNAL_SERVER_ERROR + "  " + exception.Message);
+            return StatusCode(StatusCodes.Status500InternalServerError, MessageConstants.INTERNAL_SERVER_ERROR + "  " + exception.Message);
         }
     }
 
     [HttpGet]
     [Route("{tenantId}/assets")]
     [MapToApiVersion(1.0)]
-    [ProducesResponseType(statusCode: 200, type: typeof(TenantAssetModel))]
-    [ProducesResponseType(statusCode: 401, type: typeof(UnauthorizedErrorResponse))]
-    [ProducesResponseType(statusCode: 404, type: typeof(NotFoundErrorResponse))]
-    [ProducesResponseType(statusCode: 500, type: typeof(InternalServerErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status200OK, type: typeof(TenantAssetModel))]
+    [ProducesResponseType(statusCode: StatusCodes.Status401Unauthorized, type: typeof(UnauthorizedErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status404NotFound, type: typeof(NotFoundErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status500InternalServerError, type: typeof(InternalServerErrorResponse))]
     public async Task<ActionResult<TenantAssetModel>> GetAssets(Guid tenantId)
     {
         try
@@ -84,14 +84,14 @@ public class TenantController : Controller
         catch (Exception exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(500, JsonResponseHandler.JsonError(exception));
+            return StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(exception));
         }
     }
 
     [HttpGet]
     [MapToApiVersion(1.0)]
-    [ProducesResponseType(statusCode: 200, type: typeof(List<TenantModel>))]
-    [ProducesResponseType(statusCode: 500, type: typeof(InternalServerErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status200OK, type: typeof(List<TenantModel>))]
+    [ProducesResponseType(statusCode: StatusCodes.Status500InternalServerError, type: typeof(InternalServerErrorResponse))]
     public async Task<ActionResult<List<TenantModel>>> GetTenant()
     {
         try
@@ -120,17 +120,17 @@ public class TenantController : Controller
         catch (Exception exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(500, JsonResponseHandler.JsonError(exception));
+            return StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(exception));
         }
     }
 
     [HttpGet]
     [Route("{tenantId}")]
     [MapToApiVersion(1.0)]
-    [ProducesResponseType(statusCode: 200, type: typeof(TenantModel))]
-    [ProducesResponseType(statusCode: 404, type: typeof(NotFoundErrorResponse))]
-    [ProducesResponseType(statusCode: 401, type: typeof(UnauthorizedErrorResponse))]
-    [ProducesResponseType(statusCode: 500, type: typeof(InternalServerErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status200OK, type: typeof(TenantModel))]
+    [ProducesResponseType(statusCode: StatusCodes.Status404NotFound, type: typeof(NotFoundErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status401Unauthorized, type: typeof(UnauthorizedErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status500InternalServerError, type: typeof(InternalServerErrorResponse))]
     public async Task<ActionResult<TenantModel>> GetTenant(Guid tenantId)
     {
         try
@@ -149,16 +149,16 @@ public class TenantController : Controller
         catch (Exception exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(500, JsonResponseHandler.JsonError(exception));
+            return StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(exception));
         }
     }
 
     [HttpGet]
     [Route("{tenantId}/users")]
     [MapToApiVersion(1.0)]
-    [ProducesResponseType(statusCode: 200, type: typeof(List<UserDetailView>))]
-    [ProducesResponseType(statusCode: 401, type: typeof(UnauthorizedErrorResponse))]
-    [ProducesResponseType(statusCode: 500, type: typeof(InternalServerErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status200OK, type: typeof(List<UserDetailView>))]
+    [ProducesResponseType(statusCode: StatusCodes.Status401Unauthorized, type: typeof(UnauthorizedErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status500InternalServerError, type: typeof(InternalServerErrorResponse))]
     public async Task<ActionResult<List<UserDetailView>>> GetUsers(int pageNumber, int pageSize, Guid tenantId, IncludeProps include = IncludeProps.none, OrderByProps orderBy = OrderByProps.UserId, OrderProps order = OrderProps.ASC)
     {
         try
@@ -177,15 +177,15 @@ public class TenantController : Controller
         catch (Exception exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(500, JsonResponseHandler.JsonError(exception));
+            return StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(exception));
         }
     }
 
     [HttpPost]
     [MapToApiVersion(1.0)]
-    [ProducesResponseType(statusCode: 201, type: typeof(TenantModel))]
-    [ProducesResponseType(statusCode: 400, type: typeof(BadRequestErrorResponse))]
-    [ProducesResponseType(statusCode: 500, type: typeof(InternalServerErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status201Created, type: typeof(TenantModel))]
+    [ProducesResponseType(statusCode: StatusCodes.Status400BadRequest, type: typeof(BadRequestErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status500InternalServerError, type: typeof(InternalServerErrorResponse))]
     public async Task<ActionResult<TenantModel>> CreateTenant([System.ComponentModel.DataAnnotations.Required] string tenantName)
     {
         try
@@ -204,16 +204,16 @@ public class TenantController : Controller
         catch (Exception exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(500, JsonResponseHandler.JsonError(exception));
+            return StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(exception));
         }
     }
 
     [HttpPut]
     [Route("{tenantId}")]
     [MapToApiVersion(1.0)]
-    [ProducesResponseType(statusCode: 200, type: typeof(TenantModel))]
-    [ProducesResponseType(statusCode: 404, type: typeof(NotFoundErrorResponse))]
-    [ProducesResponseType(statusCode: 500, type: typeof(InternalServerErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status200OK, type: typeof(TenantModel))]
+    [ProducesResponseType(statusCode: StatusCodes.Status404NotFound, type: typeof(NotFoundErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status500InternalServerError, type: typeof(InternalServerErrorResponse))]
     public async Task<ActionResult<TenantModel>> UpdateTenant([System.ComponentModel.DataAnnotations.Required][FromRoute] Guid tenantId, [System.ComponentModel.DataAnnotations.Required][FromQuery] string displayName)
     {
         try
@@ -232,15 +232,15 @@ public class TenantController : Controller
         catch (Exception exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(500, JsonResponseHandler.JsonError(exception));
+            return StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(exception));
         }
     }
     [HttpPatch]
     [Route("{tenantId}/themes/default")]
     [MapToApiVersion(1.0)]
-    [ProducesResponseType(statusCode: 200, type: typeof(TenantModel))]
-    [ProducesResponseType(statusCode: 404, type: typeof(NotFoundErrorResponse))]
-    [ProducesResponseType(statusCode: 500, type: typeof(InternalServerErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status200OK, type: typeof(TenantModel))]
+    [ProducesResponseType(statusCode: StatusCodes.Status404NotFound, type: typeof(NotFoundErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status500InternalServerError, type: typeof(InternalServerErrorResponse))]
     public async Task<ActionResult<TenantModel>> UpdateTenantTheme([System.ComponentModel.DataAnnotations.Required][FromRoute] Guid tenantId, [FromQuery][Optional] Guid defaultThemeId)
     {
         try
@@ -259,16 +259,16 @@ public class TenantController : Controller
         catch (Exception exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(500, JsonResponseHandler.JsonError(exception));
+            return StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(exception));
         }
     }
 
     [HttpPost]
     [Route("onboard")]
     [MapToApiVersion(1.0)]
-    [ProducesResponseType(statusCode: 200, type: typeof(TenantOnboardModel))]
-    [ProducesResponseType(statusCode: 409, type: typeof(ConflictErrorResponse))]
-    [ProducesResponseType(statusCode: 500, type: typeof(InternalServerErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status200OK, type: typeof(TenantOnboardModel))]
+    [ProducesResponseType(statusCode: StatusCodes.Status409Conflict, type: typeof(ConflictErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status500InternalServerError, type: typeof(InternalServerErrorResponse))]
     public async Task<ActionResult<TenantOnboardModel>> OnboardExistingTenant([System.ComponentModel.DataAnnotations.Required][FromQuery] string tenantName, [System.ComponentModel.DataAnnotations.Required][FromQuery] Guid tenantId, [System.ComponentModel.DataAnnotations.Required][FromQuery] OnboardUser onboardUser = OnboardUser.disabled)
     {
         try
@@ -289,16 +289,16 @@ public class TenantController : Controller
         catch (Exception exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(500, JsonResponseHandler.JsonError(exception));
+            return StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(exception));
         }
     }
 
     [HttpPost]
     [Route("{tenantId}/users/onboard")]
     [MapToApiVersion(1.0)]
-    [ProducesResponseType(statusCode: 200, type: typeof(TenantOnboardModel))]
-    [ProducesResponseType(statusCode: 404, type: typeof(NotFoundErrorResponse))]
-    [ProducesResponseType(statusCode: 500, type: typeof(InternalServerErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status200OK, type: typeof(TenantOnboardModel))]
+    [ProducesResponseType(statusCode: StatusCodes.Status404NotFound, type: typeof(NotFoundErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status500InternalServerError, type: typeof(InternalServerErrorResponse))]
     public async Task<ActionResult<TenantOnboardModel>> OnboardExistingTenant([System.ComponentModel.DataAnnotations.Required][FromRoute] Guid tenantId)
     {
         try
@@ -317,15 +317,15 @@ public class TenantController : Controller
         catch (Exception exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(500, JsonResponseHandler.JsonError(exception));
+            return StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(exception));
         }
     }
 
     [HttpGet]
     [Route("onboard/available")]
     [MapToApiVersion(1.0)]
-    [ProducesResponseType(statusCode: 200, type: typeof(List<TenantToOnboardModel>))]
-    [ProducesResponseType(statusCode: 500, type: typeof(InternalServerErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status200OK, type: typeof(List<TenantToOnboardModel>))]
+    [ProducesResponseType(statusCode: StatusCodes.Status500InternalServerError, type: typeof(InternalServerErrorResponse))]
     public async Task<ActionResult<List<TenantToOnboardModel>>> GetTenantsAvailableForOnboard()
     {
         try
@@ -344,16 +344,16 @@ public class TenantController : Controller
         catch (Exception exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(500, JsonResponseHandler.JsonError(exception));
+            return StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(exception));
         }
     }
 
     [HttpGet]
     [Route("{tenantId}/onboard/name/{tenantName}/availability")]
     [MapToApiVersion(1.0)]
-    [ProducesResponseType(statusCode: 200, type: typeof(NameAvailability))]
-    [ProducesResponseType(statusCode: 404, type: typeof(NotFoundErrorResponse))]
-    [ProducesResponseType(statusCode: 500, type: typeof(InternalServerErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status200OK, type: typeof(NameAvailability))]
+    [ProducesResponseType(statusCode: StatusCodes.Status404NotFound, type: typeof(NotFoundErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status500InternalServerError, type: typeof(InternalServerErrorResponse))]
     public async Task<ActionResult<NameAvailability>> TenantNameAvailability([System.ComponentModel.DataAnnotations.Required][FromRoute] Guid tenantId, [System.ComponentModel.DataAnnotations.Required][FromRoute] string tenantName)
     {
         try
@@ -372,16 +372,16 @@ public class TenantController : Controller
         catch (Exception exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(500, JsonResponseHandler.JsonError(exception));
+            return StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(exception));
         }
     }
 
     [HttpGet]
     [Route("{tenantId}/update/name/{tenantName}/availability")]
     [MapToApiVersion(1.0)]
-    [ProducesResponseType(statusCode: 200, type: typeof(NameAvailability))]
-    [ProducesResponseType(statusCode: 404, type: typeof(NotFoundErrorResponse))]
-    [ProducesResponseType(statusCode: 500, type: typeof(InternalServerErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status200OK, type: typeof(NameAvailability))]
+    [ProducesResponseType(statusCode: StatusCodes.Status404NotFound, type: typeof(NotFoundErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status500InternalServerError, type: typeof(InternalServerErrorResponse))]
     public async Task<ActionResult<NameAvailability>> TenantUpdateNameAvailability([System.ComponentModel.DataAnnotations.Required][FromRoute] Guid tenantId, [System.ComponentModel.DataAnnotations.Required][FromRoute] string tenantName)
     {
         try
@@ -400,16 +400,16 @@ public class TenantController : Controller
         catch (Exception exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(500, JsonResponseHandler.JsonError(exception));
+            return StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(exception));
         }
     }
 
     [HttpDelete]
     [Route("{tenantId}")]
     [MapToApiVersion(1.0)]
-    [ProducesResponseType(statusCode: 200, type: typeof(ResponseModel))]
-    [ProducesResponseType(statusCode: 404, type: typeof(NotFoundErrorResponse))]
-    [ProducesResponseType(statusCode: 500, type: typeof(InternalServerErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status200OK, type: typeof(ResponseModel))]
+    [ProducesResponseType(statusCode: StatusCodes.Status404NotFound, type: typeof(NotFoundErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status500InternalServerError, type: typeof(InternalServerErrorResponse))]
     public async Task<ActionResult<ResponseModel>> DeleteTenant([System.ComponentModel.DataAnnotations.Required][FromRoute] Guid tenantId)
     {
         try
@@ -428,17 +428,17 @@ public class TenantController : Controller
         catch (Exception exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(500, JsonResponseHandler.JsonError(exception));
+            return StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(exception));
         }
     }
 
     [HttpPost]
     [Route("{tenantId}/reports/{reportId}/bind")]
     [MapToApiVersion(1.0)]
-    [ProducesResponseType(statusCode: 200, type: typeof(ResponseModel))]
-    [ProducesResponseType(statusCode: 401, type: typeof(UnauthorizedErrorResponse))]
-    [ProducesResponseType(statusCode: 404, type: typeof(NotFoundErrorResponse))]
-    [ProducesResponseType(statusCode: 500, type: typeof(InternalServerErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status200OK, type: typeof(ResponseModel))]
+    [ProducesResponseType(statusCode: StatusCodes.Status401Unauthorized, type: typeof(UnauthorizedErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status404NotFound, type: typeof(NotFoundErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status500InternalServerError, type: typeof(InternalServerErrorResponse))]
     public async Task<ActionResult<ResponseModel>> BindDataset([System.ComponentModel.DataAnnotations.Required][FromRoute] Guid tenantId, [System.ComponentModel.DataAnnotations.Required][FromRoute] Guid reportId, [System.ComponentModel.DataAnnotations.Required][FromQuery] Guid datasetId)
     {
         try
@@ -457,16 +457,16 @@ public class TenantController : Controller
         catch (Exception exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(500, JsonResponseHandler.JsonError(exception));
+            return StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(exception));
         }
     }
 
     [HttpGet]
     [Route("{tenantId}/bind")]
     [MapToApiVersion(1.0)]
-    [ProducesResponseType(statusCode: 200, type: typeof(List<BindingModelGet>))]
-    [ProducesResponseType(statusCode: 404, type: typeof(NotFoundErrorResponse))]
-    [ProducesResponseType(statusCode: 500, type: typeof(InternalServerErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status200OK, type: typeof(List<BindingModelGet>))]
+    [ProducesResponseType(statusCode: StatusCodes.Status404NotFound, type: typeof(NotFoundErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status500InternalServerError, type: typeof(InternalServerErrorResponse))]
     public async Task<ActionResult<List<BindingModelGet>>> GetBindDatasets(Guid tenantId)
     {
         try
@@ -485,16 +485,16 @@ public class TenantController : Controller
         catch (Exception exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(500, JsonResponseHandler.JsonError(exception));
+            return StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(exception));
         }
     }
 
     [HttpGet]
     [Route("{tenantId}/reports/{reportId}/bind")]
     [MapToApiVersion(1.0)]
-    [ProducesResponseType(statusCode: 200, type: typeof(BindingModelGet))]
-    [ProducesResponseType(statusCode: 404, type: typeof(NotFoundErrorResponse))]
-    [ProducesResponseType(statusCode: 500, type: typeof(InternalServerErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status200OK, type: typeof(BindingModelGet))]
+    [ProducesResponseType(statusCode: StatusCodes.Status404NotFound, type: typeof(NotFoundErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status500InternalServerError, type: typeof(InternalServerErrorResponse))]
     public async Task<ActionResult<BindingModelGet>> GetBindDataset(Guid tenantId, Guid reportId)
     {
         try
@@ -513,16 +513,16 @@ public class TenantController : Controller
         catch (Exception exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(500, JsonResponseHandler.JsonError(exception));
+            return StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(exception));
         }
     }
 
     [HttpGet]
     [Route("{tenantId}/roles")]
     [MapToApiVersion(1.0)]
-    [ProducesResponseType(statusCode: 200, type: typeof(List<TenantAdminModel>))]
-    [ProducesResponseType(statusCode: 404, type: typeof(NotFoundErrorResponse))]
-    [ProducesResponseType(statusCode: 500, type: typeof(InternalServerErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status200OK, type: typeof(List<TenantAdminModel>))]
+    [ProducesResponseType(statusCode: StatusCodes.Status404NotFound, type: typeof(NotFoundErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status500InternalServerError, type: typeof(InternalServerErrorResponse))]
     public async Task<ActionResult<List<TenantAdminModel>>> GetTenantLevelUsers([FromRoute] Guid tenantId, [FromQuery] Roles role = Roles.All)
     {
         try
@@ -541,16 +541,16 @@ public class TenantController : Controller
         catch (Exception exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(500, JsonResponseHandler.JsonError(exception));
+            return StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(exception));
         }
     }
 
     [HttpPost]
     [Route("{tenantId}/users/{userId}/roles")]
     [MapToApiVersion(1.0)]
-    [ProducesResponseType(statusCode: 201, type: typeof(TenantAdminRequest))]
-    [ProducesResponseType(statusCode: 404, type: typeof(NotFoundErrorResponse))]
-    [ProducesResponseType(statusCode: 500, type: typeof(InternalServerErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status201Created, type: typeof(TenantAdminRequest))]
+    [ProducesResponseType(statusCode: StatusCodes.Status404NotFound, type: typeof(NotFoundErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status500InternalServerError, type: typeof(InternalServerErrorResponse))]
     public async Task<ActionResult<TenantAdminRequest>> AssignTenantLevelAccess([FromRoute][System.ComponentModel.DataAnnotations.Required] Guid tenantId, [FromRoute][System.ComponentModel.DataAnnotations.Required] Guid userId, [FromQuery][System.ComponentModel.DataAnnotations.Required] DefaultRoles role)
     {
         try
@@ -569,16 +569,16 @@ public class TenantController : Controller
         catch (Exception exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(500, JsonResponseHandler.JsonError(exception));
+            return StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(exception));
         }
     }
 
     [HttpPut]
     [Route("{tenantId}/users/{userId}/roles")]
     [MapToApiVersion(1.0)]
-    [ProducesResponseType(statusCode: 200, type: typeof(TenantAdminRequest))]
-    [ProducesResponseType(statusCode: 404, type: typeof(NotFoundErrorResponse))]
-    [ProducesResponseType(statusCode: 500, type: typeof(InternalServerErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status200OK, type: typeof(TenantAdminRequest))]
+    [ProducesResponseType(statusCode: StatusCodes.Status404NotFound, type: typeof(NotFoundErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status500InternalServerError, type: typeof(InternalServerErrorResponse))]
     public async Task<ActionResult<TenantAdminRequest>> UpdateTenantLevelAccess([FromRoute][System.ComponentModel.DataAnnotations.Required] Guid tenantId, [FromRoute][System.ComponentModel.DataAnnotations.Required] Guid userId, [FromQuery][System.ComponentModel.DataAnnotations.Required] DefaultRoles role)
     {
         try
@@ -597,15 +597,15 @@ public class TenantController : Controller
         catch (Exception exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(500, JsonResponseHandler.JsonError(exception));
+            return StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(exception));
         }
     }
 
     [HttpDelete]
     [Route("{tenantId}/users/{userId}/roles")]
     [MapToApiVersion(1.0)]
-    [ProducesResponseType(statusCode: 200, type: typeof(ResponseModel))]
-    [ProducesResponseType(statusCode: 500, type: typeof(InternalServerErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status200OK, type: typeof(ResponseModel))]
+    [ProducesResponseType(statusCode: StatusCodes.Status500InternalServerError, type: typeof(InternalServerErrorResponse))]
     public async Task<ActionResult<ResponseModel>> RevokeTenantLevelAccess([FromRoute] Guid tenantId, [FromRoute][System.ComponentModel.DataAnnotations.Required] Guid userId)
     {
         try
@@ -624,16 +624,16 @@ public class TenantController : Controller
         catch (Exception exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(500, JsonResponseHandler.JsonError(exception));
+            return StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(exception));
         }
     }
 
     [HttpGet]
     [Route("{tenantId}/onboard/users/details")]
     [MapToApiVersion(1.0)]
-    [ProducesResponseType(statusCode: 200, type: typeof(UserToOnboardDetails))]
-    [ProducesResponseType(statusCode: 401, type: typeof(UnauthorizedErrorResponse))]
-    [ProducesResponseType(statusCode: 500, type: typeof(InternalServerErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status200OK, type: typeof(UserToOnboardDetails))]
+    [ProducesResponseType(statusCode: StatusCodes.Status401Unauthorized, type: typeof(UnauthorizedErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status500InternalServerError, type: typeof(InternalServerErrorResponse))]
     public async Task<ActionResult<UserToOnboardDetails>> GetUserToOnboardDetails(Guid tenantId)
     {
         try
@@ -652,7 +652,7 @@ public class TenantController : Controller
         catch (Exception exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(500, JsonResponseHandler.JsonError(exception));
+            return StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(exception));
         }
     }
 
@@ -660,9 +660,9 @@ public class TenantController : Controller
     [MapToApiVersion(1.0)]
     [ApiExplorerSettings(IgnoreApi = true)]
     [ExcludeFromCodeCoverage]
-    [ProducesResponseType(statusCode: 200, type: typeof(ServicePrincipalProfiles))]
-    [ProducesResponseType(statusCode: 404, type: typeof(NotFoundErrorResponse))]
-    [ProducesResponseType(statusCode: 500, type: typeof(InternalServerErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status200OK, type: typeof(ServicePrincipalProfiles))]
+    [ProducesResponseType(statusCode: StatusCodes.Status404NotFound, type: typeof(NotFoundErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status500InternalServerError, type: typeof(InternalServerErrorResponse))]
     public async Task<ActionResult<ServicePrincipalProfiles>> GetAllServicePrincipleProfileId()
     {
         try
@@ -679,7 +679,7 @@ public class TenantController : Controller
         catch (Exception exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(500, JsonResponseHandler.JsonError(exception));
+            return StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(exception));
         }
     }
 
@@ -687,9 +687,9 @@ public class TenantController : Controller
     [MapToApiVersion(1.0)]
     [ApiExplorerSettings(IgnoreApi = true)]
     [ExcludeFromCodeCoverage]
-    [ProducesResponseType(statusCode: 200, type: typeof(ResponseModel))]
-    [ProducesResponseType(statusCode: 404, type: typeof(NotFoundErrorResponse))]
-    [ProducesResponseType(statusCode: 500, type: typeof(InternalServerErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status200OK, type: typeof(ResponseModel))]
+    [ProducesResponseType(statusCode: StatusCodes.Status404NotFound, type: typeof(NotFoundErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status500InternalServerError, type: typeof(InternalServerErrorResponse))]
     public async Task<ActionResult<ResponseModel>> DeleteServicePrincipleProfileId(Guid servicePrincipleProfileId)
     {
         try
@@ -706,7 +706,7 @@ public class TenantController : Controller
         catch (Exception exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(500, JsonResponseHandler.JsonError(exception));
+            return StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(exception));
         }
     }
 
@@ -714,9 +714,9 @@ public class TenantController : Controller
     [MapToApiVersion(1.0)]
     [ApiExplorerSettings(IgnoreApi = true)]
     [ExcludeFromCodeCoverage]
-    [ProducesResponseType(statusCode: 200, type: typeof(Groups))]
-    [ProducesResponseType(statusCode: 404, type: typeof(NotFoundErrorResponse))]
-    [ProducesResponseType(statusCode: 500, type: typeof(InternalServerErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status200OK, type: typeof(Groups))]
+    [ProducesResponseType(statusCode: StatusCodes.Status404NotFound, type: typeof(NotFoundErrorResponse))]
+    [ProducesResponseType(statusCode: StatusCodes.Status500InternalServerError, type: typeof(InternalServerErrorResponse))]
     public async Task<ActionResult<Groups>> GetWorkspaceForMissingDataInDB(Guid servicePrincipleProfileId)
     {
         try
@@ -733,7 +733,7 @@ public class TenantController : Controller
         catch (Exception exception)
         {
             _logger.LogError(exception.Message);
-            return StatusCode(500, JsonResponseHandler.JsonError(exception));
+            return StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(exception));
         }
     }
 }

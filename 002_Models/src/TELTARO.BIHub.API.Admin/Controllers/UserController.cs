@@ -43,10 +43,10 @@ namespace TELTARO.BIHub.API.Admin.Controllers
         [HttpGet]
         [Route("{userId}")]
         [MapToApiVersion(1.0)]
-        [ProducesResponseType(typeof(UserDetailView), 200)]
-        [ProducesResponseType(typeof(NotFoundErrorResponse), 404)]
-        [ProducesResponseType(typeof(UnauthorizedErrorResponse), 401)]
-        [ProducesResponseType(typeof(InternalServerErrorResponse), 500)]
+        [ProducesResponseType(typeof(UserDetailView), StatusCodes.Status200OK)]
+        [ProducesResponseType(typeof(NotFoundErrorResponse), StatusCodes.Status404NotFound)]
+        [ProducesResponseType(typeof(UnauthorizedErrorResponse), StatusCodes.Status401Unauthorized)]
+        [ProducesResponseType(typeof(InternalServerErrorResponse), StatusCodes.Status500InternalServerError)]
         public async Task<ActionResult<dynamic>> GetUser(Guid userId, IncludeProps include = IncludeProps.none)
         {
             try
@@ -70,7 +70,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex.Message);
-                return StatusCode(500, JsonError(ex));
+                return StatusCode(StatusCodes.Status500InternalServerError, JsonError(ex));
             }
         }
 
@@ -91,9 +91,9 @@ namespace TELTARO.BIHub.API.Admin.Controllers
         /// <response code="500">Internal server error</response>
         [HttpGet]
         [MapToApiVersion(1.0)]
-        [ProducesResponseType(typeof(List<UserDetailView>), 200)]
-        [ProducesResponseType(typeof(UnauthorizedErrorResponse), 401)]
-        [ProducesResponseType(typeof(InternalServerErrorResponse), 500)]
+        [ProducesResponseType(typeof(List<UserDetailView>), StatusCodes.Status200OK)]
+        [ProducesResponseType(typeof(UnauthorizedErrorResponse), StatusCodes.Status401Unauthorized)]
+        [ProducesResponseType(typeof(InternalServerErrorResponse), StatusCodes.Status500InternalServerError)]
         public async Task<ActionResult<UserDetails>> GetUsers(int pageNumber, int pageSize, Guid tenantId, Guid roleId, Guid assetId,
         IncludeProps include = IncludeProps.none, OrderByProps orderBy = OrderByProps.UserId, OrderProps order = OrderProps.ASC)
         {
@@ -116,7 +116,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex.Message);
-                return StatusCode(500, JsonError(ex));
+                return StatusCode(StatusCodes.Status500InternalServerError, JsonError(ex));
             }
         }
 
@@ -132,11 +132,11 @@ namespace TELTARO.BIHub.API.Admin.Controllers
         /// <response code="500">Internal server error</response>
         [HttpPost]
         [MapToApiVersion(1.0)]
-        [ProducesResponseType(typeof(ResponseModel), 201)]
-        [ProducesResponseType(typeof(NotFoundErrorResponse), 404)]
-        [ProducesResponseType(typeof(BadRequestErrorResponse), 400)]
-        [ProducesResponseType(typeof(UnauthorizedErrorResponse), 401)]
-        [ProducesResponseType(typeof(InternalServerErrorResponse), 500)]
+        [ProducesResponseType(typeof(ResponseModel), StatusCodes.Status201Created)]
+        [ProducesResponseType(typeof(NotFoundErrorResponse), StatusCodes.Status404NotFound)]
+        [ProducesResponseType(typeof(BadRequestErrorResponse), StatusCodes.Status400BadRequest)]
+        [ProducesResponseType(typeof(UnauthorizedErrorResponse), StatusCodes.Status401Unauthorized)]
+        [ProducesResponseType(typeof(InternalServerErrorResponse), StatusCodes.Status500InternalServerError)]
 
         public async Task<ActionResult<ResponseModel>> CreateUserTenantRoles([Required][FromBody] UserMappingView user)
         {
@@ -167,7 +167,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex.Message);
-                return StatusCode(500, JsonError(ex));
+                return StatusCode(StatusCodes.Status500InternalServerError, JsonError(ex));
             }
         }
 
@@ -184,11 +184,11 @@ namespace TELTARO.BIHub.API.Admin.Controllers
         [HttpDelete]
         [Route("{userId}")]
         [MapToApiVersion(1.0)]
-        [ProducesResponseType(typeof(ResponseModel), 200)]
-        [ProducesResponseType(typeof(BadRequestErrorResponse), 400)]
-        [ProducesResponseType(typeof(UnauthorizedErrorResponse), 401)]
-        [ProducesResponseType(typeof(NotFoundErrorResponse), 404)]
-        [ProducesResponseType(typeof(InternalServerErrorResponse), 500)]
+        [ProducesResponseType(typeof(ResponseModel), StatusCodes.Status200OK)]
+        [ProducesResponseType(typeof(BadRequestErrorResponse), StatusCodes.Status400BadRequest)]
+        [ProducesResponseType(typeof(UnauthorizedErrorResponse), StatusCodes.Status401Unauthorized)]
+        [ProducesResponseType(typeof(NotFoundErrorResponse), StatusCodes.Status404NotFound)]
+        [ProducesResponseType(typeof(InternalServerErrorResponse), StatusCodes.Status500InternalServerError)]
         public async Task<ActionResult<ResponseModel>> DeleteUser(Guid userId)
         {
             try
@@ -212,7 +212,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex.Message);
-                return StatusCode(500, JsonError(ex));
+                return StatusCode(StatusCodes.Status500InternalServerError, JsonError(ex));
             }
         }
 
@@ -231,11 +231,11 @@ namespace TELTARO.BIHub.API.Admin.Controllers
         [HttpPost]
         [Route("{userId}/roles/assign")]
         [MapToApiVersion(1.0)]
-        [ProducesResponseType(typeof(ResponseModel), 201)]
-        [ProducesResponseType(typeof(BadRequestErrorResponse), 400)]
-        [ProducesResponseType(typeof(UnauthorizedErrorResponse), 401)]
-        [ProducesResponseType(typeof(NotFoundErrorResponse), 404)]
-        [ProducesResponseType(typeof(InternalServerErrorResponse), 500)]
+        [ProducesResponseType(typeof(ResponseModel), StatusCodes.Status201Created)]
+        [ProducesResponseType(typeof(BadRequestErrorResponse), StatusCodes.Status400BadRequest)]
+        [ProducesResponseType(typeof(UnauthorizedErrorResponse), StatusCodes.Status401Unauthorized)]
+        [ProducesResponseType(typeof(NotFoundErrorResponse), StatusCodes.Status404NotFound)]
+        [ProducesResponseType(typeof(InternalServerErrorResponse), StatusCodes.Status500InternalServerError)]
         public async Task<ActionResult<ResponseModel>> AssignRoleTenant(Guid userId, [Required] Guid tenantId,
         [Required][FromBody] List<RlsAssetView> assets)
         {
@@ -258,7 +258,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex.Message);
-                return StatusCode(500, JsonError(ex));
+                return StatusCode(StatusCodes.Status500InternalServerError, JsonError(ex));
             }
         }
 
@@ -276,11 +276,11 @@ namespace TELTARO.BIHub.API.Admin.Controllers
         [HttpPut]
         [Route("assets/userId/{userId}")]
         [MapToApiVersion(1.0)]
-        [ProducesResponseType(typeof(ResponseModel), 200)]
-        [ProducesResponseType(typeof(BadRequestErrorResponse), 400)]
-        [ProducesResponseType(typeof(UnauthorizedErrorResponse), 401)]
-        [ProducesResponseType(typeof(NotFoundErrorResponse), 404)]
-        [ProducesResponseType(typeof(InternalServerErrorResponse), 500)]
+        [ProducesResponseType(typeof(ResponseModel), StatusCodes.Status200OK)]
+        [ProducesResponseType(typeof(BadRequestErrorResponse), StatusCodes.Status400BadRequest)]
+        [ProducesResponseType(typeof(UnauthorizedErrorResponse), StatusCodes.Status401Unauthorized)]
+        [ProducesResponseType(typeof(NotFoundErrorResponse), StatusCodes.Status404NotFound)]
+        [ProducesResponseType(typeof(InternalServerErrorResponse), StatusCodes.Status500InternalServerError)]
         public async Task<ActionResult<AssetResponseModel>> UpdateDynamicDatasetIdForAsset([FromBody][Required] AssetUpdateRequestBody requestBody, [FromRoute][Required] Guid userId)
         {
             try
@@ -300,7 +300,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex.Message);
-                return StatusCode(500, JsonError(ex));
+                return StatusCode(StatusCodes.Status500InternalServerError, JsonError(ex));
             }
         }
 
@@ -316,9 +316,9 @@ namespace TELTARO.BIHub.API.Admin.Controllers
         [HttpDelete]
         [Route("assets/{assetId}/users/{userId}")]
         [MapToApiVersion(1.0)]
-        [ProducesResponseType(typeof(ResponseModel), 200)]
-        [ProducesResponseType(typeof(NotFoundErrorResponse), 404)]
-        [ProducesResponseType(typeof(InternalServerErrorResponse), 500)]
+        [ProducesResponseType(typeof(ResponseModel), StatusCodes.Status200OK)]
+        [ProducesResponseType(typeof(NotFoundErrorResponse), StatusCodes.Status404NotFound)]
+        [ProducesResponseType(typeof(InternalServerErrorResponse), StatusCodes.Status500InternalServerError)]
         public async Task<ActionResult<ResponseModel>> DeleteDynamicDatasetIdForAsset([Required][FromRoute] Guid assetId, [Required][FromRoute] Guid userId)
         {
             try
@@ -338,7 +338,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex.Message);
-                return StatusCode(500, JsonError(ex));
+                return StatusCode(StatusCodes.Status500InternalServerError, JsonError(ex));
             }
         }
 
@@ -357,11 +357,11 @@ namespace TELTARO.BIHub.API.Admin.Controllers
         [HttpDelete]
         [Route("{userId}/roles/revoke")]
         [MapToApiVersion(1.0)]
-        [ProducesResponseType(typeof(ResponseModel), 200)]
-        [ProducesResponseType(typeof(BadRequestErrorResponse), 400)]
-        [ProducesResponseType(typeof(UnauthorizedErrorResponse), 401)]
-        [ProducesResponseType(typeof(NotFoundErrorResponse), 404)]
-        [ProducesResponseType(typeof(InternalServerErrorResponse), 500)]
+        [ProducesResponseType(typeof(ResponseModel), StatusCodes.Status200OK)]
+        [ProducesResponseType(typeof(BadRequestErrorResponse), StatusCodes.Status400BadRequest)]
+        [ProducesResponseType(typeof(UnauthorizedErrorResponse), StatusCodes.Status401Unauthorized)]
+        [ProducesResponseType(typeof(NotFoundErrorResponse), StatusCodes.Status404NotFound)]
+        [ProducesResponseType(typeof(InternalServerErrorResponse), StatusCodes.Status500InternalServerError)]
         public async Task<ActionResult<ResponseModel>> DepriveRoleTenant(Guid userId, [Required] Guid tenantId,
         [Required][FromBody] List<AssetView> assets)
         {
@@ -384,7 +384,7 @@ namespace TELTARO.BIHub.API.Admin.Controllers
             catch (Exception ex)
             {
                 _logger.LogError(ex.Message);
-                return StatusCode(500, JsonError(ex));
+                return StatusCode(StatusCodes.Status500InternalServerError, JsonError(ex));
             }
         }
     }

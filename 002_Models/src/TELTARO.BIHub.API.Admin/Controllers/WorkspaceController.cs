@@ -38,9 +38,9 @@ namespace TELTARO.BIHub.API.Admin.Controllers
         /// <response code="500">Internal Server Error</response>
         [HttpGet("pbiUsers")]
         [MapToApiVersion(1.0)]
-        [ProducesResponseType(200, Type = typeof(GroupUsers))]
-        [ProducesResponseType(404, Type = typeof(NotFoundErrorResponse))]
-        [ProducesResponseType(500, Type = typeof(NotFoundErrorResponse))]
+        [ProducesResponseType(StatusCodes.Status200OK, Type = typeof(GroupUsers))]
+        [ProducesResponseType(StatusCodes.Status404NotFound, Type = typeof(NotFoundErrorResponse))]
+        [ProducesResponseType(StatusCodes.Status500InternalServerError, Type = typeof(NotFoundErrorResponse))]
         public async Task<ActionResult<GroupUsers>> GetWorkspacePbiUser(Guid tenantId)
         {
             try
@@ -72,9 +72,9 @@ namespace TELTARO.BIHub.API.Admin.Controllers
         /// <response code="500">Internal Server Error</response>
         [HttpPost("pbiUsers")]
         [MapToApiVersion(1.0)]
-        [ProducesResponseType(200, Type = typeof(ResponseModel))]
-        [ProducesResponseType(404, Type = typeof(NotFoundErrorResponse))]
-        [ProducesResponseType(500, Type = typeof(NotFoundErrorResponse))]
+        [ProducesResponseType(StatusCodes.Status200OK, Type = typeof(ResponseModel))]
+        [ProducesResponseType(StatusCodes.Status404NotFound, Type = typeof(NotFoundErrorResponse))]
+        [ProducesResponseType(StatusCodes.Status500InternalServerError, Type = typeof(NotFoundErrorResponse))]
         public async Task<ActionResult<ResponseModel>> CreateWorkspacePbiUser(Guid tenantId, WorkspaceRoleAssignmentModel workspaceRoleAssignmentModel)
         {
             try
@@ -106,9 +106,9 @@ namespace TELTARO.BIHub.API.Admin.Controllers
         /// <response code="500">Internal Server Error</response>
         [HttpDelete("pbiUsers/{userIdentifier}")]
         [MapToApiVersion(1.0)]
-        [ProducesResponseType(200, Type = typeof(ResponseModel))]
-        [ProducesResponseType(404, Type = typeof(NotFoundErrorResponse))]
-        [ProducesResponseType(500, Type = typeof(NotFoundErrorResponse))]
+        [ProducesResponseType(StatusCodes.Status200OK, Type = typeof(ResponseModel))]
+        [ProducesResponseType(StatusCodes.Status404NotFound, Type = typeof(NotFoundErrorResponse))]
+        [ProducesResponseType(StatusCodes.Status500InternalServerError, Type = typeof(NotFoundErrorResponse))]
         public async Task<ActionResult<ResponseModel>> DeleteWorkspacePbiUser(Guid tenantId, string userIdentifier)
         {
             try
@@ -140,9 +140,9 @@ namespace TELTARO.BIHub.API.Admin.Controllers
         /// <response code="500">Internal Server Error</response>
         [HttpPut("pbiUsers")]
         [MapToApiVersion(1.0)]
-        [ProducesResponseType(200, Type = typeof(ResponseModel))]
-        [ProducesResponseType(404, Type = typeof(NotFoundErrorResponse))]
-        [ProducesResponseType(500, Type = typeof(InternalServerErrorResponse))]
+        [ProducesResponseType(StatusCodes.Status200OK, Type = typeof(ResponseModel))]
+        [ProducesResponseType(StatusCodes.Status404NotFound, Type = typeof(NotFoundErrorResponse))]
+        [ProducesResponseType(StatusCodes.Status500InternalServerError, Type = typeof(InternalServerErrorResponse))]
         public async Task<ActionResult<ResponseModel>> UpdatePbiUser(Guid tenantId, WorkspaceRoleAssignmentModel workspaceRoleAssignmentModel)
         {
             try
