@@ -48,12 +48,12 @@ namespace TELTARO.BIHub.API.Admin.Common
 
         public static ResponseModel CreatedResponse(string message)
         {
-            ResponseModel okResponse = new()
+            ResponseModel createdResponse = new()
             {
                 Message = message,
                 StatusCode = StatusCodes.Status201Created
             };
-            return okResponse;
+            return createdResponse;
         }
     }
 }

@@ -71,11 +71,11 @@ namespace TELTARO.BIHub.API.Admin.Common
         /// </summary>
         /// <param name="powerBIClient"></param>
         /// <param name="TenantId"></param>
-        /// <param name="capacityId"></param>
+        /// <param name="assignToCapacityRequest"></param>
         /// <returns></returns>
-        public async Task AssignToCapacityAsync(PowerBIClient powerBIClient, Guid TenantId, AssignToCapacityRequest capacityId)
+        public async Task AssignToCapacityAsync(PowerBIClient powerBIClient, Guid TenantId, AssignToCapacityRequest assignToCapacityRequest)
         {
-            await powerBIClient.Groups.AssignToCapacityAsync(TenantId, capacityId);
+            await powerBIClient.Groups.AssignToCapacityAsync(TenantId, assignToCapacityRequest);
         }
 
         /// <summary>
@@ -157,9 +157,9 @@ namespace TELTARO.BIHub.API.Admin.Common
             await powerBIClient.Profiles.DeleteProfileAsync(servicePrincipleProfileId);
         }
 
-        public async Task<Group> CreateGroupAsync(PowerBIClient powerBIClient, GroupCreationRequest workspaceName)
+        public async Task<Group> CreateGroupAsync(PowerBIClient powerBIClient, GroupCreationRequest groupCreationRequest)
         {
-            return await powerBIClient.Groups.CreateGroupAsync(workspaceName);
+            return await powerBIClient.Groups.CreateGroupAsync(groupCreationRequest);
         }
 
         public async Task DeleteGroupAsync(PowerBIClient powerBIClient, Guid workspaceId)

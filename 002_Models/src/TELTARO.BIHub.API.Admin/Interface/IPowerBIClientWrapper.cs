@@ -11,7 +11,7 @@ namespace TELTARO.BIHub.API.Admin.Interface
         Task<Dashboards> GetDashboardsInGroupAsync(PowerBIClient powerBIClient, Guid workspaceId);
         Task<Datasets> GetDatasetsInGroupAsync(PowerBIClient powerBIClient, Guid workspaceId);
         Task<Capacities> GetCapacitiesAsync(PowerBIClient powerBIClient);
-        Task AssignToCapacityAsync(PowerBIClient powerBIClient, Guid TenantId, AssignToCapacityRequest capacityId);
+        Task AssignToCapacityAsync(PowerBIClient powerBIClient, Guid TenantId, AssignToCapacityRequest assignToCapacityRequest);
         Task AddGroupUserAsync(PowerBIClient powerBIClient, Guid TenantId, GroupUser groupUser);
         Task DeleteUserInGroupAsync(PowerBIClient powerBIClient, Guid workspaceId, string userEmail);
         Task<GroupUsers> GetGroupUsersAsync(PowerBIClient powerBIClient, Guid workspaceId);
@@ -20,7 +20,7 @@ namespace TELTARO.BIHub.API.Admin.Interface
         Task<ServicePrincipalProfile> CreateProfileAsync(PowerBIClient powerBIClient, string tenantName);
         Task<ServicePrincipalProfiles> GetProfilesAsync(PowerBIClient powerBIClient);
         Task DeleteProfileAsync(PowerBIClient powerBIClient, Guid servicePrincipleProfileId);
-        Task<Group> CreateGroupAsync(PowerBIClient powerBIClient, GroupCreationRequest workspaceName);
+        Task<Group> CreateGroupAsync(PowerBIClient powerBIClient, GroupCreationRequest groupCreationRequest);
         Task DeleteGroupAsync(PowerBIClient powerBIClient, Guid workspaceId);
         Task<Groups> GetGroupsAsync(PowerBIClient powerBIClient);
         Task<ServicePrincipalProfile> UpdateProfileAsync(PowerBIClient powerBIClient, Guid profileId, string displayName);
