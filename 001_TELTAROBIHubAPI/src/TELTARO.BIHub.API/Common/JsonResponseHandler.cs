@@ -30,13 +30,13 @@ namespace TELTARO.BIHub.API.Common
 
         public static ResponseModel OkResponse(string message)
         {
-            var error = new ResponseModel
+            var response = new ResponseModel
             {
 
                 Message = message,
                 StatusCode = 200
             };
-            return error;
+            return response;
         }
     }
 }

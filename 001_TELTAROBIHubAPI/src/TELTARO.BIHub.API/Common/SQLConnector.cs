@@ -34,10 +34,10 @@ namespace TELTARO.BIHub.API.Common
                 }
                 catch (SqlException e)
                 {
-                    var Status = e.Message.Split(";").ToList();
-                    if (Status.Count >= 2 && int.TryParse(Status[0], out int status))
+                    var messageParts = e.Message.Split(";").ToList();
+                    if (messageParts.Count >= 2 && int.TryParse(messageParts[0], out int status))
                     {
-                        throw new HttpRequestException(Convert.ToString(Status[1]), null, (HttpStatusCode)status);
+                        throw new HttpRequestException(Convert.ToString(messageParts[1]), null, (HttpStatusCode)status);
                     }
                     else
                     {
@@ -83,10 +83,10 @@ namespace TELTARO.BIHub.API.Common
                 }
                 catch (SqlException e)
                 {
-                    var Status = e.Message.Split(";").ToList();
-                    if (Status.Count >= 2 && int.TryParse(Status[0], out int status))
+                    var messageParts = e.Message.Split(";").ToList();
+                    if (messageParts.Count >= 2 && int.TryParse(messageParts[0], out int status))
                     {
-                        throw new HttpRequestException(Convert.ToString(Status[1]), null, (HttpStatusCode)status);
+                        throw new HttpRequestException(Convert.ToString(messageParts[1]), null, (HttpStatusCode)status);
                     }
                     else
                     {
@@ -147,10 +147,10 @@ namespace TELTARO.BIHub.API.Common
                 }
                 catch (SqlException e)
                 {
-                    var Status = e.Message.Split(";").ToList();
-                    if (Status.Count >= 2 && int.TryParse(Status[0], out int status))
+                    var messageParts = e.Message.Split(";").ToList();
+                    if (messageParts.Count >= 2 && int.TryParse(messageParts[0], out int status))
                     {
-                        throw new HttpRequestException(Convert.ToString(Status[1]), null, (HttpStatusCode)status);
+                        throw new HttpRequestException(Convert.ToString(messageParts[1]), null, (HttpStatusCode)status);
                     }
                     else
                     {

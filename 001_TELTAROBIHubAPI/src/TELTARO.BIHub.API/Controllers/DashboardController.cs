@@ -98,9 +98,9 @@ namespace TELTARO.BIHub.API.Controllers
             try
             {
                 userId = _utilityService.GetUserId();
-                var reportId = await _dashboardService.FetchDashboardFromDb(Guid.Parse(userId), dashboardId);
-                _telemetry.TrackTrace(MessageConstants.GET_DASHBOARD, MessageConstants.GET_DASHBOARD_MESSAGE, null, HttpContext.Features.Get<RequestTelemetry>().Id, Newtonsoft.Json.JsonConvert.SerializeObject(reportId), Convert.ToString(userId));
-                return Ok(reportId);
+                var dashboard = await _dashboardService.FetchDashboardFromDb(Guid.Parse(userId), dashboardId);
+                _telemetry.TrackTrace(MessageConstants.GET_DASHBOARD, MessageConstants.GET_DASHBOARD_MESSAGE, null, HttpContext.Features.Get<RequestTelemetry>().Id, Newtonsoft.Json.JsonConvert.SerializeObject(dashboard), Convert.ToString(userId));
+                return Ok(dashboard);
             }
             catch (HttpRequestException e)
             {

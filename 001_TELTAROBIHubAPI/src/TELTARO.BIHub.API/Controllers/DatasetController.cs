@@ -97,9 +97,9 @@ namespace TELTARO.BIHub.API.Controllers
             try
             {
                 userId = _utilityService.GetUserId();
-                var reportId = await _datasetService.GetDatasetFromDb(Guid.Parse(userId), datasetId.ToString());
-                _telemetry.TrackTrace(MessageConstants.GET_DATASET, MessageConstants.GET_DATASET_MESSAGE, null, HttpContext.Features.Get<RequestTelemetry>().Id, Newtonsoft.Json.JsonConvert.SerializeObject(reportId), Convert.ToString(userId));
-                return Ok(reportId);
+                var dataset = await _datasetService.GetDatasetFromDb(Guid.Parse(userId), datasetId.ToString());
+                _telemetry.TrackTrace(MessageConstants.GET_DATASET, MessageConstants.GET_DATASET_MESSAGE, null, HttpContext.Features.Get<RequestTelemetry>().Id, Newtonsoft.Json.JsonConvert.SerializeObject(dataset), Convert.ToString(userId));
+                return Ok(dataset);
             }
             catch (HttpRequestException e)
             {

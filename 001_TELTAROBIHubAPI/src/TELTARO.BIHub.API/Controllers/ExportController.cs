@@ -28,10 +28,10 @@ namespace TELTARO.BIHub.API.Controllers
         /// <summary>
         /// Add IExportService class defination in Constructor
         /// </summary>
-        public ExportController(IExportService _service,ICustomTelemetry itelemetry,
+        public ExportController(IExportService exportService,ICustomTelemetry itelemetry,
             UtilityService utilityService)
         {
-            _exportService = _service;
+            _exportService = exportService;
             _telemetry = itelemetry;
             _utilityService = utilityService;
         }

@@ -71,9 +71,9 @@ public class ReportSubscriptionController : Controller
         try
         {
             var createdByUserId = Guid.Parse(_utilityService.GetUserId());
-            var workspaceId = await _reportSubscriptionService.CreateReportSubscription(reportSubscription, createdByUserId, reportId, _utilityService.GetUserEmail());
-            _telemetry.TrackTrace(MessageConstants.POST_REPORT_SUBSCRIPTION, MessageConstants.POST_REPORT_SUBSCRIPTION_MESSAGE, null, HttpContext.Features.Get<RequestTelemetry>().Id, JsonConvert.SerializeObject(workspaceId), Convert.ToString(createdByUserId));
-            return CreatedAtAction(null, workspaceId);
+            var reportSubscriptionCreated = await _reportSubscriptionService.CreateReportSubscription(reportSubscription, createdByUserId, reportId, _utilityService.GetUserEmail());
+            _telemetry.TrackTrace(MessageConstants.POST_REPORT_SUBSCRIPTION, MessageConstants.POST_REPORT_SUBSCRIPTION_MESSAGE, null, HttpContext.Features.Get<RequestTelemetry>().Id, JsonConvert.SerializeObject(reportSubscriptionCreated), Convert.ToString(createdByUserId));
+            return CreatedAtAction(null, reportSubscriptionCreated);
         }
         catch (HttpRequestException httpex)
         {

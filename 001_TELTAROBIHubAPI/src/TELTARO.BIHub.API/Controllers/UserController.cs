@@ -52,9 +52,9 @@ public class UserDetailController : Controller
         try
         {
             userId = _utilityService.GetUserId();
-            var request = await _userDetailService.GetUser(Guid.Parse(userId));
-            _telemetry.TrackTrace(MessageConstants.GET_USER_DETAILS, MessageConstants.GET_USER_DETAILS_MESSAGE, null, HttpContext.Features.Get<RequestTelemetry>().Id, JsonConvert.SerializeObject(request), Convert.ToString(userId));
-            return Ok(request);
+            var userDetail = await _userDetailService.GetUser(Guid.Parse(userId));
+            _telemetry.TrackTrace(MessageConstants.GET_USER_DETAILS, MessageConstants.GET_USER_DETAILS_MESSAGE, null, HttpContext.Features.Get<RequestTelemetry>().Id, JsonConvert.SerializeObject(userDetail), Convert.ToString(userId));
+            return Ok(userDetail);
         }
         catch (HttpRequestException httpex)
         {

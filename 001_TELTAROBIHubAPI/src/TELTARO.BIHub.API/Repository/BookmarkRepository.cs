@@ -65,7 +65,7 @@ namespace TELTARO.BIHub.API.Repository
         {
             bool isExist = false;
             DataTable bookmarkViewResult;
-            Dictionary<string, object> params1 = new Dictionary<string, object>
+            Dictionary<string, object> param = new Dictionary<string, object>
             {
                 {SQLConstants.REPORT_ID, Convert.ToString(reportId)},
                 {SQLConstants.MODIFIED_BY_USER_ID, Convert.ToString(userId)},
@@ -73,7 +73,7 @@ namespace TELTARO.BIHub.API.Repository
                 {SQLConstants.STATEMENT_TYPE, SQLConstants.SELECT }
             };
             Bookmark bookmark = new Bookmark();
-            bookmarkViewResult = await _executeProcedure.ExecuteReadProcedure(params1, SQLConstants.BOOKMARK_SP);
+            bookmarkViewResult = await _executeProcedure.ExecuteReadProcedure(param, SQLConstants.BOOKMARK_SP);
             foreach (DataRow myRow in bookmarkViewResult.Rows)
             {
                 bookmark.ReportBookmarkId = Guid.Parse(Convert.ToString(myRow["ReportBookmarkId"]));

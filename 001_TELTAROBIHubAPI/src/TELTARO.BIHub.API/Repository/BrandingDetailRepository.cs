@@ -28,13 +28,13 @@ namespace TELTARO.BIHub.API.Repository
 
             if (branding.Rows.Count > 0)
             {
-                foreach (DataRow brandingModel in branding.Rows)
+                foreach (DataRow row in branding.Rows)
                 {
                     BrandingModel data = new()
                     {
-                        BrandName = Convert.ToString(brandingModel["BrandName"]),
-                        LogoUrl = Convert.ToString(brandingModel["LogoUrl"]).IsNullOrEmpty() ? null : Convert.ToString(brandingModel["LogoUrl"]),
-                        ImageExtension = Convert.ToString(brandingModel["ImageExtension"])
+                        BrandName = Convert.ToString(row["BrandName"]),
+                        LogoUrl = Convert.ToString(row["LogoUrl"]).IsNullOrEmpty() ? null : Convert.ToString(row["LogoUrl"]),
+                        ImageExtension = Convert.ToString(row["ImageExtension"])
                     };
                     DataList.Add(data);
                 }

@@ -28,7 +28,7 @@ namespace TELTARO.BIHub.API.Repository
 
         public async Task<List<ReportsFromDb>> FetchDashboardsFromDb(System.Guid tenantId, System.Guid userId)
         {
-            Dictionary<string, object> params1 = new Dictionary<string, object>
+            Dictionary<string, object> param = new Dictionary<string, object>
             {
                 { SQLConstants.TENANT_ID, tenantId.Equals(System.Guid.Empty) ? null :System.Convert.ToString(tenantId).ToLower() },
                 { SQLConstants.USER_ID, System.Convert.ToString(userId).ToLower() },
@@ -36,7 +36,7 @@ namespace TELTARO.BIHub.API.Repository
             };
 
             List<ReportsFromDb> dashboardList = new List<ReportsFromDb>();
-            DataTable dashboardViews = await _executeProcedure.ExecuteReadProcedure(params1, SQLConstants.USER_ASSET_DETAILS_SP);
+            DataTable dashboardViews = await _executeProcedure.ExecuteReadProcedure(param, SQLConstants.USER_ASSET_DETAILS_SP);
 
             foreach (DataRow myRow in dashboardViews.Rows)
             {
@@ -64,7 +64,7 @@ namespace TELTARO.BIHub.API.Repository
 
         public async Task<ReportsFromDb> FetchDashboardFromDb(System.Guid userId, System.Guid dashboardId)
         {
-            Dictionary<string, object> params1 = new Dictionary<string, object>
+            Dictionary<string, object> param = new Dictionary<string, object>
             {
                 { SQLConstants.USER_ID, System.Convert.ToString(userId).ToLower() },
                 { SQLConstants.ASSET_ID, System.Convert.ToString(dashboardId).ToLower() },
@@ -72,7 +72,7 @@ namespace TELTARO.BIHub.API.Repository
             };
 
             List<ReportsFromDb> dashboards = new List<ReportsFromDb>();
-            DataTable dashboardViewResult = await _executeProcedure.ExecuteReadProcedure(params1, SQLConstants.USER_ASSET_DETAILS_SP);
+            DataTable dashboardViewResult = await _executeProcedure.ExecuteReadProcedure(param, SQLConstants.USER_ASSET_DETAILS_SP);
 
             if (dashboardViewResult.Rows.Count > 0)
             {

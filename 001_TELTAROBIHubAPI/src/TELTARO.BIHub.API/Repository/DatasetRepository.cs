@@ -29,7 +29,7 @@ namespace TELTARO.BIHub.API.Repository
 
         public async Task<List<ReportsFromDb>> GetDatasetsFromDb(System.Guid tenantId, System.Guid userId)
         {
-            Dictionary<string, object> params1 = new Dictionary<string, object>
+            Dictionary<string, object> param = new Dictionary<string, object>
             {
                 { SQLConstants.TENANT_ID, tenantId.Equals( System.Guid.Empty) ? null : System.Convert.ToString(tenantId) },
                 { SQLConstants.USER_ID, System.Convert.ToString(userId) },
@@ -37,7 +37,7 @@ namespace TELTARO.BIHub.API.Repository
             };
 
             List<ReportsFromDb> datasetList = new List<ReportsFromDb>();
-            DataTable datasetViews = await _executeProcedure.ExecuteReadProcedure(params1, SQLConstants.USER_ASSET_DETAILS_SP);
+            DataTable datasetViews = await _executeProcedure.ExecuteReadProcedure(param, SQLConstants.USER_ASSET_DETAILS_SP);
 
             foreach (DataRow myRow in datasetViews.Rows)
             {
@@ -68,7 +68,7 @@ namespace TELTARO.BIHub.API.Repository
 
         public async Task<ReportsFromDb> GetDatasetFromDb(System.Guid userId, string datasetId)
         {
-            Dictionary<string, object> params1 = new Dictionary<string, object>
+            Dictionary<string, object> param = new Dictionary<string, object>
             {
                 { SQLConstants.USER_ID, System.Convert.ToString(userId) },
                 { SQLConstants.ASSET_ID, datasetId },
@@ -76,7 +76,7 @@ namespace TELTARO.BIHub.API.Repository
             };
 
             List<ReportsFromDb> datasets = new List<ReportsFromDb>();
-            DataTable datasetView = await _executeProcedure.ExecuteReadProcedure(params1, SQLConstants.USER_ASSET_DETAILS_SP);
+            DataTable datasetView = await _executeProcedure.ExecuteReadProcedure(param, SQLConstants.USER_ASSET_DETAILS_SP);
 
             if (datasetView.Rows.Count > 0)
             {

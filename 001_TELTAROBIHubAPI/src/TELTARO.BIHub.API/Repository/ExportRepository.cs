@@ -51,18 +51,18 @@ namespace TELTARO.BIHub.API.Repository
                 }
                 TenantModel tenantDetails = await userDetails.GetTenantAndServicePrincipalProfile(report.TenantId);
 
-                PowerBIClient endpointSwitch;
+                PowerBIClient pbiClient;
                 if (report.ReportType == MessageConstants.PAGINATED_REPORT)
                 {
-                    endpointSwitch = await _tokenManager.GetPowerBIClient();
+                    pbiClient = await _tokenManager.GetPowerBIClient();
                 }
                 else
                 {
-                    endpointSwitch = await _tokenManager.GetPowerBIClient(tenantDetails.ServicePrincipalProfileId);
+                    pbiClient = await _tokenManager.GetPowerBIClient(tenantDetails.ServicePrincipalProfileId);
                 }
                 var workspaceID = tenantDetails.TenantId;
                 var reportID = request.ReportId;
-                var export = await _powerBIClientWrapper.GetExportToFileStatusInGroupAsync(endpointSwitch, workspaceID, reportID, request.ExportId);
+                var export = await _powerBIClientWrapper.GetExportToFileStatusInGroupAsync(pbiClient, workspaceID, reportID, request.ExportId);
                 if (export.Status == Microsoft.PowerBI.Api.Models.ExportState.Succeeded)
                 {
                     Dictionary<string, object> param = new Dictionary<string, object>() {
@@ -152,7 +152,7 @@ namespace TELTARO.BIHub.API.Repository
                     {SQLConstants.BLOB_URL, blobURL },
                     {SQLConstants.STATEMENT_TYPE, SQLConstants.INSERT }
                 };
-                int position = await _executeProcedure.ExecuteWriteProcedure(parameters, SQLConstants.EXPORT_HISTORY_SP);
+                int rowCount = await _executeProcedure.ExecuteWriteProcedure(parameters, SQLConstants.EXPORT_HISTORY_SP);
                 exportStream.Position = 0;
                 return exportStream;
             }
@@ -171,7 +171,7 @@ namespace TELTARO.BIHub.API.Repository
             try
             {
                 string mimeType;
-                PowerBIClient endpointSwitch;
+                PowerBIClient pbiClient;
 
                 FileFormat exportFileFormat = request.ExportType switch
                 {
@@ -220,11 +220,11 @@ namespace TELTARO.BIHub.API.Repository
                 TenantModel tenantDetails = await userDetails.GetTenantAndServicePrincipalProfile(report.TenantId);
                 if (report.ReportType == MessageConstants.PAGINATED_REPORT)
                 {
-                    endpointSwitch = await _tokenManager.GetPowerBIClient();
+                    pbiClient = await _tokenManager.GetPowerBIClient();
                 }
                 else
                 {
-                    endpointSwitch = await _tokenManager.GetPowerBIClient(tenantDetails.ServicePrincipalProfileId);
+                    pbiClient = await _tokenManager.GetPowerBIClient(tenantDetails.ServicePrincipalProfileId);
                 }
                 var workspaceID = tenantDetails.TenantId;
                 Export exportResponse = new Export();
@@ -240,7 +240,7 @@ namespace TELTARO.BIHub.API.Repository
                     {
                         throw new HttpRequestException(MessageConstants.USER_ASSET_NOT_FOUND, null, HttpStatusCode.BadRequest);
                     }
-                    exportResponse = await _powerBIClientWrapper.ExportToFileInGroupAsync(endpointSwitch, workspaceID, reportID, exportRequestPaginated);
+                    exportResponse = await _powerBIClientWrapper.ExportToFileInGroupAsync(pbiClient, workspaceID, reportID, exportRequestPaginated);
                     if (exportResponse != null)
                     {
                         Dictionary<string, object> paramPaginated = new Dictionary<string, object>() {
@@ -329,7 +329,7 @@ namespace TELTARO.BIHub.API.Repository
                     };
                 }
 
-                exportResponse = await _powerBIClientWrapper.ExportToFileInGroupAsync(endpointSwitch, workspaceID, reportID, exportRequest);
+                exportResponse = await _powerBIClientWrapper.ExportToFileInGroupAsync(pbiClient, workspaceID, reportID, exportRequest);
                 if (exportResponse != null)
                 {
                     var assetTypeName = !string.IsNullOrWhiteSpace(request.VisualName) ? MessageConstants.EXPORT_VISUAL : (!string.IsNullOrWhiteSpace(request.PageName) ? MessageConstants.EXPORT_PAGE : MessageConstants.POWER_BI_REPORT);

@@ -55,23 +55,23 @@ namespace TELTARO.BIHub.API.Repository
             {               
                 foreach (DataRow subscriptiondata in subscription.Rows)
                 {
-                    var subscribers = new ReportSubscriptionGet();
-                    subscribers.ReportSubscriptionId = Guid.Parse(Convert.ToString(subscriptiondata["ReportSubscriptionId"]).ToLower());
-                    subscribers.SubscriptionName = Convert.ToString(subscriptiondata["SubscriptionName"]);
-                    subscribers.ReportId = Guid.Parse(Convert.ToString(subscriptiondata["ReportId"]));
-                    subscribers.BookmarkState = Convert.ToString(subscriptiondata["BookmarkState"]);
-                    subscribers.Schedule = Convert.ToString(subscriptiondata["Schedule"]);
-                    subscribers.Subscribers = Convert.ToString(subscriptiondata["Subscribers"]).Split(';').ToList();
-                    subscribers.Subject = Convert.ToString(subscriptiondata["Subject"]);
-                    subscribers.Content = Convert.ToString(subscriptiondata["Content"]);
-                    subscribers.CreatedByUserEmail = Convert.ToString(subscriptiondata["CreatedByUserEmail"]);
-                    subscribers.CreatedByUserId = Guid.Parse(Convert.ToString(subscriptiondata["CreatedByUserId"]));
-                    subscribers.IsActive = Convert.ToBoolean(subscriptiondata["IsActive"]);
-                    subscribers.ReportPageName = Convert.ToString(subscriptiondata["ReportPageName"]);
-                    subscribers.StartDateTime = subscriptiondata["StartDateTime"].ToString().IsNullOrEmpty() ? default : DateTime.ParseExact(Convert.ToString(subscriptiondata["StartDateTime"]), "MM/dd/yyyy hh:mm tt", null);
-                    subscribers.EndDateTime = subscriptiondata["EndDateTime"].ToString().IsNullOrEmpty() ? default : DateTime.ParseExact(Convert.ToString(subscriptiondata["EndDateTime"]), "MM/dd/yyyy hh:mm tt", null);
-                    subscribers.TimeZone = Convert.ToString(subscriptiondata["TimeZone"]);
-                    subscriptionList.Add(subscribers);
+                    var reportSubscription = new ReportSubscriptionGet();
+                    reportSubscription.ReportSubscriptionId = Guid.Parse(Convert.ToString(subscriptiondata["ReportSubscriptionId"]).ToLower());
+                    reportSubscription.SubscriptionName = Convert.ToString(subscriptiondata["SubscriptionName"]);
+                    reportSubscription.ReportId = Guid.Parse(Convert.ToString(subscriptiondata["ReportId"]));
+                    reportSubscription.BookmarkState = Convert.ToString(subscriptiondata["BookmarkState"]);
+                    reportSubscription.Schedule = Convert.ToString(subscriptiondata["Schedule"]);
+                    reportSubscription.Subscribers = Convert.ToString(subscriptiondata["Subscribers"]).Split(';').ToList();
+                    reportSubscription.Subject = Convert.ToString(subscriptiondata["Subject"]);
+                    reportSubscription.Content = Convert.ToString(subscriptiondata["Content"]);
+                    reportSubscription.CreatedByUserEmail = Convert.ToString(subscriptiondata["CreatedByUserEmail"]);
+                    reportSubscription.CreatedByUserId = Guid.Parse(Convert.ToString(subscriptiondata["CreatedByUserId"]));
+                    reportSubscription.IsActive = Convert.ToBoolean(subscriptiondata["IsActive"]);
+                    reportSubscription.ReportPageName = Convert.ToString(subscriptiondata["ReportPageName"]);
+                    reportSubscription.StartDateTime = subscriptiondata["StartDateTime"].ToString().IsNullOrEmpty() ? default : DateTime.ParseExact(Convert.ToString(subscriptiondata["StartDateTime"]), "MM/dd/yyyy hh:mm tt", null);
+                    reportSubscription.EndDateTime = subscriptiondata["EndDateTime"].ToString().IsNullOrEmpty() ? default : DateTime.ParseExact(Convert.ToString(subscriptiondata["EndDateTime"]), "MM/dd/yyyy hh:mm tt", null);
+                    reportSubscription.TimeZone = Convert.ToString(subscriptiondata["TimeZone"]);
+                    subscriptionList.Add(reportSubscription);
                 }                
             }
             return subscriptionList;
@@ -88,27 +88,27 @@ namespace TELTARO.BIHub.API.Repository
                 .ExecuteReadProcedure(parameters, SQLConstants.REPORTSUBSCRIPTION_SP);
             if (subscription.Rows.Count > 0)
             {
-                ReportSubscriptionGet subscriber = new ReportSubscriptionGet();
+                ReportSubscriptionGet reportSubscription = new ReportSubscriptionGet();
                 foreach (DataRow subscriptiondata in subscription.Rows)
                 {
-                    subscriber.ReportSubscriptionId = Guid.Parse(Convert.ToString(subscriptiondata["ReportSubscriptionId"]).ToLower());
-                    subscriber.SubscriptionName = Convert.ToString(subscriptiondata["SubscriptionName"]);
-                    subscriber.ReportId = Guid.Parse(Convert.ToString(subscriptiondata["ReportId"]));
-                    subscriber.BookmarkState = Convert.ToString(subscriptiondata["BookmarkState"]);
-                    subscriber.Schedule = Convert.ToString(subscriptiondata["Schedule"]);
-                    subscriber.Subscribers = Convert.ToString(subscriptiondata["Subscribers"]).Split(';').ToList();
-                    subscriber.Subject = Convert.ToString(subscriptiondata["Subject"]);
-                    subscriber.Content = Convert.ToString(subscriptiondata["Content"]);
-                    subscriber.CreatedByUserEmail = Convert.ToString(subscriptiondata["CreatedByUserEmail"]);
-                    subscriber.CreatedByUserId = Guid.Parse(Convert.ToString(subscriptiondata["CreatedByUserId"]));
-                    subscriber.IsActive = Convert.ToBoolean(subscriptiondata["IsActive"]);
-                    subscriber.ReportPageName = Convert.ToString(subscriptiondata["ReportPageName"]);
-                    subscriber.StartDateTime = subscriptiondata["StartDateTime"].ToString().IsNullOrEmpty() ? default : DateTime.ParseExact(Convert.ToString(subscriptiondata["StartDateTime"]), "MM/dd/yyyy hh:mm tt", null);
-                    subscriber.EndDateTime = subscriptiondata["EndDateTime"].ToString().IsNullOrEmpty() ? default : DateTime.ParseExact(Convert.ToString(subscriptiondata["EndDateTime"]), "MM/dd/yyyy hh:mm tt", null);
-                    subscriber.TimeZone = Convert.ToString(subscriptiondata["TimeZone"]);
+                    reportSubscription.ReportSubscriptionId = Guid.Parse(Convert.ToString(subscriptiondata["ReportSubscriptionId"]).ToLower());
+                    reportSubscription.SubscriptionName = Convert.ToString(subscriptiondata["SubscriptionName"]);
+                    reportSubscription.ReportId = Guid.Parse(Convert.ToString(subscriptiondata["ReportId"]));
+                    reportSubscription.BookmarkState = Convert.ToString(subscriptiondata["BookmarkState"]);
+                    reportSubscription.Schedule = Convert.ToString(subscriptiondata["Schedule"]);
+                    reportSubscription.Subscribers = Convert.ToString(subscriptiondata["Subscribers"]).Split(';').ToList();
+                    reportSubscription.Subject = Convert.ToString(subscriptiondata["Subject"]);
+                    reportSubscription.Content = Convert.ToString(subscriptiondata["Content"]);
+                    reportSubscription.CreatedByUserEmail = Convert.ToString(subscriptiondata["CreatedByUserEmail"]);
+                    reportSubscription.CreatedByUserId = Guid.Parse(Convert.ToString(subscriptiondata["CreatedByUserId"]));
+                    reportSubscription.IsActive = Convert.ToBoolean(subscriptiondata["IsActive"]);
+                    reportSubscription.ReportPageName = Convert.ToString(subscriptiondata["ReportPageName"]);
+                    reportSubscription.StartDateTime = subscriptiondata["StartDateTime"].ToString().IsNullOrEmpty() ? default : DateTime.ParseExact(Convert.ToString(subscriptiondata["StartDateTime"]), "MM/dd/yyyy hh:mm tt", null);
+                    reportSubscription.EndDateTime = subscriptiondata["EndDateTime"].ToString().IsNullOrEmpty() ? default : DateTime.ParseExact(Convert.ToString(subscriptiondata["EndDateTime"]), "MM/dd/yyyy hh:mm tt", null);
+                    reportSubscription.TimeZone = Convert.ToString(subscriptiondata["TimeZone"]);
 
                 }
-                return subscriber;
+                return reportSubscription;
             }
             else
             {

@@ -13,9 +13,9 @@ namespace TELTARO.BIHub.API.Service
         private readonly IReportRepository _reportRepository;
 
 
-        public ReportService(IReportRepository _reportRepository)
+        public ReportService(IReportRepository reportRepository)
         {
-            this._reportRepository = _reportRepository;
+            _reportRepository = reportRepository;
         }
 
         public async Task<List<ReportsFromDb>> GetReportsFromDb(Guid tenantId, Guid userId, string type)

@@ -179,7 +179,7 @@ namespace TELTARO.BIHub.API.Service
 
                 if (sendEmailNowFunctionResponse.IsSuccessStatusCode)
                 {
-                    var x = await sendEmailNowFunctionResponse.Content.ReadAsStringAsync();
+                    var responseContent = await sendEmailNowFunctionResponse.Content.ReadAsStringAsync();
                 }
                 else
                 {
