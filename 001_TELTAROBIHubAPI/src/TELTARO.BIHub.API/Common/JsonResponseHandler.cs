@@ -23,7 +23,7 @@ namespace TELTARO.BIHub.API.Common
             {
 
                 ErrorMessage = ex.Message,
-                StatusCode = Convert.ToInt32(System.Net.HttpStatusCode.InternalServerError)
+                StatusCode = Convert.ToInt32(HttpStatusCode.InternalServerError)
             };
             return error;
         }

@@ -14,12 +14,12 @@ namespace TELTARO.BIHub.API.Common
             return await powerBIClient.Reports.GetReportsInGroupAsync(workspaceId);
         }
         
-        public async Task<Microsoft.PowerBI.Api.Models.Report> GetReportInGroupAsync(PowerBIClient powerBIClient, Guid groupId , Guid reportId)
+        public async Task<Report> GetReportInGroupAsync(PowerBIClient powerBIClient, Guid groupId , Guid reportId)
         {
             return await powerBIClient.Reports.GetReportInGroupAsync(groupId, reportId);
         }
 
-        public async Task<Microsoft.PowerBI.Api.Models.Report> GetReportAsync(PowerBIClient powerBIClient, Guid groupId, Guid reportId)
+        public async Task<Report> GetReportAsync(PowerBIClient powerBIClient, Guid groupId, Guid reportId)
         {
             return await powerBIClient.Reports.GetReportAsync(groupId, reportId);
         }
@@ -78,12 +78,12 @@ namespace TELTARO.BIHub.API.Common
             return await powerBIClient.Reports.ExportToFileInGroupAsync(workspaceId, reportId, exportReportRequest);
         }
 
-        public async Task<Microsoft.PowerBI.Api.Models.Pages> GetPagesInGroupAsync(PowerBIClient powerBIClient, Guid groupId, Guid reportId)
+        public async Task<Pages> GetPagesInGroupAsync(PowerBIClient powerBIClient, Guid groupId, Guid reportId)
         {
             return await powerBIClient.Reports.GetPagesInGroupAsync(groupId, reportId);
         }
 
-        public async Task<Microsoft.PowerBI.Api.Models.Report> CloneReportInGroupAsync(PowerBIClient powerBIClient, Guid groupId, Guid reportId, CloneReportRequest requestParameters)
+        public async Task<Report> CloneReportInGroupAsync(PowerBIClient powerBIClient, Guid groupId, Guid reportId, CloneReportRequest requestParameters)
         {
            return await powerBIClient.Reports.CloneReportInGroupAsync(groupId, reportId, requestParameters);
         }

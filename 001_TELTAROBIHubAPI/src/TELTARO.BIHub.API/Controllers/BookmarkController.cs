@@ -59,7 +59,7 @@ namespace TELTARO.BIHub.API.Controllers
             catch (HttpRequestException exception)
             {
                 this._logger.LogError(exception.Message);
-                return this.StatusCode(Convert.ToInt32(exception.StatusCode ?? System.Net.HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(exception));
+                return this.StatusCode(Convert.ToInt32(exception.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(exception));
             }
             catch (Exception exception)
             {
@@ -88,7 +88,7 @@ namespace TELTARO.BIHub.API.Controllers
             catch (HttpRequestException exception)
             {
                 this._logger.LogError(exception.Message);
-                return this.StatusCode(Convert.ToInt32(exception.StatusCode ?? System.Net.HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(exception));
+                return this.StatusCode(Convert.ToInt32(exception.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(exception));
             }
             catch (Exception exception)
             {
@@ -127,7 +127,7 @@ namespace TELTARO.BIHub.API.Controllers
             catch (HttpRequestException exception)
             {
                 this._logger.LogError(exception.Message);
-                return this.StatusCode(Convert.ToInt32(exception.StatusCode ?? System.Net.HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(exception));
+                return this.StatusCode(Convert.ToInt32(exception.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(exception));
             }
             catch (Exception exception)
             {
@@ -156,7 +156,7 @@ namespace TELTARO.BIHub.API.Controllers
             catch (HttpRequestException exception)
             {
                 this._logger.LogError(exception.Message);
-                return this.StatusCode(Convert.ToInt32(exception.StatusCode ?? System.Net.HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(exception));
+                return this.StatusCode(Convert.ToInt32(exception.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(exception));
             }
             catch (Exception exception)
             {
@@ -186,7 +186,7 @@ namespace TELTARO.BIHub.API.Controllers
             catch (HttpRequestException exception)
             {
                 this._logger.LogError(exception.Message);
-                return this.StatusCode(Convert.ToInt32(exception.StatusCode ?? System.Net.HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(exception));
+                return this.StatusCode(Convert.ToInt32(exception.StatusCode ?? HttpStatusCode.InternalServerError), JsonResponseHandler.JsonError(exception));
             }
             catch (Exception exception)
             {

@@ -20,10 +20,10 @@ public class ReportSubscriptionController : Controller
 {
     readonly private ILogger _logger;
     readonly private ICustomTelemetry _telemetry;
-    private Interface.IReportSubscriptionService _reportSubscriptionService;
+    private IReportSubscriptionService _reportSubscriptionService;
     private UtilityService _utilityService;
 
-    public ReportSubscriptionController(IReportSubscriptionService reportSubscriptionService, Microsoft.Extensions.Logging.ILogger<ReportSubscriptionController> logger, Microsoft.Extensions.Configuration.IConfiguration config, ICustomTelemetry itelemetry, UtilityService utilityService)
+    public ReportSubscriptionController(IReportSubscriptionService reportSubscriptionService, ILogger<ReportSubscriptionController> logger, IConfiguration config, ICustomTelemetry itelemetry, UtilityService utilityService)
     {
         _reportSubscriptionService = reportSubscriptionService;
         _logger = logger;

@@ -26,7 +26,7 @@ public class ThemeController : Controller
     private readonly ICustomTelemetry _telemetry;
 
     //constructor
-    public ThemeController(Microsoft.Extensions.Logging.ILogger<ThemeController> logger, Microsoft.Extensions.Configuration.IConfiguration config, IThemeService themeService, ICustomTelemetry itelemetry, UtilityService utilityService)
+    public ThemeController(ILogger<ThemeController> logger, IConfiguration config, IThemeService themeService, ICustomTelemetry itelemetry, UtilityService utilityService)
     {
         _logger = logger;
         _themeService = themeService;

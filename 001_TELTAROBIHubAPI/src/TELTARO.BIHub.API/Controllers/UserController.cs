@@ -28,7 +28,7 @@ public class UserDetailController : Controller
 
 
     #region Constructor
-    public UserDetailController(IUserDetailService iuserDetailService, Microsoft.Extensions.Logging.ILogger<UserDetailController> logger, Microsoft.Extensions.Configuration.IConfiguration config, ICustomTelemetry itelemetry, UtilityService utilityService)
+    public UserDetailController(IUserDetailService iuserDetailService, ILogger<UserDetailController> logger, IConfiguration config, ICustomTelemetry itelemetry, UtilityService utilityService)
     {
         _userDetailService = iuserDetailService;
         _logger = logger;

@@ -26,12 +26,12 @@ namespace TELTARO.BIHub.API.Repository
             _powerBIClientWrapper = powerBIClientWrapper;
         }
 
-        public async Task<List<ReportsFromDb>> FetchDashboardsFromDb(System.Guid tenantId, System.Guid userId)
+        public async Task<List<ReportsFromDb>> FetchDashboardsFromDb(Guid tenantId, Guid userId)
         {
             Dictionary<string, object> param = new Dictionary<string, object>
             {
-                { SQLConstants.TENANT_ID, tenantId.Equals(System.Guid.Empty) ? null :System.Convert.ToString(tenantId).ToLower() },
-                { SQLConstants.USER_ID, System.Convert.ToString(userId).ToLower() },
+                { SQLConstants.TENANT_ID, tenantId.Equals(Guid.Empty) ? null :Convert.ToString(tenantId).ToLower() },
+                { SQLConstants.USER_ID, Convert.ToString(userId).ToLower() },
                 { SQLConstants.ASSET_TYPE, MessageConstants.ASSET_TYPE_DASHBOARD}
             };
 
@@ -42,32 +42,32 @@ namespace TELTARO.BIHub.API.Repository
             {
                 ReportsFromDb dashboardView = new ReportsFromDb
                 {
-                    TenantId = System.Guid.Parse(System.Convert.ToString(myRow["TenantId"])),
-                    AssetId = System.Guid.Parse(System.Convert.ToString(myRow["AssetId"])),
-                    AssetType = System.Convert.ToString(myRow["AssetType"]),
-                    AssetName = System.Convert.ToString(myRow["AssetName"]),
-                    EmbedUrl = System.Convert.ToString(myRow["EmbedUrl"]),
-                    WebUrl = System.Convert.ToString(myRow["WebUrl"]),
-                    DatasetId = System.Convert.ToString(myRow["DatasetId"]),
-                    ReportType = System.Convert.ToString(myRow["ReportType"]),
-                    IsEffectiveIdentityRolesRequired = System.Convert.ToString(myRow["IsEffectiveIdentityRolesRequired"]),
-                    IsEffectiveIdentityRequired = System.Convert.ToString(myRow["IsEffectiveIdentityRequired"]),
-                    CanView = System.Convert.ToBoolean(myRow["CanView"]),
-                    CanCreate = System.Convert.ToBoolean(myRow["CanCreate"]),
-                    CanEdit = System.Convert.ToBoolean(myRow["CanEdit"]),
-                    CanExport = System.Convert.ToBoolean(myRow["CanExport"]),
+                    TenantId = Guid.Parse(Convert.ToString(myRow["TenantId"])),
+                    AssetId = Guid.Parse(Convert.ToString(myRow["AssetId"])),
+                    AssetType = Convert.ToString(myRow["AssetType"]),
+                    AssetName = Convert.ToString(myRow["AssetName"]),
+                    EmbedUrl = Convert.ToString(myRow["EmbedUrl"]),
+                    WebUrl = Convert.ToString(myRow["WebUrl"]),
+                    DatasetId = Convert.ToString(myRow["DatasetId"]),
+                    ReportType = Convert.ToString(myRow["ReportType"]),
+                    IsEffectiveIdentityRolesRequired = Convert.ToString(myRow["IsEffectiveIdentityRolesRequired"]),
+                    IsEffectiveIdentityRequired = Convert.ToString(myRow["IsEffectiveIdentityRequired"]),
+                    CanView = Convert.ToBoolean(myRow["CanView"]),
+                    CanCreate = Convert.ToBoolean(myRow["CanCreate"]),
+                    CanEdit = Convert.ToBoolean(myRow["CanEdit"]),
+                    CanExport = Convert.ToBoolean(myRow["CanExport"]),
                 };
                 dashboardList.Add(dashboardView);
             }
             return dashboardList;
         }
 
-        public async Task<ReportsFromDb> FetchDashboardFromDb(System.Guid userId, System.Guid dashboardId)
+        public async Task<ReportsFromDb> FetchDashboardFromDb(Guid userId, Guid dashboardId)
         {
             Dictionary<string, object> param = new Dictionary<string, object>
             {
-                { SQLConstants.USER_ID, System.Convert.ToString(userId).ToLower() },
-                { SQLConstants.ASSET_ID, System.Convert.ToString(dashboardId).ToLower() },
+                { SQLConstants.USER_ID, Convert.ToString(userId).ToLower() },
+                { SQLConstants.ASSET_ID, Convert.ToString(dashboardId).ToLower() },
                 { SQLConstants.ASSET_TYPE, MessageConstants.ASSET_TYPE_DASHBOARD}
             };
 
@@ -80,29 +80,29 @@ namespace TELTARO.BIHub.API.Repository
                 {
                     ReportsFromDb dashboard = new ReportsFromDb
                     {
-                        TenantId = System.Guid.Parse(System.Convert.ToString(myRow["TenantId"])),
-                        AssetId = System.Guid.Parse(System.Convert.ToString(myRow["AssetId"])),
-                        AssetType = System.Convert.ToString(myRow["AssetType"]),
-                        AssetName = System.Convert.ToString(myRow["AssetName"]),
-                        EmbedUrl = System.Convert.ToString(myRow["EmbedUrl"]),
-                        WebUrl = System.Convert.ToString(myRow["WebUrl"]),
-                        DatasetId = System.Convert.ToString(myRow["DatasetId"]),
-                        ReportType = System.Convert.ToString(myRow["ReportType"]),
-                        IsEffectiveIdentityRolesRequired = System.Convert.ToString(myRow["IsEffectiveIdentityRolesRequired"]),
-                        IsEffectiveIdentityRequired = System.Convert.ToString(myRow["IsEffectiveIdentityRequired"]),
-                        CanView = System.Convert.ToBoolean(myRow["CanView"]),
-                        CanCreate = System.Convert.ToBoolean(myRow["CanCreate"]),
-                        CanEdit = System.Convert.ToBoolean(myRow["CanEdit"]),
-                        CanExport = System.Convert.ToBoolean(myRow["CanExport"]),
+                        TenantId = Guid.Parse(Convert.ToString(myRow["TenantId"])),
+                        AssetId = Guid.Parse(Convert.ToString(myRow["AssetId"])),
+                        AssetType = Convert.ToString(myRow["AssetType"]),
+                        AssetName = Convert.ToString(myRow["AssetName"]),
+                        EmbedUrl = Convert.ToString(myRow["EmbedUrl"]),
+                        WebUrl = Convert.ToString(myRow["WebUrl"]),
+                        DatasetId = Convert.ToString(myRow["DatasetId"]),
+                        ReportType = Convert.ToString(myRow["ReportType"]),
+                        IsEffectiveIdentityRolesRequired = Convert.ToString(myRow["IsEffectiveIdentityRolesRequired"]),
+                        IsEffectiveIdentityRequired = Convert.ToString(myRow["IsEffectiveIdentityRequired"]),
+                        CanView = Convert.ToBoolean(myRow["CanView"]),
+                        CanCreate = Convert.ToBoolean(myRow["CanCreate"]),
+                        CanEdit = Convert.ToBoolean(myRow["CanEdit"]),
+                        CanExport = Convert.ToBoolean(myRow["CanExport"]),
                     };
                     dashboards.Add(dashboard);
                 }
                 return dashboards.First();
             }
-            throw new HttpRequestException(MessageConstants.INVALID_DASHBOARD_OR_INSUFFICIENT_PERMISSION + $" '{dashboardId}'", null, System.Net.HttpStatusCode.Forbidden);
+            throw new HttpRequestException(MessageConstants.INVALID_DASHBOARD_OR_INSUFFICIENT_PERMISSION + $" '{dashboardId}'", null, HttpStatusCode.Forbidden);
         }
 
-        public async Task DeleteDashboard(IUserDetails user, System.Guid dashboardId, System.Guid tenantId)
+        public async Task DeleteDashboard(IUserDetails user, Guid dashboardId, Guid tenantId)
         {
             using (TransactionScope scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
             {
@@ -121,12 +121,12 @@ namespace TELTARO.BIHub.API.Repository
                     wasSuccessful = await _executeProcedure.ExecuteWriteProcedure(param, SQLConstants.DELETE_ASSET_SP);
                     if (wasSuccessful == 0)
                     {
-                        throw new HttpRequestException(MessageConstants.INVALID_DASHBOARD_ID + $" '{dashboardId}'", null, System.Net.HttpStatusCode.Conflict);
+                        throw new HttpRequestException(MessageConstants.INVALID_DASHBOARD_ID + $" '{dashboardId}'", null, HttpStatusCode.Conflict);
                     }
 
                     else if (wasSuccessful == -1)
                     {
-                        throw new HttpRequestException(MessageConstants.SOMETHING_WENT_WRONG, null, System.Net.HttpStatusCode.InternalServerError);
+                        throw new HttpRequestException(MessageConstants.SOMETHING_WENT_WRONG, null, HttpStatusCode.InternalServerError);
                     }
 
                     await _powerBIClientWrapper.DeleteDashboardInGroupAsync(pbiClient, tenantDetails.TenantId, dashboardId);

@@ -27,12 +27,12 @@ namespace TELTARO.BIHub.API.Repository
             _powerBIClientWrapper = powerBIClientWrapper;
         }
 
-        public async Task<List<ReportsFromDb>> GetDatasetsFromDb(System.Guid tenantId, System.Guid userId)
+        public async Task<List<ReportsFromDb>> GetDatasetsFromDb(Guid tenantId, Guid userId)
         {
             Dictionary<string, object> param = new Dictionary<string, object>
             {
-                { SQLConstants.TENANT_ID, tenantId.Equals( System.Guid.Empty) ? null : System.Convert.ToString(tenantId) },
-                { SQLConstants.USER_ID, System.Convert.ToString(userId) },
+                { SQLConstants.TENANT_ID, tenantId.Equals( Guid.Empty) ? null : Convert.ToString(tenantId) },
+                { SQLConstants.USER_ID, Convert.ToString(userId) },
                 { SQLConstants.ASSET_TYPE, MessageConstants.ASSET_TYPE_DATASET}
             };
 
@@ -43,20 +43,20 @@ namespace TELTARO.BIHub.API.Repository
             {
                 ReportsFromDb datasetView = new ReportsFromDb
                 {
-                    TenantId = System.Guid.Parse(System.Convert.ToString(myRow["TenantId"])),
-                    AssetId = System.Guid.Parse(System.Convert.ToString(myRow["AssetId"])),
-                    AssetType = System.Convert.ToString(myRow["AssetType"]),
-                    AssetName = System.Convert.ToString(myRow["AssetName"]),
-                    EmbedUrl = System.Convert.ToString(myRow["EmbedUrl"]),
-                    WebUrl = System.Convert.ToString(myRow["WebUrl"]),
-                    DatasetId = System.Convert.ToString(myRow["DatasetId"]),
-                    ReportType = System.Convert.ToString(myRow["ReportType"]),
-                    IsEffectiveIdentityRolesRequired = System.Convert.ToString(myRow["IsEffectiveIdentityRolesRequired"]),
-                    IsEffectiveIdentityRequired = System.Convert.ToString(myRow["IsEffectiveIdentityRequired"]),
-                    CanView = System.Convert.ToBoolean(myRow["CanView"]),
-                    CanCreate = System.Convert.ToBoolean(myRow["CanCreate"]),
-                    CanEdit = System.Convert.ToBoolean(myRow["CanEdit"]),
-                    CanExport = System.Convert.ToBoolean(myRow["CanExport"]),
+                    TenantId = Guid.Parse(Convert.ToString(myRow["TenantId"])),
+                    AssetId = Guid.Parse(Convert.ToString(myRow["AssetId"])),
+                    AssetType = Convert.ToString(myRow["AssetType"]),
+                    AssetName = Convert.ToString(myRow["AssetName"]),
+                    EmbedUrl = Convert.ToString(myRow["EmbedUrl"]),
+                    WebUrl = Convert.ToString(myRow["WebUrl"]),
+                    DatasetId = Convert.ToString(myRow["DatasetId"]),
+                    ReportType = Convert.ToString(myRow["ReportType"]),
+                    IsEffectiveIdentityRolesRequired = Convert.ToString(myRow["IsEffectiveIdentityRolesRequired"]),
+                    IsEffectiveIdentityRequired = Convert.ToString(myRow["IsEffectiveIdentityRequired"]),
+                    CanView = Convert.ToBoolean(myRow["CanView"]),
+                    CanCreate = Convert.ToBoolean(myRow["CanCreate"]),
+                    CanEdit = Convert.ToBoolean(myRow["CanEdit"]),
+                    CanExport = Convert.ToBoolean(myRow["CanExport"]),
                 };
                 if (datasetView.CanCreate)
                 {
@@ -66,11 +66,11 @@ namespace TELTARO.BIHub.API.Repository
             return datasetList;
         }
 
-        public async Task<ReportsFromDb> GetDatasetFromDb(System.Guid userId, string datasetId)
+        public async Task<ReportsFromDb> GetDatasetFromDb(Guid userId, string datasetId)
         {
             Dictionary<string, object> param = new Dictionary<string, object>
             {
-                { SQLConstants.USER_ID, System.Convert.ToString(userId) },
+                { SQLConstants.USER_ID, Convert.ToString(userId) },
                 { SQLConstants.ASSET_ID, datasetId },
                 { SQLConstants.ASSET_TYPE, MessageConstants.ASSET_TYPE_DATASET}
             };
@@ -84,20 +84,20 @@ namespace TELTARO.BIHub.API.Repository
                 {
                     ReportsFromDb dataset = new ReportsFromDb
                     {
-                        TenantId = System.Guid.Parse(System.Convert.ToString(myRow["TenantId"])),
-                        AssetId = System.Guid.Parse(System.Convert.ToString(myRow["AssetId"])),
-                        AssetType = System.Convert.ToString(myRow["AssetType"]),
-                        AssetName = System.Convert.ToString(myRow["AssetName"]),
-                        EmbedUrl = System.Convert.ToString(myRow["EmbedUrl"]),
-                        WebUrl = System.Convert.ToString(myRow["WebUrl"]),
-                        DatasetId = System.Convert.ToString(myRow["DatasetId"]),
-                        ReportType = System.Convert.ToString(myRow["ReportType"]),
-                        IsEffectiveIdentityRolesRequired = System.Convert.ToString(myRow["IsEffectiveIdentityRolesRequired"]),
-                        IsEffectiveIdentityRequired = System.Convert.ToString(myRow["IsEffectiveIdentityRequired"]),
-                        CanView = System.Convert.ToBoolean(myRow["CanView"]),
-                        CanCreate = System.Convert.ToBoolean(myRow["CanCreate"]),
-                        CanEdit = System.Convert.ToBoolean(myRow["CanEdit"]),
-                        CanExport = System.Convert.ToBoolean(myRow["CanExport"]),
+                        TenantId = Guid.Parse(Convert.ToString(myRow["TenantId"])),
+                        AssetId = Guid.Parse(Convert.ToString(myRow["AssetId"])),
+                        AssetType = Convert.ToString(myRow["AssetType"]),
+                        AssetName = Convert.ToString(myRow["AssetName"]),
+                        EmbedUrl = Convert.ToString(myRow["EmbedUrl"]),
+                        WebUrl = Convert.ToString(myRow["WebUrl"]),
+                        DatasetId = Convert.ToString(myRow["DatasetId"]),
+                        ReportType = Convert.ToString(myRow["ReportType"]),
+                        IsEffectiveIdentityRolesRequired = Convert.ToString(myRow["IsEffectiveIdentityRolesRequired"]),
+                        IsEffectiveIdentityRequired = Convert.ToString(myRow["IsEffectiveIdentityRequired"]),
+                        CanView = Convert.ToBoolean(myRow["CanView"]),
+                        CanCreate = Convert.ToBoolean(myRow["CanCreate"]),
+                        CanEdit = Convert.ToBoolean(myRow["CanEdit"]),
+                        CanExport = Convert.ToBoolean(myRow["CanExport"]),
                     };
                     if (dataset.CanCreate)
                     {
@@ -107,14 +107,14 @@ namespace TELTARO.BIHub.API.Repository
 
                 if (datasets.Count == 0)
                 {
-                    throw new HttpRequestException(MessageConstants.INVALID_DATASET_OR_INSUFFICIENT_PERMISSION + " '" + datasetId + "'", null, System.Net.HttpStatusCode.Forbidden);
+                    throw new HttpRequestException(MessageConstants.INVALID_DATASET_OR_INSUFFICIENT_PERMISSION + " '" + datasetId + "'", null, HttpStatusCode.Forbidden);
                 }
                 return datasets.First();
             }
-            throw new HttpRequestException(MessageConstants.INVALID_DATASET_OR_INSUFFICIENT_PERMISSION + " '" + datasetId + "'", null, System.Net.HttpStatusCode.Forbidden);
+            throw new HttpRequestException(MessageConstants.INVALID_DATASET_OR_INSUFFICIENT_PERMISSION + " '" + datasetId + "'", null, HttpStatusCode.Forbidden);
         }
 
-        public async Task DeleteDataset(IUserDetails user, string datasetId, System.Guid tenantId)
+        public async Task DeleteDataset(IUserDetails user, string datasetId, Guid tenantId)
         {
             using (TransactionScope scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
             {
@@ -135,7 +135,7 @@ namespace TELTARO.BIHub.API.Repository
 
                     if (wasSuccessfull == 0)
                     {
-                        throw new HttpRequestException(MessageConstants.INVALID_DATASET_ID + " '" + datasetId + "'", null, System.Net.HttpStatusCode.Conflict);
+                        throw new HttpRequestException(MessageConstants.INVALID_DATASET_ID + " '" + datasetId + "'", null, HttpStatusCode.Conflict);
                     }
 
                     else if (wasSuccessfull == -1)

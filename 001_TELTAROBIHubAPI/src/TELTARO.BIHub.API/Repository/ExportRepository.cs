@@ -25,7 +25,7 @@ namespace TELTARO.BIHub.API.Repository
         private readonly IPowerBIClientWrapper _powerBIClientWrapper;
         private readonly IBlobStorage _blobStorage;
 
-        public ExportRepository(ITokenManager tokenManager, IExecuteProcedure executeProcedure, Microsoft.Extensions.Configuration.IConfiguration configuration, IPowerBIClientWrapper powerBIClientWrapper, IBlobStorage blobStorage)
+        public ExportRepository(ITokenManager tokenManager, IExecuteProcedure executeProcedure, IConfiguration configuration, IPowerBIClientWrapper powerBIClientWrapper, IBlobStorage blobStorage)
         {
             _tokenManager = tokenManager;
             _executeProcedure = executeProcedure;
@@ -63,7 +63,7 @@ namespace TELTARO.BIHub.API.Repository
                 var workspaceID = tenantDetails.TenantId;
                 var reportID = request.ReportId;
                 var export = await _powerBIClientWrapper.GetExportToFileStatusInGroupAsync(pbiClient, workspaceID, reportID, request.ExportId);
-                if (export.Status == Microsoft.PowerBI.Api.Models.ExportState.Succeeded)
+                if (export.Status == ExportState.Succeeded)
                 {
                     Dictionary<string, object> param = new Dictionary<string, object>() {
                         {SQLConstants.EXPORT_ID, request.ExportId },
@@ -114,7 +114,7 @@ namespace TELTARO.BIHub.API.Repository
                 var workspaceID = tenantDetails.TenantId;
                 var reportID = request.ReportId;
                 var exportStatus = await _powerBIClientWrapper.GetExportToFileStatusInGroupAsync(pbiClient, workspaceID, reportID, request.ExportId);
-                if (exportStatus.Status == Microsoft.PowerBI.Api.Models.ExportState.Failed)
+                if (exportStatus.Status == ExportState.Failed)
                 {
                     Dictionary<string, object> param = new Dictionary<string, object>() {
                         {SQLConstants.EXPORT_ID, request.ExportId },
@@ -128,7 +128,7 @@ namespace TELTARO.BIHub.API.Repository
                     int result = await _executeProcedure.ExecuteWriteProcedure(param, SQLConstants.EXPORT_HISTORY_SP);
                     throw new HttpRequestException(MessageConstants.DOWNLOAD_FAILED, null, HttpStatusCode.InternalServerError);
                 }
-                if (exportStatus.Status != Microsoft.PowerBI.Api.Models.ExportState.Succeeded)
+                if (exportStatus.Status != ExportState.Succeeded)
                 {
                     throw new HttpRequestException(MessageConstants.EXPORT_STATUS, null, HttpStatusCode.InternalServerError);
                 }
@@ -272,7 +272,7 @@ namespace TELTARO.BIHub.API.Repository
                     exportRequest.PowerBIReportConfiguration.ReportLevelFilters = new List<ExportFilter>();
                     foreach (string filter in filterArray)
                     {
-                        exportRequest.PowerBIReportConfiguration.ReportLevelFilters.Add(new Microsoft.PowerBI.Api.Models.ExportFilter(filter));
+                        exportRequest.PowerBIReportConfiguration.ReportLevelFilters.Add(new ExportFilter(filter));
                     }
                 }
                 if (!string.IsNullOrWhiteSpace(request.PageName))

@@ -31,7 +31,7 @@ namespace TELTARO.BIHub.API.Service
         public async Task<Bookmark> CreateBookmark(BookmarkView newBookmark, Guid reportId, Guid userId)
         {
             var reportBookmarkId = await _bookmarkRepository.CreateBookmark(newBookmark, reportId, userId);
-            return new Model.Bookmark
+            return new Bookmark
             {
                 ReportId = reportId,
                 ModifiedByUserId = Convert.ToString(userId),
@@ -45,7 +45,7 @@ namespace TELTARO.BIHub.API.Service
         public async Task<Bookmark> EditBookmark(Guid reportId, Guid bookmarkId, Guid userId, string bookmarkState, string displayName, BookmarkType type)
         {
             await _bookmarkRepository.EditExistingBookmark(reportId, bookmarkId, userId, bookmarkState, displayName, type);
-            return new Model.Bookmark
+            return new Bookmark
             {
                 DisplayName = displayName,
                 ReportId = reportId,

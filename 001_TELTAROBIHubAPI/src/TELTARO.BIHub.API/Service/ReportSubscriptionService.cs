@@ -79,17 +79,17 @@ namespace TELTARO.BIHub.API.Service
         {
             if (CrontabSchedule.TryParse(reportSubscription.Schedule) is null)
             {
-                throw new HttpRequestException(MessageConstants.INVALID_SCHEDULE, null, System.Net.HttpStatusCode.BadRequest);
+                throw new HttpRequestException(MessageConstants.INVALID_SCHEDULE, null, HttpStatusCode.BadRequest);
             }
 
             if (reportSubscription.SubscriptionName.IsNullOrEmpty())
             {
-                throw new HttpRequestException(MessageConstants.INVALID_SUBSCRIPTION_NAME, null, System.Net.HttpStatusCode.BadRequest);
+                throw new HttpRequestException(MessageConstants.INVALID_SUBSCRIPTION_NAME, null, HttpStatusCode.BadRequest);
             }
 
             if (reportSubscription.Subscribers.IsNullOrEmpty())
             {
-                throw new HttpRequestException(MessageConstants.INVALID_SUBSCRIBERS_NAME, null, System.Net.HttpStatusCode.BadRequest);
+                throw new HttpRequestException(MessageConstants.INVALID_SUBSCRIBERS_NAME, null, HttpStatusCode.BadRequest);
             }
 
             List<string> invalidEmail = new List<string>();
@@ -105,7 +105,7 @@ namespace TELTARO.BIHub.API.Service
 
             if (invalidEmail.Count > 0)
             {
-                throw new HttpRequestException((string.Join(',', invalidEmail)) + MessageConstants.INVALID_EMAIL, null, System.Net.HttpStatusCode.BadRequest);
+                throw new HttpRequestException((string.Join(',', invalidEmail)) + MessageConstants.INVALID_EMAIL, null, HttpStatusCode.BadRequest);
             }
 
             string response = await _reportSubscriptionRepository.CreateReportSubscription(reportSubscription, createdByUserId, userName, reportId);
@@ -140,7 +140,7 @@ namespace TELTARO.BIHub.API.Service
         {
             if (reportSubscription.Schedule != null && CrontabSchedule.TryParse(reportSubscription.Schedule) is null)
             {
-                throw new HttpRequestException(MessageConstants.INVALID_SCHEDULE, null, System.Net.HttpStatusCode.BadRequest);
+                throw new HttpRequestException(MessageConstants.INVALID_SCHEDULE, null, HttpStatusCode.BadRequest);
             }
             List<string> invalidEmail = new List<string>();
 
@@ -156,7 +156,7 @@ namespace TELTARO.BIHub.API.Service
 
             if (invalidEmail.Count > 0)
             {
-                throw new HttpRequestException(string.Join(',', invalidEmail) + MessageConstants.INVALID_EMAIL, null, System.Net.HttpStatusCode.BadRequest);
+                throw new HttpRequestException(string.Join(',', invalidEmail) + MessageConstants.INVALID_EMAIL, null, HttpStatusCode.BadRequest);
             }
 
             await _reportSubscriptionRepository.UpdateReportSubscription(reportSubscription, reportSubscriptionId, createdByUserId, userName, reportId);
