@@ -34,7 +34,7 @@ namespace TELTARO.BIHub.API.Common
             {
 
                 Message = message,
-                StatusCode = 200
+                StatusCode = StatusCodes.Status200OK
             };
             return response;
         }

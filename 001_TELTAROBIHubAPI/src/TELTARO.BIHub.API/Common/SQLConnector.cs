@@ -37,7 +37,7 @@ namespace TELTARO.BIHub.API.Common
                     var messageParts = e.Message.Split(";").ToList();
                     if (messageParts.Count >= 2 && int.TryParse(messageParts[0], out int status))
                     {
-                        throw new HttpRequestException(Convert.ToString(messageParts[1]), null, (HttpStatusCode)status);
+                        throw new HttpRequestException(messageParts[1], null, (HttpStatusCode)status);
                     }
                     else
                     {
@@ -86,7 +86,7 @@ namespace TELTARO.BIHub.API.Common
                     var messageParts = e.Message.Split(";").ToList();
                     if (messageParts.Count >= 2 && int.TryParse(messageParts[0], out int status))
                     {
-                        throw new HttpRequestException(Convert.ToString(messageParts[1]), null, (HttpStatusCode)status);
+                        throw new HttpRequestException(messageParts[1], null, (HttpStatusCode)status);
                     }
                     else
                     {
@@ -150,7 +150,7 @@ namespace TELTARO.BIHub.API.Common
                     var messageParts = e.Message.Split(";").ToList();
                     if (messageParts.Count >= 2 && int.TryParse(messageParts[0], out int status))
                     {
-                        throw new HttpRequestException(Convert.ToString(messageParts[1]), null, (HttpStatusCode)status);
+                        throw new HttpRequestException(messageParts[1], null, (HttpStatusCode)status);
                     }
                     else
                     {

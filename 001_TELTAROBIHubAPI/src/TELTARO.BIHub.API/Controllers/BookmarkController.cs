@@ -64,7 +64,7 @@ namespace TELTARO.BIHub.API.Controllers
             catch (Exception exception)
             {
                 this._logger.LogError(exception.Message);
-                return this.StatusCode(500, JsonResponseHandler.JsonError(exception));
+                return this.StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(exception));
             }
         }
 
@@ -93,7 +93,7 @@ namespace TELTARO.BIHub.API.Controllers
             catch (Exception exception)
             {
                 this._logger.LogError(exception.Message);
-                return this.StatusCode(500, JsonResponseHandler.JsonError(exception));
+                return this.StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(exception));
             }
         }
 
@@ -132,7 +132,7 @@ namespace TELTARO.BIHub.API.Controllers
             catch (Exception exception)
             {
                 this._logger.LogError(exception.Message);
-                return this.StatusCode(500, JsonResponseHandler.JsonError(exception));
+                return this.StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(exception));
             }
         }
 
@@ -161,7 +161,7 @@ namespace TELTARO.BIHub.API.Controllers
             catch (Exception exception)
             {
                 this._logger.LogError(exception.Message);
-                return this.StatusCode(500, JsonResponseHandler.JsonError(exception));
+                return this.StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(exception));
             }
         }
 
@@ -191,7 +191,7 @@ namespace TELTARO.BIHub.API.Controllers
             catch (Exception exception)
             {
                 this._logger.LogError(exception.Message);
-                return this.StatusCode(500, JsonResponseHandler.JsonError(exception));
+                return this.StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(exception));
             }
         }
     }

@@ -56,7 +56,7 @@ namespace TELTARO.BIHub.API.Controllers
             catch (Exception exception)
             {
                 this._logger.LogError(exception.Message);
-                return this.StatusCode(500, JsonResponseHandler.JsonError(exception));
+                return this.StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(exception));
             }
         }
     }

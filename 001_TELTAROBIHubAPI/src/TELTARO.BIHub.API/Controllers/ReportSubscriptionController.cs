@@ -53,7 +53,7 @@ public class ReportSubscriptionController : Controller
         catch (Exception ex)
         {
             _logger.LogError(ex.Message);
-            return StatusCode(500, JsonResponseHandler.JsonError(ex));
+            return StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(ex));
         }
     }
 
@@ -83,7 +83,7 @@ public class ReportSubscriptionController : Controller
         catch (Exception ex)
         {
             _logger.LogError(ex.Message);
-            return StatusCode(500, JsonResponseHandler.JsonError(ex));
+            return StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(ex));
         }
     }
 
@@ -115,7 +115,7 @@ public class ReportSubscriptionController : Controller
         catch (Exception ex)
         {
             _logger.LogError(ex.Message);
-            return StatusCode(500, JsonResponseHandler.JsonError(ex));
+            return StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(ex));
         }
     }
 
@@ -145,7 +145,7 @@ public class ReportSubscriptionController : Controller
         catch (Exception ex)
         {
             _logger.LogError(ex.Message);
-            return StatusCode(500, JsonResponseHandler.JsonError(ex));
+            return StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(ex));
         }
     }
 
@@ -172,7 +172,7 @@ public class ReportSubscriptionController : Controller
         catch (Exception ex)
         {
             _logger.LogError(ex.Message);
-            return StatusCode(500, JsonResponseHandler.JsonError(ex));
+            return StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(ex));
         }
     }
 

@@ -54,7 +54,7 @@ public class ThemeController : Controller
         catch (Exception ex)
         {
             _logger.LogError(ex.Message);
-            return StatusCode(500, JsonResponseHandler.JsonError(ex));
+            return StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(ex));
         }
     }
 
@@ -80,7 +80,7 @@ public class ThemeController : Controller
         catch (Exception ex)
         {
             _logger.LogError(ex.Message);
-            return StatusCode(500, JsonResponseHandler.JsonError(ex));
+            return StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(ex));
         }
     }
 }

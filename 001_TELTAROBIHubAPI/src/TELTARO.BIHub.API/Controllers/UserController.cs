@@ -64,7 +64,7 @@ public class UserDetailController : Controller
         catch (Exception ex)
         {
             _logger.LogError(ex.Message);
-            return StatusCode(500, JsonResponseHandler.JsonError(ex));
+            return StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(ex));
         }
     }
 
@@ -91,7 +91,7 @@ public class UserDetailController : Controller
         catch (Exception ex)
         {
             _logger.LogError(ex.Message);
-            return StatusCode(500, JsonResponseHandler.JsonError(ex));
+            return StatusCode(StatusCodes.Status500InternalServerError, JsonResponseHandler.JsonError(ex));
         }
     }
 

@@ -76,10 +76,10 @@ namespace TELTARO.BIHub.API.Repository
                         ReportPages = !Convert.ToString(row["ReportPages"])!.IsNullOrEmpty() ? JsonConvert.DeserializeObject<List<ExpandoObject>?>(Convert.ToString(row["ReportPages"])!) : null,
                         IsEffectiveIdentityRolesRequired = Convert.ToString(row["IsEffectiveIdentityRolesRequired"])!,
                         IsEffectiveIdentityRequired = Convert.ToString(row["IsEffectiveIdentityRequired"])!,
-                        CanView = Convert.ToBoolean(row["CanView"])!,
-                        CanCreate = Convert.ToBoolean(row["CanCreate"])!,
-                        CanEdit = Convert.ToBoolean(row["CanEdit"])!,
-                        CanExport = Convert.ToBoolean(row["CanExport"])!,
+                        CanView = Convert.ToBoolean(row["CanView"]),
+                        CanCreate = Convert.ToBoolean(row["CanCreate"]),
+                        CanEdit = Convert.ToBoolean(row["CanEdit"]),
+                        CanExport = Convert.ToBoolean(row["CanExport"]),
                     };
 
                     if (type == MessageConstants.ALL)
@@ -364,10 +364,10 @@ namespace TELTARO.BIHub.API.Repository
                             ReportType = Convert.ToString(row["ReportType"])!,
                             IsEffectiveIdentityRolesRequired = Convert.ToString(row["IsEffectiveIdentityRolesRequired"])!,
                             IsEffectiveIdentityRequired = Convert.ToString(row["IsEffectiveIdentityRequired"])!,
-                            CanView = Convert.ToBoolean(row["CanView"])!,
-                            CanCreate = Convert.ToBoolean(row["CanCreate"])!,
-                            CanEdit = Convert.ToBoolean(row["CanEdit"])!,
-                            CanExport = Convert.ToBoolean(row["CanExport"])!,
+                            CanView = Convert.ToBoolean(row["CanView"]),
+                            CanCreate = Convert.ToBoolean(row["CanCreate"]),
+                            CanEdit = Convert.ToBoolean(row["CanEdit"]),
+                            CanExport = Convert.ToBoolean(row["CanExport"]),
                         };
                         reports.Add(report);
                     }
