@@ -12,9 +12,9 @@ namespace TELTARO.BIHub.API.Service
     {
         private readonly IExportRepository _exportRepository;
 
-        public ExportService(IExportRepository export)
+        public ExportService(IExportRepository exportRepository)
         {
-            _exportRepository = export;
+            _exportRepository = exportRepository;
         }
 
         /// <summary>

@@ -14,9 +14,9 @@ namespace TELTARO.BIHub.API.Service
         public Guid UserId;
         private readonly ExecuteProcedure _executeProcedure = null;
         private readonly SQLConnector _sqlConnector = null;
-        public UserDetails(Guid _userId)
+        public UserDetails(Guid userId)
         {
-            UserId = _userId;
+            UserId = userId;
             _sqlConnector = new SQLConnector();
             _executeProcedure = new ExecuteProcedure(_sqlConnector);
         }
@@ -33,22 +33,22 @@ namespace TELTARO.BIHub.API.Service
                 };
 
                 DataTable dataTable = await _executeProcedure.ExecuteReadProcedure(dictionaryParameter, SQLConstants.USER_ASSET_DETAILS_SP);
-                DataRow _assetDetails = dataTable.Rows[0];
-                foreach (DataRow _asset in dataTable.Rows)
+                DataRow firstRow = dataTable.Rows[0];
+                foreach (DataRow row in dataTable.Rows)
                 {
                     AssetInfo assetDetails = new AssetInfo
                     {
-                        AssetId = Guid.Parse(Convert.ToString(_asset["AssetId"])),
-                        RlsRole = (Convert.ToString(_asset["RlsRole"])).Split(','),
-                        CanEdit = Convert.ToBoolean(_asset["CanEdit"]),
-                        CanCreate = Convert.ToBoolean(_asset["CanCreate"]),
-                        AssetType = Convert.ToString(_asset["AssetType"]),
-                        IsEffectiveIdentityRolesRequired = Convert.ToBoolean(_asset["IsEffectiveIdentityRolesRequired"]),
-                        ReportType = Convert.ToString(_asset["ReportType"]),
-                        DatasetId = Convert.ToString(_asset["DatasetId"]).IsNullOrEmpty() ? null : Guid.Parse(Convert.ToString(_asset["DatasetId"])),
-                        BindedDatasetId = Convert.ToString(_asset["BindedDatasetId"]).IsNullOrEmpty() ? null : Convert.ToString(_asset["BindedDatasetId"]),
-                        ReportPages = Convert.ToString(_asset["ReportPages"]),
-                        IsEffectiveIdentityRequired = Convert.ToBoolean(_asset["IsEffectiveIdentityRequired"])
+                        AssetId = Guid.Parse(Convert.ToString(row["AssetId"])),
+                        RlsRole = (Convert.ToString(row["RlsRole"])).Split(','),
+                        CanEdit = Convert.ToBoolean(row["CanEdit"]),
+                        CanCreate = Convert.ToBoolean(row["CanCreate"]),
+                        AssetType = Convert.ToString(row["AssetType"]),
+                        IsEffectiveIdentityRolesRequired = Convert.ToBoolean(row["IsEffectiveIdentityRolesRequired"]),
+                        ReportType = Convert.ToString(row["ReportType"]),
+                        DatasetId = Convert.ToString(row["DatasetId"]).IsNullOrEmpty() ? null : Guid.Parse(Convert.ToString(row["DatasetId"])),
+                        BindedDatasetId = Convert.ToString(row["BindedDatasetId"]).IsNullOrEmpty() ? null : Convert.ToString(row["BindedDatasetId"]),
+                        ReportPages = Convert.ToString(row["ReportPages"]),
+                        IsEffectiveIdentityRequired = Convert.ToBoolean(row["IsEffectiveIdentityRequired"])
                     };
                     assets.Add(assetDetails);
                 }
