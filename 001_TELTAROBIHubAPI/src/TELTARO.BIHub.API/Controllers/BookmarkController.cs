@@ -42,11 +42,11 @@ namespace TELTARO.BIHub.API.Controllers
 
         [HttpGet]
         [UserIdHeader]
-        [ProducesResponseType(200)]
-        [ProducesResponseType(typeof(UnauthorizedErrorResponse), 401)]
-        [ProducesResponseType(typeof(ForbiddenErrorResponse), 403)]
-        [ProducesResponseType(typeof(NotFoundErrorResponse), 404)]
-        [ProducesResponseType(typeof(InternalServerErrorResponse), 500)]
+        [ProducesResponseType(StatusCodes.Status200OK)]
+        [ProducesResponseType(typeof(UnauthorizedErrorResponse), StatusCodes.Status401Unauthorized)]
+        [ProducesResponseType(typeof(ForbiddenErrorResponse), StatusCodes.Status403Forbidden)]
+        [ProducesResponseType(typeof(NotFoundErrorResponse), StatusCodes.Status404NotFound)]
+        [ProducesResponseType(typeof(InternalServerErrorResponse), StatusCodes.Status500InternalServerError)]
         public async Task<ActionResult<IEnumerable<Bookmark>>> GetBookmarks([Required] Guid reportId)
         {
             try
@@ -71,11 +71,11 @@ namespace TELTARO.BIHub.API.Controllers
         [HttpGet]
         [Route("{bookmarkId}")]
         [UserIdHeader]
-        [ProducesResponseType(200)]
-        [ProducesResponseType(typeof(UnauthorizedErrorResponse), 401)]
-        [ProducesResponseType(typeof(ForbiddenErrorResponse), 403)]
-        [ProducesResponseType(typeof(NotFoundErrorResponse), 404)]
-        [ProducesResponseType(typeof(InternalServerErrorResponse), 500)]
+        [ProducesResponseType(StatusCodes.Status200OK)]
+        [ProducesResponseType(typeof(UnauthorizedErrorResponse), StatusCodes.Status401Unauthorized)]
+        [ProducesResponseType(typeof(ForbiddenErrorResponse), StatusCodes.Status403Forbidden)]
+        [ProducesResponseType(typeof(NotFoundErrorResponse), StatusCodes.Status404NotFound)]
+        [ProducesResponseType(typeof(InternalServerErrorResponse), StatusCodes.Status500InternalServerError)]
         public async Task<ActionResult<Bookmark>> GetBookmark([Required] Guid reportId, [Required] Guid bookmarkId)
         {
             try
@@ -99,11 +99,11 @@ namespace TELTARO.BIHub.API.Controllers
 
         [HttpPost]
         [UserIdHeader]
-        [ProducesResponseType(typeof(Bookmark), 201)]
-        [ProducesResponseType(typeof(UnauthorizedErrorResponse), 401)]
-        [ProducesResponseType(typeof(ForbiddenErrorResponse), 403)]
-        [ProducesResponseType(typeof(NotFoundErrorResponse), 404)]
-        [ProducesResponseType(typeof(InternalServerErrorResponse), 500)]
+        [ProducesResponseType(typeof(Bookmark), StatusCodes.Status201Created)]
+        [ProducesResponseType(typeof(UnauthorizedErrorResponse), StatusCodes.Status401Unauthorized)]
+        [ProducesResponseType(typeof(ForbiddenErrorResponse), StatusCodes.Status403Forbidden)]
+        [ProducesResponseType(typeof(NotFoundErrorResponse), StatusCodes.Status404NotFound)]
+        [ProducesResponseType(typeof(InternalServerErrorResponse), StatusCodes.Status500InternalServerError)]
         public async Task<ActionResult<Bookmark>> CreateBookmark([FromBody][Required] BookmarkView bookmark, [Required] Guid reportId)
         {
             try
@@ -139,11 +139,11 @@ namespace TELTARO.BIHub.API.Controllers
         [HttpPut]
         [Route("{bookmarkId}")]
         [UserIdHeader]
-        [ProducesResponseType(typeof(Bookmark), 200)]
-        [ProducesResponseType(typeof(UnauthorizedErrorResponse), 401)]
-        [ProducesResponseType(typeof(ForbiddenErrorResponse), 403)]
-        [ProducesResponseType(typeof(NotFoundErrorResponse), 404)]
-        [ProducesResponseType(typeof(InternalServerErrorResponse), 500)]
+        [ProducesResponseType(typeof(Bookmark), StatusCodes.Status200OK)]
+        [ProducesResponseType(typeof(UnauthorizedErrorResponse), StatusCodes.Status401Unauthorized)]
+        [ProducesResponseType(typeof(ForbiddenErrorResponse), StatusCodes.Status403Forbidden)]
+        [ProducesResponseType(typeof(NotFoundErrorResponse), StatusCodes.Status404NotFound)]
+        [ProducesResponseType(typeof(InternalServerErrorResponse), StatusCodes.Status500InternalServerError)]
         public async Task<ActionResult<Bookmark>> EditBookmark([FromBody][Required] UpdateBookmarkModel bookmark, [Required] Guid bookmarkId, [Required] Guid reportId)
         {
             try
@@ -168,11 +168,11 @@ namespace TELTARO.BIHub.API.Controllers
         [HttpDelete]
         [Route("{bookmarkId}")]
         [UserIdHeader]
-        [ProducesResponseType(typeof(ResponseModel), 200)]
-        [ProducesResponseType(typeof(UnauthorizedErrorResponse), 401)]
-        [ProducesResponseType(typeof(ForbiddenErrorResponse), 403)]
-        [ProducesResponseType(typeof(NotFoundErrorResponse), 404)]
-        [ProducesResponseType(typeof(InternalServerErrorResponse), 500)]
+        [ProducesResponseType(typeof(ResponseModel), StatusCodes.Status200OK)]
+        [ProducesResponseType(typeof(UnauthorizedErrorResponse), StatusCodes.Status401Unauthorized)]
+        [ProducesResponseType(typeof(ForbiddenErrorResponse), StatusCodes.Status403Forbidden)]
+        [ProducesResponseType(typeof(NotFoundErrorResponse), StatusCodes.Status404NotFound)]
+        [ProducesResponseType(typeof(InternalServerErrorResponse), StatusCodes.Status500InternalServerError)]
         public async Task<ActionResult> DeleteBookmark([FromRoute][Required] Guid reportId, [FromRoute][Required] Guid bookmarkId)
         {
             try

@@ -36,9 +36,9 @@ namespace TELTARO.BIHub.API.Controllers
 
         [HttpGet]
         [UserIdHeader]
-        [ProducesResponseType(typeof(BrandingModel), 200)]
-        [ProducesResponseType(204)]
-        [ProducesResponseType(typeof(InternalServerErrorResponse), 500)]
+        [ProducesResponseType(typeof(BrandingModel), StatusCodes.Status200OK)]
+        [ProducesResponseType(StatusCodes.Status204NoContent)]
+        [ProducesResponseType(typeof(InternalServerErrorResponse), StatusCodes.Status500InternalServerError)]
         public async Task<ActionResult<BrandingModel>> GetBrandingDetail()
         {
             try
