@@ -1,0 +1,10 @@
+namespace TELTARO.BIHub.EmailService.Models
+{
+    public class ExportStatusRequestParams
+    {
+        [System.ComponentModel.DataAnnotations.Required]
+        public Guid ReportId { get; set; }
+        [System.ComponentModel.DataAnnotations.Required]
+        public string ExportId { get; set; }
+    }
+}
